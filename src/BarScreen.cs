@@ -1,0 +1,50 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Derelicts
+{
+
+    public class BarScreen : MonoBehaviour
+    {
+        public ContractsPanel contractsPanel;
+        public CreditsDisplay creditsDisplay;
+
+        //---------------------------------------------------------------------
+
+        public void Initialize()
+        {
+        }
+
+        public void Show(bool show)
+        {
+            if (show)
+            {
+                creditsDisplay.SetCredits(GameManager.State.Credits);
+
+                GetComponent<PanelFader>().Show(true);
+                StartCoroutine(FadeIn());
+            }
+            else
+            {
+                GetComponent<PanelFader>().Show(show);
+            }
+        }
+
+        private System.Collections.IEnumerator FadeIn()
+        {
+            // Give chance for level contracts to be initialized first
+            yield return null;
+            contractsPanel.UpdateContents();
+        }
+
+        //---------------------------------------------------------------------
+
+        public void OnCloseButton()
+        {
+            GetComponent<PanelFader>().Show(false, () => {
+                gameObject.SetActive(false);
+                BaseUIManager.Instance.ReturnToBase();
+            });
+        }
+    }
+}

@@ -1,0 +1,7 @@
+/*
+ * Empty PropertyAttribute that lets a PropertyDrawer pick out tagged fields.
+ */
+using UnityEngine;
+
+public class ConversationNameAttribute : PropertyAttribute {
+}
