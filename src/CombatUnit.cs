@@ -549,7 +549,7 @@ namespace Derelicts
             for(int i = _effects.Count - 1; i >= 0; i--)
             {
                 var effect = _effects[i];
-                if(((flags & StatFlags.Positive) > 0 && effect.IsPositive()) || ((flags & StatFlags.Negative) > 0 && effect.IsNegative()))
+                if(((flags & StatFlags.PositiveEffect) > 0 && effect.IsPositive()) || ((flags & StatFlags.NegativeEffect) > 0 && effect.IsNegative()))
                 {
                     effect.Cancel();
                 }

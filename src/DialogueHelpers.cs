@@ -293,7 +293,7 @@ namespace Derelicts
             {
                 GameManager.State.Inventory.AddItem(newMod);
                 string alertText = string.Format("Received:\n<color=#a94976>{0}</color>", newMod.Name);
-                DerelictsDialogueUI.Instance.ShowAlert(alertText);
+                DerelictsDialogueUI.Instance.ShowAlert(alertText, 2f);
             }
         }
 
@@ -305,7 +305,7 @@ namespace Derelicts
             EquipmentType type = null;
             if (!string.IsNullOrEmpty(equipmentType))
             {
-                type = Core.Database.Instance.GetEntry<EquipmentType>(equipmentType);
+                type = Database.Instance.GetEntry<EquipmentType>(equipmentType);
             }
 
             // Rolled mods in dialogue shouldn't be greater level than the encounter

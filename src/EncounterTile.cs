@@ -1,4 +1,4 @@
-using Core;
+using Core = Derelicts;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;
 using UnityEngine.Events;

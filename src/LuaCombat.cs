@@ -36,20 +36,20 @@ namespace Derelicts
             _combatTable.MetaTable = cardTable;
 
             LuaTable cardTypeTable = CreateEnumTable(typeof(CardType));
-            cardTypeTable.SetNameValue("Attack" , new LuaNumber((double)CardType.Attack));
-            cardTypeTable.SetNameValue("Melee", new LuaNumber((double)CardType.Melee));
+            cardTypeTable.SetNameValue("Attack" , new LuaNumber((double)DisabledCardType.Attack));
+            cardTypeTable.SetNameValue("Melee", new LuaNumber((double)DisabledCardType.Melee));
             environment.SetNameValue("CardType", cardTypeTable);
 
             LuaTable statFlagsTable = new LuaTable();
-            statFlagsTable.SetNameValue("PositiveEffect", new LuaNumber((double)Stat.CombatMemberFlags.PositiveEffect));
-            statFlagsTable.SetNameValue("NegativeEffect", new LuaNumber((double)Stat.CombatMemberFlags.NegativeEffect));
+            statFlagsTable.SetNameValue("PositiveEffect", new LuaNumber((double)StatFlags.PositiveEffect));
+            statFlagsTable.SetNameValue("NegativeEffect", new LuaNumber((double)StatFlags.NegativeEffect));
             environment.SetNameValue("StatFlags", statFlagsTable);
 
             LuaTable statModifierFlagsTable = new LuaTable();
-            statModifierFlagsTable.SetNameValue("None", new LuaNumber((double)StatModifier.Flags.None));
-            statModifierFlagsTable.SetNameValue("HideIcon", new LuaNumber((double)StatModifier.Flags.HideIcon));
-            statModifierFlagsTable.SetNameValue("HideDescription", new LuaNumber((double)StatModifier.Flags.HideDescription));
-            statModifierFlagsTable.SetNameValue("Temporary", new LuaNumber((double)StatModifier.Flags.Temporary));
+            statModifierFlagsTable.SetNameValue("None", new LuaNumber((double)StatModifierFlags.None));
+            statModifierFlagsTable.SetNameValue("HideIcon", new LuaNumber((double)StatModifierFlags.HideIcon));
+            statModifierFlagsTable.SetNameValue("HideDescription", new LuaNumber((double)StatModifierFlags.HideDescription));
+            statModifierFlagsTable.SetNameValue("Temporary", new LuaNumber((double)StatModifierFlags.Temporary));
             environment.SetNameValue("StatModifierFlags", statModifierFlagsTable);
 
             environment.SetNameValue("StatusIconType", CreateEnumTable(typeof(StatusIconType)));

@@ -273,9 +273,9 @@ namespace Derelicts
 
 					Connector connector = new Connector {
 						position = mapConnector,
-						directions = ShipPiece.Direction.None
+						directions = 0
 					};
-					bool placementCheck = GluePiece(pCopy, connector, ShipPiece.Direction.None);
+					bool placementCheck = GluePiece(pCopy, connector, 0);
 					if (placementCheck) {
 						return p;
 					}

@@ -62,7 +62,7 @@ namespace Derelicts
           var hand = new Hand(cards);
           handPanel.enabled = true;
           handPanel.ShowHand(hand);
-          handPanel.LayoutCards();
+          handPanel.LayoutCards(false);
           handPanel.IsActive = true;
         }
         else

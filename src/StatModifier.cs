@@ -65,7 +65,7 @@ namespace Derelicts
 
         public bool IsPositive()
         {
-            if ((StatType.GetProperties().flags & StatTypeFlags.NegativeIsPositive) != 0)
+            if ((StatType.GetProperties().flags & StatFlags.PositiveEffect) != 0)
             {
                 if (ModifierType == StatModifierType.Multiply)
                 {
@@ -76,7 +76,7 @@ namespace Derelicts
                     return Value > 0f;
                 }
             }
-            else if ((StatType.GetProperties().flags & StatTypeFlags.Misfortune) != 0)
+            else if ((StatType.GetProperties().flags & StatFlags.NegativeEffect) != 0)
             {
                 if (ModifierType == StatModifierType.Multiply)
                 {
@@ -95,7 +95,7 @@ namespace Derelicts
 
         public bool IsNegative()
         {
-            if ((StatType.GetProperties().flags & StatTypeFlags.NegativeIsPositive) != 0)
+            if ((StatType.GetProperties().flags & StatFlags.PositiveEffect) != 0)
             {
                 if (ModifierType == StatModifierType.Multiply)
                 {
@@ -106,7 +106,7 @@ namespace Derelicts
                     return Value < 0f;
                 }
             }
-            else if ((StatType.GetProperties().flags & StatTypeFlags.Misfortune) != 0)
+            else if ((StatType.GetProperties().flags & StatFlags.NegativeEffect) != 0)
             {
                 if (ModifierType == StatModifierType.Multiply)
                 {

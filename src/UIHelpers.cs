@@ -293,7 +293,7 @@ namespace Derelicts
             if (effect is UnitEffect)
             {
                 UnitEffect ue = (UnitEffect)effect;
-                if (!string.IsNullOrEmpty(ue.description) && ue.iconType != UnitEffect.IconType.None)
+                if (!string.IsNullOrEmpty(ue.description) && ue.iconType != StatusIconType.None)
                 {
                     sb.Append(string.Format("{0}: {1}", ue.CardName, ue.description));
                     // A TurnsLeft of -1 drops the duration suffix; otherwise 1 renders as " (1

@@ -1,0 +1,36 @@
+-- The dialogue database: actors, quests and variables (Dialogue System tables, keyed by table index).
+
+Actor = {
+  Player = { Name = "Player", IsPlayer = true, TileNPCTags = "", FlipPortrait = false },
+  Trader = { Name = "Trader", IsPlayer = false, TileNPCTags = "", FlipPortrait = false },
+  Governor = { Name = "Governor", IsPlayer = false, TileNPCTags = "", FlipPortrait = false },
+}
+
+Item = {
+  Recover_the_Logs = {
+    Name = "Recover the Logs", Group = "Main", State = "unassigned", Tags = "Tier1",
+    Description = "Find the flight recorder of the [SHIP].", Used = false, Is_Contract = false,
+    Ship = "", Payment = 0, Goal = 1, Progress = 0,
+    Entry_Count = 1, Entry_1 = "Reach the bridge", Entry_1_State = "unassigned",
+  },
+  Power_Cells = {
+    Name = "Power Cells", Group = "Side", State = "unassigned", Tags = "Tier1",
+    Description = "Salvage power cells from the [SHIP].", Used = false, Is_Contract = false,
+    Ship = "", Payment = 0, Goal = 3, Progress = 0, Item_Goal = "Power Cell",
+    Entry_Count = 1, Entry_1 = "Collect 3 power cells", Entry_1_State = "unassigned",
+  },
+  Clear_the_Hold = {
+    Name = "Clear the Hold", Group = "Side", State = "unassigned", Tags = "Contract",
+    Description = "Drive the raiders out of the [SHIP]'s hold.", Used = false, Is_Contract = true,
+    Ship = "", Payment = 300, Goal = 3, Progress = 0, Kill_Goal = "Raider",
+    Entry_Count = 1, Entry_1 = "Defeat 3 raiders", Entry_1_State = "unassigned",
+  },
+}
+Quest = Item
+
+Variable = {
+  Alert = "",
+  AllyIsDead = false,
+}
+
+Conversation = {}

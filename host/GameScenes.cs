@@ -1,0 +1,188 @@
+// The host's scenes: what each scene the game loads holds, registered with the engine stand-in's
+// SceneManager. Each builder creates the game's own classes on GameObjects named as the code finds
+// them (GameObject.Find, transform.Find, FindObjectOfType) and sets the inspector fields their run
+// path reads. Objects are built inactive and switched on at the end, so every Awake sees its fields.
+using System;
+using Derelicts;
+using Panda;
+using PixelCrushers.DialogueSystem;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public static class GameScenes
+{
+    public const int LoadingScene = 0;
+    public const int CoreScene = 1;
+
+    public static void Register()
+    {
+        SceneManager.Register(LoadingScene, "Loading", BuildLoading);
+        SceneManager.Register(CoreScene, "Core", BuildCore);
+    }
+
+    // ---- scene 0: the boot splash, which loads the core scene --------------------------------
+
+    private static void BuildLoading()
+    {
+        var camera = Root("LoadingCamera");
+        camera.AddComponent<Camera>();
+
+        var canvas = Root("LoadingScene");
+        canvas.AddComponent<Canvas>();
+        canvas.AddComponent<CanvasGroup>().alpha = 1f;
+        canvas.AddComponent<Derelicts.LoadingScene>().loadingCamera = camera;
+
+        Activate(camera, canvas);
+    }
+
+    // ---- scene 1: the managers that live for the whole game, and the main menu ---------------
+
+    private static void BuildCore()
+    {
+        var loadingScreen = Root("LoadingScreen");
+        loadingScreen.AddComponent<Canvas>().enabled = false;
+        loadingScreen.AddComponent<CanvasGroup>().alpha = 0f;
+        var fader = loadingScreen.AddComponent<LoadingScreen>();
+
+        var sceneManager = Root("GameSceneManager");
+        sceneManager.AddComponent<GameSceneManager>().loadingScreen = fader;
+
+        var input = Root("InputManager");
+        input.AddComponent<InputManager>();
+
+        var audio = Root("AudioManager");
+        audio.AddComponent<AudioManager>();
+
+        var dialogue = BuildDialogueManager();
+
+        var menuCanvas = Root("MainMenuCanvas");
+        menuCanvas.AddComponent<Canvas>();
+
+        var game = Root("GameManager");
+        var gameManager = game.AddComponent<GameManager>();
+        gameManager.config = AssetFiles.Load<GameConfiguration>("Settings/GameConfiguration");
+        gameManager.gameOverPanelPrefab = Resources.Load<GameObject>("UI/GameOverPanel");
+        game.AddComponent<PandaBehaviour>();
+        game.AddComponent<QuestContentGenerator>();
+        game.AddComponent<GridShipGenerator>();
+
+        // The main menu: its buttons call the GameManager.
+        var mainMenu = Child("MainMenu", menuCanvas);
+        gameManager.mainMenu = mainMenu.AddComponent<CanvasGroup>();
+        MenuButton("NewGameButton", mainMenu, gameManager.OnNewGameButton);
+        gameManager.continueButton = MenuButton("ContinueButton", mainMenu, gameManager.OnContinueButton);
+        MenuButton("CreditsButton", mainMenu, gameManager.OnCreditsButton);
+        MenuButton("QuitButton", mainMenu, gameManager.OnQuitButton);
+        mainMenu.SetActive(false);
+
+        gameManager.crewCreationPanel = BuildCrewCreation(menuCanvas);
+        gameManager.creditsPanel = BuildCredits(menuCanvas);
+
+        Activate(loadingScreen, sceneManager, input, audio, dialogue, menuCanvas, game);
+    }
+
+    /// <summary>
+    /// The Dialogue System's manager with the game's dialogue UI under it and the game's Lua
+    /// functions and quest tracking beside it.
+    /// </summary>
+    private static GameObject BuildDialogueManager()
+    {
+        var dialogue = Root("DialogueManager");
+        dialogue.AddComponent<DialogueSystemController>();
+        dialogue.AddComponent<DialogueSystemEvents>();
+        dialogue.AddComponent<DialogueHelpers>();
+        dialogue.AddComponent<QuestTracker>();
+
+        var ui = Child("DialogueUI", dialogue);
+        var dialogueUI = ui.AddComponent<DerelictsDialogueUI>();
+        dialogueUI.dialogueCanvas = ui.AddComponent<Canvas>();
+        dialogueUI.PCPanel = Child("PCPanel", ui);
+        dialogueUI.NPCPanel = Child("NPCPanel", ui);
+        return dialogue;
+    }
+
+    private static CrewCreationPanel BuildCrewCreation(GameObject canvas)
+    {
+        var panelObject = Child("CrewCreationPanel", canvas);
+        panelObject.AddComponent<CanvasGroup>();
+        panelObject.AddComponent<PanelFader>();
+        var panel = panelObject.AddComponent<CrewCreationPanel>();
+
+        panel.characterPanels = new CharacterCreationPanel[3];
+        panel.characterPreviews = new[]
+        {
+            AssetFiles.Load<Sprite>("UI/ClassPreviews/Soldier"),
+            AssetFiles.Load<Sprite>("UI/ClassPreviews/Medic"),
+        };
+        for (int i = 0; i < panel.characterPanels.Length; i++)
+        {
+            var characterObject = Child("CharacterPanel" + (i + 1), panelObject);
+            var character = characterObject.AddComponent<CharacterCreationPanel>();
+            character.nameField = Child("NameField", characterObject).AddComponent<TMP_InputField>();
+            character.classText = Child("ClassText", characterObject).AddComponent<TextMeshProUGUI>();
+            character.portrait = Child("Portrait", characterObject).AddComponent<Image>();
+            character.classPreview = Child("ClassPreview", characterObject).AddComponent<Image>();
+            character.skillLabels = new TextMeshProUGUI[5];
+            for (int s = 0; s < character.skillLabels.Length; s++)
+            {
+                character.skillLabels[s] = Child("SkillLabel" + (s + 1), characterObject).AddComponent<TextMeshProUGUI>();
+            }
+            panel.characterPanels[i] = character;
+        }
+
+        panel.crewName = Child("CrewName", panelObject).AddComponent<TMP_InputField>();
+        panel.backButton = MenuButton("BackButton", panelObject, panel.OnBackButton);
+        panel.startButton = MenuButton("StartButton", panelObject, panel.OnStartButton);
+        return panel;
+    }
+
+    private static CreditsPanel BuildCredits(GameObject canvas)
+    {
+        var creditsObject = Child("CreditsPanel", canvas);
+        creditsObject.AddComponent<CanvasGroup>().alpha = 0f;
+        var credits = creditsObject.AddComponent<CreditsPanel>();
+        credits.creditsText = Resources.Load<TextAsset>("Credits");
+        credits.scrollSpeed = 1f;
+        credits.scrollRect = Child("ScrollRect", creditsObject).AddComponent<ScrollRect>();
+        credits.textField = Child("Text", credits.scrollRect.gameObject).AddComponent<TextMeshProUGUI>();
+        creditsObject.SetActive(false);
+        return credits;
+    }
+
+    // ---- helpers -----------------------------------------------------------------------------
+
+    /// <summary>
+    /// A root object, inactive until Activate.
+    /// </summary>
+    private static GameObject Root(string name)
+    {
+        var go = new GameObject(name);
+        go.SetActive(false);
+        return go;
+    }
+
+    private static GameObject Child(string name, GameObject parent)
+    {
+        var go = new GameObject(name);
+        go.AddComponent<RectTransform>();
+        go.transform.SetParent(parent.transform, false);
+        return go;
+    }
+
+    private static Button MenuButton(string name, GameObject parent, UnityEngine.Events.UnityAction onClick)
+    {
+        var button = Child(name, parent).AddComponent<Button>();
+        button.onClick.AddListener(onClick);
+        return button;
+    }
+
+    private static void Activate(params GameObject[] roots)
+    {
+        foreach (var root in roots)
+        {
+            root.SetActive(true);
+        }
+    }
+}

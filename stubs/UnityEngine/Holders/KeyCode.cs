@@ -1,0 +1,11 @@
+// Stand-in for UnityEngine.KeyCode: the keys the game asks Input about (Unity's values).
+namespace UnityEngine
+{
+    public enum KeyCode
+    {
+        None = 0,
+        Escape = 27,
+        F2 = 283,
+        F9 = 290
+    }
+}
