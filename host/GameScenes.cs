@@ -64,7 +64,8 @@ public static class GameScenes
         var gameManager = game.AddComponent<GameManager>();
         gameManager.config = AssetFiles.Load<GameConfiguration>("Settings/GameConfiguration");
         gameManager.gameOverPanelPrefab = Resources.Load<GameObject>("UI/GameOverPanel");
-        game.AddComponent<PandaBehaviour>();
+        // Off until QuestContentGenerator gives it a quest recipe and enables it.
+        game.AddComponent<PandaBehaviour>().enabled = false;
         game.AddComponent<QuestContentGenerator>();
         game.AddComponent<GridShipGenerator>();
 

@@ -16,7 +16,7 @@ namespace Derelicts
         /// <summary>
         /// Folder under Resources that holds the .csv files.
         /// </summary>
-        public const string ResourcePath = "CSV";
+        private const string ResourcePath = "CSV";
 
         private static Dictionary<string, CSVTable> _tables;
 

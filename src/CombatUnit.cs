@@ -7,8 +7,6 @@ using Random = UnityEngine.Random;
 
 namespace Derelicts
 {
-    public delegate bool DamageReceivedDelegate(CombatUnit unit, ShotResult result);
-
     public class CombatUnit : IDamageable, IStatSource
     {
         protected CharacterInventory _inventory;

@@ -112,7 +112,7 @@ namespace Derelicts
             return GetEntry<T>(ID.GetID(id));
         }
 
-        public T GetEntry<T>(ID id) where T : DatabaseEntry
+        internal T GetEntry<T>(ID id) where T : DatabaseEntry
         {
             DatabaseTable table;
             DatabaseEntry entry;

@@ -76,11 +76,6 @@ namespace Derelicts
             return _id.GetHashCode();
         }
 
-        public override string ToString()
-        {
-            return _IDSurrogate;
-        }
-
         private static bool IsEmpty(DatabaseEntryRef<T> reference)
         {
             return ReferenceEquals(reference, null) || ID.IsNullOrNoID(reference._id);

@@ -248,7 +248,7 @@ namespace Derelicts
             Events.SlotClicked(this, clickCount);
 
             var handler = DragAndDropHandler.Instance;
-            if (clickCount >= 2 && _item != null)
+            if (clickCount == 2 && _item != null)
             {
                 // The first click of a double click picked the item up; using it puts it back.
                 handler.CancelDrag();

@@ -7,6 +7,7 @@
  */
 using System.Collections.Generic;
 using System.Linq;
+using Polenter.Serialization;
 using UnityEngine;
 
 namespace Derelicts
@@ -15,6 +16,11 @@ namespace Derelicts
     {
         public const int DefaultMaxEnergy = 100;
 
+        /// <summary>
+        /// Not saved with the state: SaveManager keeps the crew as SavedCharacters beside it and
+        /// refills this list after loading.
+        /// </summary>
+        [ExcludeFromSerialization]
         public List<Character> Characters { get; set; }
 
         public ItemInventory Inventory { get; set; }

@@ -11,6 +11,7 @@ using UnityEngine;
 
 namespace Derelicts
 {
+    [RequireComponent(typeof(CanvasGroup))]
     public class PanelFader : MonoBehaviour
     {
         [SerializeField]

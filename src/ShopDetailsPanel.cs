@@ -57,7 +57,7 @@ namespace Derelicts
           // description values using the current character's stats.
           foreach (var card in cards)
           {
-            card.Description = card.ExpandValues(card.Description, CrewUI.Instance.GetCurrentCharacter().Stats);
+            card.Description = card.ExpandValues(card.Description, CrewUI.Instance.GetCurrentCharacter().Stats, true);
           }
           var hand = new Hand(cards);
           handPanel.enabled = true;

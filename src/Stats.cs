@@ -13,12 +13,17 @@
  * target's GetEvasionChance, and otherwise hits; bypassHitCheck makes every shot hit. A hit deals
  * (base damage + a roll of 0..DamageRange) times a roll between DamageRangeMultiplierMin and Max
  * (1 when unset), times 1.25 (InvisibilityDamageMultiplier) while the attacker is invisible, plus
- * the attacker's focus on the target; a critical hit (CriticalChance plus the melee or ranged
- * chance) multiplies it by CriticalDamageMultiplier percent. The target's DamageResistance
- * (percent, lessened by the attacker's IgnoreDamageResistance percent) and then its Armor (not
- * against shield-only attacks) reduce it, rounded, never below 0. Shields take damage first;
- * ShieldDamage adds its percent against shields, ShieldDamageOnly never reaches health, and a
- * puncture goes straight to health.
+ * the attacker's focus on the target; a critical hit (attacks with an attacker only: CriticalChance
+ * plus the melee or ranged chance) multiplies it by CriticalDamageMultiplier percent. The
+ * target's DamageResistance (percent, lessened by the attacker's IgnoreDamageResistance percent)
+ * and then its Armor (not against shield-only attacks) reduce it, rounded, never below 0. Shields
+ * take damage first; ShieldDamage adds its percent against shields, ShieldDamageOnly never reaches
+ * health, and a puncture goes straight to health. A hit also rolls InstantKillChance, PunctureChance,
+ * StaggerChance and each status effect of the attack (ChancePct, plus the ChanceStat value when
+ * AddChanceStat is set); what fires goes into the shot's triggered effects. Each hit with an
+ * attacker gains it its Focus stat in focus on the target; after the attack is shown,
+ * PostProcessAttack adds that focus and drains ShieldDrain percent of the shield damage dealt into
+ * the attacker's shields.
  */
 using System;
 using System.Collections.Generic;

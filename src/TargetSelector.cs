@@ -5,7 +5,6 @@ using UnityEngine.EventSystems;
 
 namespace Derelicts
 {
-    public delegate void TargetSelectorDelegate(TargetSelectorResult result);
 
     public class TargetSelectorResult
     {
