@@ -11,7 +11,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-public static class GameScenes
+public static partial class GameScenes
 {
     public const int LoadingScene = 0;
     public const int CoreScene = 1;
@@ -20,6 +20,8 @@ public static class GameScenes
     {
         SceneManager.Register(LoadingScene, "Loading", BuildLoading);
         SceneManager.Register(CoreScene, "Core", BuildCore);
+        SceneManager.Register(GameSceneManager.BaseSceneIndex, "Base", BuildBase);
+        SceneManager.Register(GameSceneManager.ShipSceneIndex, "Ship", BuildShip);
     }
 
     // ---- scene 0: the boot splash, which loads the core scene --------------------------------

@@ -36,7 +36,7 @@ public static class Program
     /// The Assets folder beside the working directory or one of its parents, else beside the
     /// executable or one of its parents.
     /// </summary>
-    private static string FindAssets()
+    public static string FindAssets()
     {
         foreach (var start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
         {
