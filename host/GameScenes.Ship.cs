@@ -1,13 +1,168 @@
 // The ship scene (GameSceneManager.ShipSceneIndex): the ship map, the rooms, and the combat part
 // (GameScenes.Combat.cs).
 using Derelicts;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 
 public static partial class GameScenes
 {
     private static void BuildShip()
     {
+        // The map camera comes first, so Camera.main finds it before the room and combat cameras.
+        var mapCamera = Root("MapCamera");
+        mapCamera.AddComponent<Camera>().orthographicSize = 12f;
+
+        var uiCamera = Root("UICamera");
+        uiCamera.AddComponent<Camera>();
+
+        var map = BuildMap();
+        var player = BuildPlayer();
+        var sceneGenerator = BuildSceneGenerator();
+        var roomCanvas = BuildRoomCanvas();
+        var crewCanvas = BuildCrewCanvas();
+        var mapCanvas = BuildMapCanvas(roomCanvas);
+
         var combatRoots = BuildCombat();
+
+        Activate(mapCamera, uiCamera, map, player, sceneGenerator, roomCanvas, crewCanvas, mapCanvas);
         Activate(combatRoots);
+    }
+
+    /// <summary>
+    /// The ship map: TileMapView over a TileMapMesh; GameManager.StartShip gives it the map.
+    /// </summary>
+    private static GameObject BuildMap()
+    {
+        var map = Root("Map");
+        map.AddComponent<MeshFilter>();
+        map.AddComponent<MeshRenderer>().sharedMaterial = AssetFiles.Load<Material>("Prefabs/Map/MapTiles");
+        var mesh = map.AddComponent<TileMapMesh>();
+        mesh.mapTexture = AssetFiles.Load<Texture2D>("Prefabs/Map/MapTiles");
+        mesh.numTileTextures = 1;
+        mesh.textureRows = 1;
+        mesh.textureColumns = 1;
+        var view = map.AddComponent<TileMapView>();
+        view.tileColors = new MapTileColors();
+        return map;
+    }
+
+    private static GameObject BuildPlayer()
+    {
+        var player = Root("Player");
+        player.AddComponent<PathController>();
+        var controller = player.AddComponent<PlayerController>();
+        controller.playerViewPrefab = AssetFiles.Load<GameObject>("Prefabs/Map/PlayerView");
+        controller.cameraSizeMin = 5f;
+        controller.cameraSizeMax = 20f;
+        controller.zoomSensitivity = 1f;
+        controller.triggerZoomSensitivity = 10f;
+        controller.scrollSensitivity = 0.05f;
+        controller.stickScrollSensitivity = 0.5f;
+        controller.edgeScrollAreaPct = new Vector2(2f, 2f);
+        controller.maxEdgeScrollSpeed = new Vector2(0.5f, 0.5f);
+        return player;
+    }
+
+    /// <summary>
+    /// The room backdrop: SceneGenerator with its two cameras and the sprite prefab it fills the
+    /// layers with.
+    /// </summary>
+    private static GameObject BuildSceneGenerator()
+    {
+        var root = Root("SceneGenerator");
+        var background = Child("BackgroundCamera", root).AddComponent<Camera>();
+        background.orthographicSize = 5.4f;
+        var foreground = Child("ForegroundCamera", root).AddComponent<Camera>();
+        foreground.orthographicSize = 5.4f;
+        var generator = root.AddComponent<SceneGenerator>();
+        generator.backgroundCamera = background;
+        generator.foregroundCamera = foreground;
+        generator.spritePrefab = AssetFiles.Load<GameObject>("Prefabs/Map/SceneSprite");
+        return root;
+    }
+
+    /// <summary>
+    /// The room view's canvas: the scanner (CIMS) button back to the map and the pause menu.
+    /// </summary>
+    private static GameObject BuildRoomCanvas()
+    {
+        var canvas = Root("RoomUICanvas");
+        canvas.AddComponent<RectTransform>();
+        canvas.AddComponent<Canvas>();
+        var scanner = Child("ScannerButton", canvas);
+        scanner.AddComponent<Image>();
+        scanner.AddComponent<Button>();
+        scanner.AddComponent<ButtonShiner>();
+
+        var pause = Child("PauseMenu", canvas);
+        pause.AddComponent<CanvasGroup>().alpha = 0f;
+        pause.AddComponent<PanelFader>();
+        var menu = pause.AddComponent<PauseMenu>();
+        menu.resumeButton = Child("ResumeButton", pause).AddComponent<Button>();
+        menu.saveQuitButton = Child("SaveQuitButton", pause).AddComponent<Button>();
+        pause.SetActive(false);
+        return canvas;
+    }
+
+    /// <summary>
+    /// The crew overlay; closed until the crew or inventory button opens it.
+    /// </summary>
+    private static GameObject BuildCrewCanvas()
+    {
+        var canvas = Root("CrewUICanvas");
+        canvas.AddComponent<RectTransform>();
+        canvas.AddComponent<Canvas>();
+        var crew = Child("CrewUI", canvas);
+        var crewUI = crew.AddComponent<CrewUI>();
+        crewUI.abilityPanel = Child("AbilityPanel", crew).AddComponent<AbilityPanel>();
+        return canvas;
+    }
+
+    /// <summary>
+    /// The map view's canvas with the UIManager: top menu, scanner console, map legend, hints.
+    /// </summary>
+    private static GameObject BuildMapCanvas(GameObject roomCanvas)
+    {
+        var canvas = Root("MapUICanvas");
+        canvas.AddComponent<RectTransform>();
+        canvas.AddComponent<Canvas>();
+        var ui = canvas.AddComponent<UIManager>();
+
+        ui.closeButton = Child("CloseButton", canvas).AddComponent<Button>();
+        ui.crewButton = TabButton("CrewButton", canvas);
+        ui.inventoryButton = TabButton("InventoryButton", canvas);
+        ui.questLogButton = TabButton("QuestLogButton", canvas);
+        ui.scannerButton = TabButton("ScannerButton", canvas);
+        ui.pauseMenuButton = Child("PauseMenuButton", canvas).AddComponent<Button>();
+        ui.pauseMenu = roomCanvas.transform.Find("PauseMenu").GetComponent<PauseMenu>();
+        ui.scannerFrames = Child("ScannerFrames", canvas);
+
+        var console = Child("ScannerConsolePanel", canvas);
+        ui.scanButton = Child("ScanButton", console).AddComponent<Button>();
+        var layout = Child("Layout", ui.scanButton.gameObject);
+        Child("EnergyCostText", layout).AddComponent<TextMeshProUGUI>();
+        ui.showDecksButton = Child("ShowDecksButton", console).AddComponent<Button>();
+
+        Child("MapLegend", canvas);
+        ui.mapLegendButton = Child("MapLegendButton", canvas).AddComponent<Button>();
+        ui.mapLegendButton.gameObject.AddComponent<ToggleButton>();
+
+        ui.stopMovingHint = Child("StopMovingHint", canvas).AddComponent<TextMeshProUGUI>();
+        var popup = Child("EnergyUsagePopUp", canvas);
+        popup.AddComponent<Image>();
+        Child("Text", popup).AddComponent<TextMeshProUGUI>();
+        ui.energyUsagePopUp = popup.AddComponent<MapViewPopup>();
+
+        ui.mapIcons = AssetFiles.Load<MapIconList>("Prefabs/Map/MapIcons");
+        return canvas;
+    }
+
+    private static ToggleButton TabButton(string name, GameObject parent)
+    {
+        var go = Child(name, parent);
+        go.AddComponent<Image>();
+        go.AddComponent<Button>();
+        return go.AddComponent<ToggleButton>();
     }
 }

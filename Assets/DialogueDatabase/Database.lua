@@ -33,4 +33,11 @@ Variable = {
   AllyIsDead = false,
 }
 
-Conversation = {}
+Conversation = {
+  -- Ship encounters: each conversation's Script runs the game's Lua functions (DialogueHelpers).
+  Trader_Greeting = { Title = "Trader_Greeting", Actor = "Player", Conversant = "Trader",
+    Script = 'AddItem("Power Cell"); AddEnergy(10); Variable["Trader_Met"] = true' },
+  Landing_Pilot = { Title = "Landing_Pilot", Text = "Docked. I'll keep the engines warm." },
+  Bridge_Console = { Title = "Bridge_Console", Actor = "Player", Conversant = "Player",
+    Script = 'AddEnergy(5); ScanTileNamed("Bridge", 1)' },
+}
