@@ -1,0 +1,312 @@
+// Jobs from a new game to the ship: crew, starmap, launch, ship generation, exploration, rooms and
+// loot, each run from the program's start (GameHarness.Boot) through the entry the player reaches.
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Derelicts;
+using PixelCrushers.DialogueSystem;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class ShipJobsTests
+    {
+        private const int Seed = 7;
+
+        // ---- shared steps ------------------------------------------------------------------------
+
+        /// <summary>
+        /// Main menu New Game, then the crew creation panel's Start button; the game goes on to
+        /// the station.
+        /// </summary>
+        private static void NewGame()
+        {
+            GameHarness.Boot();
+            // The dialogue database's Lua tables outlive a reboot inside one test process; a fresh
+            // program would start with every quest unused.
+            foreach (var quest in new[] { "Recover_the_Logs", "Power_Cells", "Clear_the_Hold" })
+            {
+                DialogueLua.SetQuestField(quest, "Used", false);
+                DialogueLua.SetQuestField(quest, "State", "unassigned");
+            }
+            // Generation is random; a fixed seed keeps each run's ship the same.
+            Random.InitState(Seed);
+            FindButton("NewGameButton").onClick.Invoke();
+            GameHarness.RunUntil(() => GameManager.Instance.crewCreationPanel.startButton.gameObject.activeInHierarchy);
+            GameHarness.RunFrames(60);
+            GameManager.Instance.crewCreationPanel.startButton.onClick.Invoke();
+            GameHarness.RunUntil(() => GameSceneManager.Instance.ActiveScene == ActiveScene.Base && !GameSceneManager.Instance.IsInTransition);
+        }
+
+        /// <summary>
+        /// Launches a derelict as the station's launch button does (GameManager.StartShip; this
+        /// clone's station scene has no starmap screen) and waits until the crew stands on its map.
+        /// </summary>
+        private static void Launch(SavedShipInfo ship)
+        {
+            GameManager.Instance.StartShip(ship);
+            WaitForView(ActiveScene.Map);
+            Assert.NotNull(GameManager.Player);
+        }
+
+        /// <summary>
+        /// A new game whose starmap is generated (as for a saved run), launched to the first ship.
+        /// </summary>
+        private static SavedShipInfo NewGameOnGeneratedShip()
+        {
+            NewGame();
+            GameManager.State.Starmap.Clear();
+            StarmapGenerator.PopulateStarmap();
+            var ship = GameManager.State.Starmap[0];
+            Launch(ship);
+            return ship;
+        }
+
+        private static void WaitForView(ActiveScene view)
+        {
+            GameHarness.RunUntil(() => GameSceneManager.Instance.ActiveScene == view && !GameSceneManager.Instance.IsInTransition);
+        }
+
+        private static Button FindButton(string name)
+        {
+            return Object.FindObjectsOfType<Button>().First(b => b.name == name);
+        }
+
+        private static Map CurrentMap
+        {
+            get { return (Map)GameManager.Instance.MapView.Map; }
+        }
+
+        /// <summary>
+        /// Walks the crew to a tile along the path finder's path, through PlayerController's own
+        /// step loop (MovePath). A click on the map starts the same loop; no pointer device exists
+        /// here, so the loop is started directly.
+        /// </summary>
+        private static void WalkTo(MapTile goal)
+        {
+            var player = GameManager.Player;
+            var path = new List<MapTile>();
+            Assert.True(new TileMapPathfinder(CurrentMap).FindPath(player.CurrentTile, goal, path, PathFinderOptions.NoRestrictions));
+            path.Remove(player.CurrentTile);
+            // Pointing at the goal tile lets the path controller work out the path (Update does
+            // this while the pointer is over a tile).
+            var pathController = player.GetComponent<PathController>();
+            pathController.UpdateCurrentTile(player.CurrentTile);
+            pathController.MakePath(goal, new List<MapTile>());
+            var movePath = typeof(PlayerController).GetMethod("MovePath", BindingFlags.Instance | BindingFlags.NonPublic);
+            player.StartCoroutine((IEnumerator)movePath.Invoke(player, new object[] { path }));
+            GameHarness.RunUntil(() => !player.IsMoving || GameSceneManager.Instance.IsInTransition, 60 * 60 * 5);
+        }
+
+        // ---- 1. new game ---------------------------------------------------------------------------
+
+        [Fact]
+        public void NewGameMakesACrewOfThreeAndTheDefaultStarmap()
+        {
+            NewGame();
+
+            var crew = GameManager.State.Characters;
+            Assert.Equal(3, crew.Count);
+            Assert.All(crew, c => Assert.False(string.IsNullOrEmpty(c.Name)));
+            Assert.All(crew, c => Assert.NotNull(c.Class));
+            Assert.False(string.IsNullOrEmpty(GameManager.Instance.CrewName));
+            // A new save gets the configuration's fixed first starmap.
+            Assert.Equal(new[] { "Kestrel", "Heron" }, GameManager.State.Starmap.Select(s => s.ShipName).ToArray());
+        }
+
+        // ---- 2. starmap ----------------------------------------------------------------------------
+
+        [Fact]
+        public void GeneratedStarmapHasThreeDerelictsWithQuests()
+        {
+            NewGame();
+            Assert.False(string.IsNullOrEmpty(GameManager.Instance.SaveFileName));
+            GameManager.State.Starmap.Clear();
+
+            StarmapGenerator.PopulateStarmap();
+
+            var ships = GameManager.State.Starmap;
+            Assert.Equal(3, ships.Count);
+            Assert.Equal(3, ships.Select(s => s.Registry).Distinct().Count());
+            Assert.Equal(new[] { 1, 2, 3 }, ships.Select(s => s.ShipParameters.ShipLevel).ToArray());
+            Assert.All(ships, s => Assert.InRange(s.Distance, 5f, 20f));
+            Assert.All(ships, s => Assert.Equal(250 + Stats.RoundToInt(s.Distance - 5) * 5, s.TravelPrice));
+            // One main quest and one side quest for the first ship; each quest is used once.
+            Assert.Equal("Recover the Logs", ships[0].Quests[0]);
+            Assert.Equal(ships[0].ShipName, DialogueLua.GetQuestField("Recover the Logs", "Ship").AsString);
+            Assert.Equal(QuestState.Active, QuestLog.GetQuestState("Recover the Logs"));
+            Assert.Equal(ships.SelectMany(s => s.Quests).Count(), ships.SelectMany(s => s.Quests).Distinct().Count());
+        }
+
+        // ---- 3. ship generation --------------------------------------------------------------------
+
+        [Fact]
+        public void LaunchGeneratesTheShipWithLandingEnemiesLootAndQuestContent()
+        {
+            var ship = NewGameOnGeneratedShip();
+
+            var map = CurrentMap;
+            var landing = map.GetLandingTile();
+            Assert.NotNull(landing);
+            Assert.Equal(landing.Position, GameManager.Player.Position);
+            Assert.NotNull(landing.GetContents<LandingTile>());
+            Assert.Contains(map.Tiles, t => t.GetContents<EnemySpawn>() != null);
+            Assert.Contains(map.Tiles, t => t.GetContents<SearchableLootTile>() != null);
+            // The main quest's recipe placed the bridge, with its encounter and the quest item.
+            var bridge = map.Tiles.Single(t => t.ContentTitle == "Bridge");
+            Assert.Equal("Bridge_Console", bridge.GetContentData<EncounterTileData>().ConversationTitle);
+            Assert.Contains(bridge.GetContents<LootSpawn>().Items, i => i.Name == "Power Cell");
+            Assert.Equal(ship.MapName, GameManager.State.MapName);
+        }
+
+        [Fact]
+        public void HandMadeMapLoadsWithItsTileContents()
+        {
+            NewGame();
+            Launch(GameManager.State.Starmap[0]);
+            var view = Object.FindObjectOfType<TileMapView>();
+
+            view.LoadXmlMap(AssetFiles.Load<TextAsset>("Ships/DockMap"));
+
+            Assert.Equal(7, view.Map.Tiles.Count);
+            Assert.NotNull(view.Map.GetLandingTile().GetContents<LandingTile>());
+            Assert.Equal("Trader_Greeting", view.Map.GetTile(new Vector2i(4, 0)).GetContents<EncounterTile>().saveData.ConversationTitle);
+        }
+
+        // ---- 4. exploration ------------------------------------------------------------------------
+
+        [Fact]
+        public void WalkingPaysEnergyPerStepAndRevealsTiles()
+        {
+            NewGame();
+            Launch(GameManager.State.Starmap[0]);
+            var start = GameManager.Player.CurrentTile;
+            var goal = CurrentMap.GetNeighbors(start).First(t => t != null && !t.IsEmpty && t.Contents.Length == 0);
+            int energy = GameManager.State.Energy;
+
+            WalkTo(goal);
+
+            Assert.Equal(goal.Position, GameManager.Player.Position);
+            Assert.Equal(energy - GameManager.Config.moveEnergy, GameManager.State.Energy);
+            Assert.Equal(TileVisibility.Explored, goal.Visibility);
+            Assert.Equal(goal.Position, GameManager.State.MapPosition);
+        }
+
+        [Fact]
+        public void RunningOutOfEnergyEndsTheGame()
+        {
+            NewGame();
+            Launch(GameManager.State.Starmap[0]);
+            var goal = CurrentMap.GetNeighbors(GameManager.Player.CurrentTile).First(t => t != null && !t.IsEmpty);
+            GameManager.State.Energy = 0;
+
+            WalkTo(goal);
+
+            var panel = Object.FindObjectOfType<GameOverPanel>();
+            Assert.NotNull(panel);
+            Assert.True(panel.OutOfEnergy);
+        }
+
+        [Fact]
+        public void ScanButtonPaysScanEnergyAndScansAround()
+        {
+            NewGame();
+            Launch(GameManager.State.Starmap[0]);
+            GameHarness.RunFrames(120);
+            int energy = GameManager.State.Energy;
+
+            UIManager.Instance.OnScannerPanelButtonsClicked(UIManager.Instance.scanButton);
+            GameHarness.RunUntil(() => UIManager.Instance.scanButton.interactable, 600);
+
+            Assert.Equal(energy - GameManager.Config.scanEnergy, GameManager.State.Energy);
+            var landing = CurrentMap.GetLandingTile();
+            int radius = GameManager.Config.defaultScanRadius;
+            Assert.All(CurrentMap.Tiles.Where(t => CurrentMap.Distance(t.Position, landing.Position) == 1 && !t.IsEmpty),
+                t => Assert.NotEqual(TileVisibility.Invisible, t.Visibility));
+            Assert.True(radius >= 1);
+        }
+
+        // ---- 5. rooms ------------------------------------------------------------------------------
+
+        private const string NeedsCombatPart = "rooms need the combat part of the ship scene (CombatManager), which GameScenes.Combat.cs adds";
+
+        [Fact(Skip = NeedsCombatPart)]
+        public void EnteringAndLeavingTheLandingRoom()
+        {
+            NewGame();
+            Launch(GameManager.State.Starmap[0]);
+
+            // The map's close button switches to the room of the crew's tile.
+            UIManager.Instance.closeButton.onClick.Invoke();
+            WaitForView(ActiveScene.Room);
+
+            var generator = GameSceneManager.Instance.SceneGenerator;
+            Assert.NotNull(generator.GetComponentInChildren<SpriteRenderer>());
+            Assert.Equal(UIManager.UIState.Room, UIManager.Instance.State);
+            // The landing room shows the return button (LandingTile.OnPrepareRoom).
+            var returnButton = FindButton("ReturnToStationButton(Clone)");
+            Assert.NotNull(returnButton);
+
+            // The room's scanner button goes back to the map; OnExitRoom removes the button.
+            UIManager.Instance.CIMSButton.onClick.Invoke();
+            WaitForView(ActiveScene.Map);
+            Assert.True(returnButton == null);
+        }
+
+        [Fact(Skip = NeedsCombatPart)]
+        public void EncounterRunsItsConversationsLuaOnEntering()
+        {
+            var ship = NewGameOnGeneratedShip();
+            var trader = CurrentMap.Tiles.FirstOrDefault(t => t.ContentTitle == "Trader");
+            if (trader == null)
+            {
+                // The first ship's side quest may be another one; the bridge encounter is always there.
+                trader = CurrentMap.Tiles.Single(t => t.ContentTitle == "Bridge");
+            }
+            int energy = GameManager.State.Energy;
+
+            WalkTo(trader);
+            WaitForView(ActiveScene.Room);
+            GameHarness.RunUntil(() => !DialogueManager.IsConversationActive && trader.GetContentData<EncounterTileData>().HasBeenVisited);
+
+            Assert.True(trader.GetContentData<EncounterTileData>().HasBeenVisited);
+            if (trader.ContentTitle == "Trader")
+            {
+                Assert.True(GameManager.State.Inventory.Items.Any(i => i != null && i.Name == "Power Cell"));
+            }
+            else
+            {
+                Assert.True(GameManager.State.Energy > energy - 40);
+            }
+        }
+
+        // ---- 6. loot -------------------------------------------------------------------------------
+
+        [Fact(Skip = NeedsCombatPart)]
+        public void SearchingALootRoomRollsItemsAndTakeAllAddsThem()
+        {
+            NewGame();
+            Launch(GameManager.State.Starmap[0]);
+            var lootTile = CurrentMap.Tiles.First(t => t.GetContents<SearchableLootTile>() != null);
+            int before = GameManager.State.Inventory.Items.Count(i => i != null);
+
+            WalkTo(lootTile);
+            WaitForView(ActiveScene.Room);
+            FindButton("LootButton(Clone)").onClick.Invoke();
+            var spawn = lootTile.GetContents<LootSpawn>();
+            var rolled = spawn.Items.ToList();
+            Assert.NotEmpty(rolled);
+            GameHarness.RunUntil(() => spawn.LootPanel != null && spawn.LootPanel.takeAllButton.gameObject.activeSelf);
+
+            // The Take All button's click (wired in the panel's prefab) calls LootPanel.TakeAll.
+            spawn.LootPanel.TakeAll();
+            GameHarness.RunFrames(60);
+
+            Assert.True(spawn.IsCleared);
+            Assert.Equal(before + rolled.Count, GameManager.State.Inventory.Items.Count(i => i != null));
+        }
+    }
+}
