@@ -26,6 +26,12 @@ namespace PixelCrushers.DialogueSystem
             }
         }
 
+        /// <summary>The next use runs the database file again (a new session, after EngineLoop.Reset).</summary>
+        public static void Unload()
+        {
+            _loaded = false;
+        }
+
         /// <summary>Starts the tables afresh and runs the database file, if there is one.</summary>
         public static void Load()
         {

@@ -64,6 +64,7 @@ namespace UnityEngine
         {
             Coroutines.Reset();
             DG.Tweening.TweenManager.Clear();
+            PixelCrushers.DialogueSystem.DialogueDatabase.Unload();
             s_pendingDestroys.Clear();
             Lifecycle.Reset();
             SceneManagement.SceneManager.ResetRegistrations();

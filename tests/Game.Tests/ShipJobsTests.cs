@@ -25,13 +25,6 @@ namespace Game.Tests
         private static void NewGame()
         {
             GameHarness.Boot();
-            // The dialogue database's Lua tables outlive a reboot inside one test process; a fresh
-            // program would start with every quest unused.
-            foreach (var quest in new[] { "Recover_the_Logs", "Power_Cells", "Clear_the_Hold" })
-            {
-                DialogueLua.SetQuestField(quest, "Used", false);
-                DialogueLua.SetQuestField(quest, "State", "unassigned");
-            }
             // Generation is random; a fixed seed keeps each run's ship the same.
             Random.InitState(Seed);
             FindButton("NewGameButton").onClick.Invoke();
