@@ -75,9 +75,19 @@ namespace Panda
         }
     }
 
-    internal sealed class BTSequence : BTNode
+    /// <summary>
+    /// A sequence (stops at the first child that fails) or a fallback (stops at the first child
+    /// that succeeds); running through all children gives the other status.
+    /// </summary>
+    internal sealed class BTComposite : BTNode
     {
+        private readonly Status _stopOn;
         private int _index;
+
+        public BTComposite(Status stopOn)
+        {
+            _stopOn = stopOn;
+        }
 
         public override void Reset()
         {
@@ -100,48 +110,13 @@ namespace Panda
                 {
                     return Status.Running;
                 }
-                if (s == Status.Failed)
+                if (s == _stopOn)
                 {
-                    return Status.Failed;
+                    return _stopOn;
                 }
                 _index++;
             }
-            return Status.Succeeded;
-        }
-    }
-
-    internal sealed class BTFallback : BTNode
-    {
-        private int _index;
-
-        public override void Reset()
-        {
-            base.Reset();
-            _index = 0;
-        }
-
-        protected override void Restart()
-        {
-            base.Restart();
-            _index = 0;
-        }
-
-        protected override Status DoTick()
-        {
-            while (_index < Children.Count)
-            {
-                Status s = Children[_index].Tick();
-                if (Aborted || s == Status.Running)
-                {
-                    return Status.Running;
-                }
-                if (s == Status.Succeeded)
-                {
-                    return Status.Succeeded;
-                }
-                _index++;
-            }
-            return Status.Failed;
+            return _stopOn == Status.Failed ? Status.Succeeded : Status.Failed;
         }
     }
 

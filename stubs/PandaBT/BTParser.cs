@@ -100,7 +100,7 @@ namespace Panda
             {
                 ok = count == 2;
             }
-            else if (node is BTSequence || node is BTFallback)
+            else if (node is BTComposite)
             {
                 ok = count >= 1;
             }
@@ -213,10 +213,10 @@ namespace Panda
                     }
                     break;
                 case "sequence":
-                    node = new BTSequence();
+                    node = new BTComposite(Status.Failed);
                     break;
                 case "fallback":
-                    node = new BTFallback();
+                    node = new BTComposite(Status.Succeeded);
                     break;
                 case "not":
                     node = new BTNot();
