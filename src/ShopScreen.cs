@@ -245,7 +245,12 @@ namespace Derelicts
             int price = item.AdjustedSellPrice;
             state.Inventory.SetItem(index, null);
             state.UseCredits(-price, true);
-            _stock.AddItem(item);
+            // A full stock grows by a cell, so the sold item can still be bought back.
+            if (_stock.AddItem(item) < 0)
+            {
+                _stock.Resize(_stock.Length + 1);
+                _stock.AddItem(item);
+            }
             return true;
         }
 
