@@ -1,6 +1,11 @@
 // The combat part of the ship scene: the battlefield, the combat managers and the combat UI.
+// CombatManager and CombatUIManager find these objects by name (CombatCamera, BattlefieldCamera,
+// BattlefieldFXCamera, CombatUICanvas and its children) and by type (Battlefield, TurnOrderPanel);
+// the panels instantiate the prefabs made here (hand panel, card, turn-order element, popup).
 using Derelicts;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 
 public static partial class GameScenes
 {
@@ -10,6 +15,188 @@ public static partial class GameScenes
     /// </summary>
     private static GameObject[] BuildCombat()
     {
-        return new GameObject[0];
+        var battlefield = Root("Battlefield");
+        var field = battlefield.AddComponent<Battlefield>();
+        field.origin = new Vector2(-6f, 0f);
+        field.lineSize = new Vector2(2f, 3f);
+
+        var combatCamera = Root("CombatCamera");
+        combatCamera.AddComponent<Camera>();
+        combatCamera.AddComponent<AudioListener>();
+        var battlefieldCamera = Root("BattlefieldCamera");
+        battlefieldCamera.AddComponent<Camera>();
+        var fxCamera = Root("BattlefieldFXCamera");
+        fxCamera.AddComponent<Camera>();
+
+        var combatManager = Root("CombatManager");
+        combatManager.AddComponent<CombatManager>();
+
+        var textPopup = BuildTextPopupPrefab();
+        var pool = Root("ObjectPool");
+        pool.AddComponent<ObjectPool>().poolInfo = new[] { new ObjectPool.PoolInfo { prefab = textPopup, preload = 0 } };
+
+        var animations = Root("AnimationManager");
+        animations.AddComponent<AnimationManager>();
+        // Without comic panels the director completes each scene on the next frame.
+        var comics = Root("ComicSceneDirector");
+        comics.AddComponent<ComicSceneDirector>();
+
+        var canvas = BuildCombatCanvas();
+
+        var uiManager = Root("CombatUIManager");
+        var ui = uiManager.AddComponent<CombatUIManager>();
+        ui.textPopupPrefab = textPopup;
+        uiManager.AddComponent<UnitIndicator>();
+        Child("UnitStatus", uiManager);
+        var selectors = Child("TargetSelectors", uiManager);
+        var indicator = AssetFiles.NewPrefab("TargetIndicator");
+        indicator.AddComponent<SpriteRenderer>().color = Color.white;
+        var unitSelector = Child("UnitSelector", selectors);
+        unitSelector.AddComponent<UnitTargetSelector>().unitIndicatorPrefab = indicator;
+        var multiSelector = Child("MultiUnitSelector", selectors);
+        multiSelector.AddComponent<MultiUnitTargetSelector>().unitIndicatorPrefab = indicator;
+
+        return new[] { battlefield, combatCamera, battlefieldCamera, fxCamera, pool, animations, comics, canvas, combatManager, uiManager };
+    }
+
+    private static GameObject BuildCombatCanvas()
+    {
+        var canvas = Root("CombatUICanvas");
+        canvas.AddComponent<RectTransform>().sizeDelta = new Vector2(1920f, 1080f);
+        canvas.AddComponent<Canvas>();
+        canvas.AddComponent<CanvasGroup>();
+        canvas.AddComponent<CanvasScaler>().referenceResolution = new Vector2(1920f, 1080f);
+
+        var cardPrefab = BuildCardPrefab();
+
+        var cardSelector = Child("CardSelector", canvas);
+        Child("OkButton", cardSelector).AddComponent<Button>();
+        var selectorHand = Child("HandPanel", cardSelector);
+        selectorHand.AddComponent<CanvasGroup>();
+        var selectorHandPanel = selectorHand.AddComponent<HandPanel>();
+        selectorHandPanel.cardPrefab = cardPrefab;
+        selectorHandPanel.panelHeight = 280f;
+        var selectorPanel = cardSelector.AddComponent<CardSelectorPanel>();
+        selectorPanel.handPanel = selectorHandPanel;
+        cardSelector.SetActive(false);
+
+        Child("CardPrompt", canvas).AddComponent<TextMeshProUGUI>();
+        Child("StatusText", canvas).AddComponent<TextMeshProUGUI>();
+
+        var energy = Child("EnergyDisplay", canvas);
+        var energyDisplay = energy.AddComponent<EnergyDisplay>();
+        energyDisplay.text = Child("Text", energy).AddComponent<TextMeshProUGUI>();
+        energyDisplay.energyBar = Child("Bar", energy).AddComponent<Image>();
+
+        var queued = Child("QueuedCardsPanel", canvas);
+        ((RectTransform)queued.transform).sizeDelta = new Vector2(600f, 200f);
+        queued.AddComponent<QueuedCardsPanel>().cardPanelPrefab = cardPrefab;
+
+        var retreat = Child("RetreatButton", canvas).AddComponent<Button>();
+        retreat.interactable = false;
+
+        var turnOrder = Child("TurnOrderPanel", canvas);
+        ((RectTransform)turnOrder.transform).sizeDelta = new Vector2(1920f, 300f);
+        turnOrder.AddComponent<CanvasGroup>();
+        var panel = turnOrder.AddComponent<TurnOrderPanel>();
+        panel.elementPrefab = BuildTurnOrderElementPrefab();
+        panel.handPanelPrefab = BuildHandPanelPrefab(cardPrefab);
+        var roundIndicator = AssetFiles.NewPrefab("RoundIndicator");
+        roundIndicator.AddComponent<RectTransform>().sizeDelta = new Vector2(40f, 100f);
+        panel.roundIndicatorPrefab = roundIndicator;
+        panel.normalPortraitSize = new Vector2(80f, 100f);
+        panel.expandedPortraitSize = new Vector2(120f, 150f);
+        panel.bigSpacing = 20f;
+        panel.mediumSpacing = 10f;
+        panel.smallSpacing = 5f;
+        panel.cardHeight = 280f;
+        return canvas;
+    }
+
+    /// <summary>
+    /// A card in a hand: its button plays it, the texts show its name, description, source and
+    /// value, one frame sprite per card type.
+    /// </summary>
+    private static GameObject BuildCardPrefab()
+    {
+        var card = AssetFiles.NewPrefab("CardPanel");
+        card.AddComponent<RectTransform>().sizeDelta = CardPanel.defaultSize;
+        card.AddComponent<CanvasGroup>();
+        card.AddComponent<Button>();
+        var panel = card.AddComponent<CardPanel>();
+        panel.frame = PrefabChild("Frame", card).AddComponent<Image>();
+        panel.symbol = PrefabChild("Symbol", card).AddComponent<Image>();
+        panel.value = PrefabChild("Value", card).AddComponent<TextMeshProUGUI>();
+        panel.title = PrefabChild("Title", card).AddComponent<TextMeshProUGUI>();
+        panel.description = PrefabChild("Description", card).AddComponent<TextMeshProUGUI>();
+        panel.source = PrefabChild("Source", card).AddComponent<TextMeshProUGUI>();
+        panel.statusIcons = new Image[0];
+        panel.cardFrames = new Sprite[System.Enum.GetValues(typeof(CardType)).Length];
+        panel.popupScale = CardPanel.defaultPopupScale;
+        return card;
+    }
+
+    /// <summary>
+    /// The acting unit's hand, with the boost (draw card) and end turn buttons beside it.
+    /// </summary>
+    private static GameObject BuildHandPanelPrefab(GameObject cardPrefab)
+    {
+        var turnButtons = AssetFiles.NewPrefab("TurnButtons");
+        turnButtons.AddComponent<RectTransform>().sizeDelta = new Vector2(160f, 280f);
+        var draw = PrefabChild("DrawCardButton", turnButtons);
+        draw.AddComponent<Button>();
+        PrefabChild("Text", draw).AddComponent<TextMeshProUGUI>();
+        var endTurn = PrefabChild("EndTurnButton", turnButtons);
+        // Usable only during a player unit's turn (PlayerUnitController.StartTurn enables it).
+        endTurn.AddComponent<Button>().interactable = false;
+        PrefabChild("Text", endTurn).AddComponent<TextMeshProUGUI>().text = "End Turn";
+
+        var hand = AssetFiles.NewPrefab("HandPanel");
+        hand.AddComponent<RectTransform>();
+        hand.AddComponent<CanvasGroup>();
+        var panel = hand.AddComponent<HandPanel>();
+        panel.turnButtonsPrefab = turnButtons;
+        panel.cardPrefab = cardPrefab;
+        panel.spacing = 10f;
+        panel.cardTipDelay = 0.5f;
+        return hand;
+    }
+
+    private static GameObject BuildTurnOrderElementPrefab()
+    {
+        var element = AssetFiles.NewPrefab("TurnOrderElement");
+        element.AddComponent<RectTransform>().sizeDelta = new Vector2(120f, 150f);
+        element.AddComponent<Button>();
+        var turnOrder = element.AddComponent<TurnOrderElement>();
+        PrefabChild("Portrait", element).AddComponent<Image>();
+        PrefabChild("UnitName", element).AddComponent<TextMeshProUGUI>();
+        PrefabChild("UnitArrow", element).AddComponent<Image>();
+        turnOrder.initiativeFrame = PrefabChild("InitiativeFrame", element).AddComponent<Image>();
+        turnOrder.initiativeText = PrefabChild("InitiativeText", element).AddComponent<TextMeshProUGUI>();
+        turnOrder.activeColor = Color.white;
+        turnOrder.inactiveColor = new Color(0.5f, 0.5f, 0.5f, 1f);
+        return element;
+    }
+
+    /// <summary>
+    /// The floating text over a unit (damage numbers, MISS, Stun ...), taken from the object pool.
+    /// </summary>
+    private static GameObject BuildTextPopupPrefab()
+    {
+        var popup = AssetFiles.NewPrefab("TextPopup");
+        popup.AddComponent<RectTransform>();
+        popup.AddComponent<TextMeshProUGUI>();
+        var text = popup.AddComponent<TextPopup>();
+        text.floatHeight = 60f;
+        text.floatDuration = 1f;
+        return popup;
+    }
+
+    private static GameObject PrefabChild(string name, GameObject parent)
+    {
+        var go = AssetFiles.NewPrefab(name);
+        go.AddComponent<RectTransform>();
+        go.transform.SetParent(parent.transform, false);
+        return go;
     }
 }

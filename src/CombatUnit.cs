@@ -202,7 +202,8 @@ namespace Derelicts
 
         ~CombatUnit()
         {
-            _hand.OnCardAdded -= OnCardAdded;
+            if (_hand != null)
+                _hand.OnCardAdded -= OnCardAdded;
 
             Events.OnStatModifierAdded -= OnStatModifierAdded;
             Events.OnStatModifierRemoved -= OnStatModifierRemoved;

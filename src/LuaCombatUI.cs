@@ -3,8 +3,9 @@
  * unit or a group of units with the combat target selectors, pick cards from a list of cards,
  * pick an entry of a list box, and show a prompt or status lines. Every choice is asynchronous:
  * the script passes a Lua function that is called with the outcome (a script that waits this way
- * queues its action and ends it with Combat.EndAction). Selector options come in a table with the
- * keys team (a CombatTeam value), units, minions (booleans) and adjacent (a number). A script that
+ * queues its action and ends it with Combat.EndAction). A unit whose controller chooses its own
+ * targets (AI, fear, confusion) gets them at once instead of the selector. Selector options come
+ * in a table with the keys team (a CombatTeam value), units, minions (booleans) and adjacent (a number). A script that
  * sets CombatUI.OnSelectionChanged to a function hears every change of the hovered selection,
  * with the list of units (empty when nothing is selected).
  *
@@ -71,7 +72,10 @@ namespace Derelicts
                 return LuaNil.Nil;
             }
 
-            CombatUIManager.Instance.SelectUnit(SelectionCallback((LuaFunction)args[0]), ParseOptions(args, 1));
+            if (!AnswerWithControllerTargets((LuaFunction)args[0], true))
+            {
+                CombatUIManager.Instance.SelectUnit(SelectionCallback((LuaFunction)args[0]), ParseOptions(args, 1));
+            }
             return LuaNil.Nil;
         }
 
@@ -83,7 +87,10 @@ namespace Derelicts
                 return LuaNil.Nil;
             }
 
-            CombatUIManager.Instance.SelectUnits(SelectionCallback((LuaFunction)args[0]), ParseOptions(args, 1));
+            if (!AnswerWithControllerTargets((LuaFunction)args[0], false))
+            {
+                CombatUIManager.Instance.SelectUnits(SelectionCallback((LuaFunction)args[0]), ParseOptions(args, 1));
+            }
             return LuaNil.Nil;
         }
 
@@ -201,6 +208,28 @@ namespace Derelicts
 
             CombatUIManager.Instance.RemoveStatusText((int)((LuaNumber)args[0]).Number);
             return LuaNil.Nil;
+        }
+
+        /// <summary>
+        /// A unit whose controller picks the targets itself (an AI unit's tree, a feared or
+        /// confused player unit) answers the selection at once with them: the first for a single
+        /// target. Otherwise the card waits for the player's choice, so its action becomes async
+        /// and the callback ends it with Combat.EndAction. False when the selector must ask.
+        /// </summary>
+        private static bool AnswerWithControllerTargets(LuaFunction callback, bool single)
+        {
+            CombatUnit unit = CombatManager.Instance.GetCurrentUnit();
+            List<CombatUnit> targets = unit != null && unit.Controller != null ? unit.Controller.GetCardTargets() : null;
+            if (targets == null || targets.Count == 0)
+            {
+                CombatManager.Instance.SetAsyncAction();
+                return false;
+            }
+
+            var chosen = single ? targets.Take(1).ToList() : targets.ToList();
+            CombatUIManager.Instance.SetSelectorTargets(chosen);
+            callback.Invoke(LuaBoolean.True, UnitList(chosen));
+            return true;
         }
 
         private static TargetSelectorDelegate SelectionCallback(LuaFunction callback)

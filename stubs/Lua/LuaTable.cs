@@ -54,6 +54,11 @@ namespace Language.Lua
 
         public LuaValue GetValue(string name)
         {
+            // No key is ever stored under a null name (an unset function name looks up nothing).
+            if (name == null)
+            {
+                return LuaNil.Nil;
+            }
             return LuaRuntime.FromDyn(Table.RawGet(name));
         }
 
