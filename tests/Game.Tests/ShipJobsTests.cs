@@ -226,7 +226,7 @@ namespace Game.Tests
 
         private const string NeedsCombatPart = "rooms need the combat part of the ship scene (CombatManager), which GameScenes.Combat.cs adds";
 
-        [Fact(Skip = NeedsCombatPart)]
+        [Fact]
         public void EnteringAndLeavingTheLandingRoom()
         {
             NewGame();
@@ -249,7 +249,7 @@ namespace Game.Tests
             Assert.True(returnButton == null);
         }
 
-        [Fact(Skip = NeedsCombatPart)]
+        [Fact]
         public void EncounterRunsItsConversationsLuaOnEntering()
         {
             var ship = NewGameOnGeneratedShip();
@@ -278,7 +278,7 @@ namespace Game.Tests
 
         // ---- 6. loot -------------------------------------------------------------------------------
 
-        [Fact(Skip = NeedsCombatPart)]
+        [Fact]
         public void SearchingALootRoomRollsItemsAndTakeAllAddsThem()
         {
             NewGame();
