@@ -46,6 +46,7 @@ public static partial class GameScenes
         var uiManager = Root("CombatUIManager");
         var ui = uiManager.AddComponent<CombatUIManager>();
         ui.textPopupPrefab = textPopup;
+        ui.detailsPanelPrefab = BuildDetailsPanelPrefab();
         uiManager.AddComponent<UnitIndicator>();
         Child("UnitStatus", uiManager);
         var selectors = Child("TargetSelectors", uiManager);
@@ -189,6 +190,20 @@ public static partial class GameScenes
         var text = popup.AddComponent<TextPopup>();
         text.floatHeight = 60f;
         text.floatDuration = 1f;
+        return popup;
+    }
+
+    /// <summary>
+    /// The popup beside a unit under the target selector (hit chance, expected damage).
+    /// </summary>
+    private static GameObject BuildDetailsPanelPrefab()
+    {
+        var popup = AssetFiles.NewPrefab("DetailsPopup");
+        popup.AddComponent<RectTransform>().sizeDelta = new Vector2(300f, 120f);
+        popup.AddComponent<CanvasGroup>();
+        var panel = popup.AddComponent<DetailsPanel>();
+        panel.title = PrefabChild("Title", popup).AddComponent<TextMeshProUGUI>();
+        panel.details = PrefabChild("Details", popup).AddComponent<TextMeshProUGUI>();
         return popup;
     }
 

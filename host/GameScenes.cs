@@ -52,7 +52,13 @@ public static partial class GameScenes
         sceneManager.AddComponent<GameSceneManager>().loadingScreen = fader;
 
         var input = Root("InputManager");
-        input.AddComponent<InputManager>();
+        var inputManager = input.AddComponent<InputManager>();
+        // The soft cursor: target selectors turn it on (UseSoftCursor) while a target is picked.
+        var cursorCanvas = Root("CursorCanvas");
+        cursorCanvas.AddComponent<Canvas>();
+        var cursor = Child("Cursor", cursorCanvas);
+        cursor.AddComponent<Image>();
+        inputManager.cursor = (RectTransform)cursor.transform;
 
         var audio = Root("AudioManager");
         audio.AddComponent<AudioManager>();
@@ -83,7 +89,7 @@ public static partial class GameScenes
         gameManager.crewCreationPanel = BuildCrewCreation(menuCanvas);
         gameManager.creditsPanel = BuildCredits(menuCanvas);
 
-        Activate(loadingScreen, sceneManager, input, audio, dialogue, menuCanvas, game);
+        Activate(loadingScreen, sceneManager, cursorCanvas, input, audio, dialogue, menuCanvas, game);
     }
 
     /// <summary>

@@ -40,4 +40,7 @@ Conversation = {
   Landing_Pilot = { Title = "Landing_Pilot", Text = "Docked. I'll keep the engines warm." },
   Bridge_Console = { Title = "Bridge_Console", Actor = "Player", Conversant = "Player",
     Script = 'AddEnergy(5); ScanTileNamed("Bridge", 1)' },
+  -- Enemy spawns (EnemySpawns.csv): the fight starts when the conversation ends.
+  Raiders_Ambush = { Title = "Raiders_Ambush", Text = "Raiders! Weapons up.", Script = 'StartCombat()' },
+  Drones_Ambush = { Title = "Drones_Ambush", Text = "Security drones, hostile.", Script = 'StartCombat()' },
 }

@@ -4,8 +4,10 @@
 // turns ended and retreats called with the hand's and the canvas's buttons; enemies act through
 // AIUnitController and their behaviour-tree scripts.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Derelicts;
 using UnityEngine;
 using UnityEngine.UI;
@@ -16,34 +18,62 @@ namespace Game.Tests
     public class CombatTests
     {
         private const int Frames = 60 * 300;
+        private const int Seed = 7;
 
         [Fact]
-        public void PlayerWinsWithAttackDamageByTheRules()
+        public void BattleWonFromTheMapGrantsXPAndRollsLoot()
         {
             var log = new List<string>();
             var attacks = new List<Attack>();
-            StartBattle(log, new[] { "Soldier", "Medic", "Medic" }, "Drone");
+            var levelUps = new List<Character>();
+            MapTile spawnTile = StartBattleFromMap(log, null);
             Events.OnAttackChainFinished += chain => attacks.AddRange(chain);
-            CombatUnit drone = Enemies().Single();
+            Events.OnLevelUp += c => levelUps.Add(c);
             CombatUnit soldier = Crew().Single(u => u.Character.Class.Name == "Soldier");
-            float droneShields = drone.Stats[StatType.Shields];
-            float droneHealth = drone.Stats[StatType.Health];
+            List<CombatUnit> enemies = Enemies();
+            Assert.NotEmpty(enemies);
+            Assert.All(enemies, e => Assert.True(e.Stats[StatType.Shields] > 0f));
 
-            // The soldier's first shot: Assault Rifle damage 10, no armour, shields first.
-            PlayUntil(() => attacks.Any(a => a.attacker == soldier), soldier, "Suppressing Fire");
-            Attack first = attacks.First(a => a.attacker == soldier);
-            ShotResult shot = first.targets.Single().attackResult.shotResults.Single();
+            // The soldier's first Shoot, its target picked in the target selector: Assault Rifle
+            // damage 10, no armour, shields first.
+            CombatUnit target = enemies.First();
+            float shields = target.Stats[StatType.Shields];
+            float health = target.Stats[StatType.Health];
+            PlayUntil(() => attacks.Any(a => a.attacker == soldier), soldier, "Shoot");
+            AttackTarget shotAt = attacks.First(a => a.attacker == soldier).targets.Single();
+            Assert.Equal(target, shotAt.targetUnit);
+            ShotResult shot = shotAt.attackResult.shotResults.Single();
             float expected = shot.hit != HitResult.Hit ? 0f : shot.triggeredEffects.Contains(StatType.CriticalChance) ? 20f : 10f;
             Assert.Equal(expected, shot.damage);
-            Assert.Equal(Math.Min(expected, droneShields), shot.shieldDamage);
-            Assert.Equal(expected - shot.shieldDamage, shot.healthDamage);
-            Assert.Equal(droneHealth - shot.healthDamage, drone.Stats[StatType.Health]);
+            Assert.Equal(Math.Min(expected, shields), shot.shieldDamage);
+            Assert.Equal(health - (expected - shot.shieldDamage), target.Stats[StatType.Health]);
 
-            // Keep firing until the drone falls: the battle ends as won.
-            PlayUntil(() => !CombatManager.Instance.IsCombatActive, soldier, "Suppressing Fire");
-            Assert.True(drone.IsDead);
-            Assert.Contains(Crew(), u => !u.IsDead);
+            // Every crew member fires until the enemies fall; the rewards panel shows the XP.
+            PlayUntil(() => !CombatManager.Instance.IsCombatActive, null, "Suppressing Fire", "Shoot", "Slash");
             Assert.Contains("Enemies dead, yay", log);
+            var crew = GameManager.State.Characters.Where(c => c.Health > 0).ToList();
+            Assert.NotEmpty(crew);
+            var experience = crew.ToDictionary(c => c, c => c.Experience);
+            int averageLevel = (int)(GameManager.State.Characters.Sum(c => c.Level) / (float)GameManager.State.Characters.Count);
+            int xp = enemies.Sum(e => GameConfiguration.CalculateScaledEnemyXP(e.Template.XP, averageLevel, Mathf.Clamp(e.Template.level, 1, 10)));
+            CombatRewardsPanel panel = null;
+            GameHarness.RunUntil(() => (panel = UnityEngine.Object.FindObjectOfType<CombatRewardsPanel>()) != null
+                && panel.takeAllButton.gameObject.activeSelf, Frames);
+            // The enemies' drops were rolled into the tile's loot spawn and shown on the panel.
+            List<InventoryItem> loot = spawnTile.GetContents<LootSpawn>().Items ?? new List<InventoryItem>();
+            Assert.Equal(loot, panel.lootInventoryPanel.inventoryPanel.Inventory.Items.Where(i => i != null));
+            int carried = GameManager.State.Inventory.Items.Count(i => i != null);
+
+            // Take All (the panel's button calls TakeAll): loot into the inventory, XP to the
+            // living crew with the level-up check, and back to the cleared tile on the map.
+            panel.TakeAll();
+            GameHarness.RunUntil(() => GameSceneManager.Instance.ActiveScene == ActiveScene.Map && !GameSceneManager.Instance.IsInTransition, Frames);
+            Assert.Equal(carried + loot.Count, GameManager.State.Inventory.Items.Count(i => i != null));
+            Assert.All(crew, c => Assert.Equal(experience[c] + xp, c.Experience));
+            Assert.All(crew, c => Assert.Equal(GameManager.Config.GetLevelForXP(c.Experience), c.Level));
+            Assert.Equal(crew.Where(c => GameManager.Config.GetLevelForXP(experience[c]) < c.Level), levelUps);
+            Assert.Null(spawnTile.GetContents<EnemySpawn>());
+            Assert.Equal(spawnTile, GameManager.Player.CurrentTile);
             Assert.Empty(log.Where(l => l.StartsWith("Exception")));
         }
 
@@ -57,7 +87,7 @@ namespace Game.Tests
             CombatUnit raider = Enemies().Single();
             float crewBefore = Crew().Sum(u => u.Stats[StatType.Shields] + u.Stats[StatType.Health]);
 
-            PlayUntil(() => played.Any(p => p.Item1 == raider), null, null);
+            PlayUntil(() => played.Any(p => p.Item1 == raider), null);
 
             // SelectRandomTarget picked a crew member, PlayCard("Raider Shot") hit it.
             var turn = played.First(p => p.Item1 == raider);
@@ -89,41 +119,47 @@ namespace Game.Tests
             // The drone's next turn ends at once and the stun runs out with it.
             bool droneTurnEnded = false;
             Events.OnTurnEnded += unit => { if (unit == drone) droneTurnEnded = true; };
-            PlayUntil(() => droneTurnEnded, null, null);
+            PlayUntil(() => droneTurnEnded, null);
             Assert.Equal(playedBefore, dronePlayed.Count);
             GameHarness.RunUntil(() => drone.Stats[StatType.Stun] == 0f, Frames);
             Assert.DoesNotContain(stun, drone.Stats.modifiers);
 
             // Unstunned, it acts again on its following turn.
-            PlayUntil(() => dronePlayed.Count > playedBefore, null, null);
+            PlayUntil(() => dronePlayed.Count > playedBefore, null);
         }
 
         [Fact]
-        public void RetreatEndsTheBattleAsEscaped()
+        public void RetreatFromAMapBattleReturnsToThePreviousTile()
         {
             var log = new List<string>();
-            StartBattle(log, new[] { "Soldier", "Medic", "Medic" }, "Raider", "Raider");
+            MapTile spawnTile = StartBattleFromMap(log, null);
+            MapTile previous = _previousTile;
             WaitForPlayerTurn();
 
             CombatUIManager.Instance.RetreatButton.onClick.Invoke();
 
             GameHarness.RunUntil(() => !CombatManager.Instance.IsCombatActive, Frames);
             Assert.Contains("Player escaped", log);
-            Assert.All(Crew().Where(u => !u.IsDead), u => Assert.True(u.HasRetreated));
-            Assert.Contains(Enemies(), u => !u.IsDead);
+            GameHarness.RunUntil(() => GameManager.Player.CurrentTile == previous && !GameManager.Player.IsMoving
+                && GameSceneManager.Instance.ActiveScene == ActiveScene.Map && !GameManager.Player.IsInCombat, Frames);
+            // The spawn stays for another try.
+            Assert.NotNull(spawnTile.GetContents<EnemySpawn>());
         }
 
         [Fact]
-        public void CrewFallingEndsTheBattleAsGameOver()
+        public void CrewFallingInAMapBattleEndsTheGame()
         {
             var log = new List<string>();
             // A wounded crew: one health point each, shields full.
-            StartBattle(log, new[] { "Medic", "Medic", "Medic" }, c => c.Health = 1, "Raider", "Raider", "Raider");
+            StartBattleFromMap(log, c => c.Health = 1);
 
-            PlayUntil(() => !CombatManager.Instance.IsCombatActive, null, null);
+            PlayUntil(() => !CombatManager.Instance.IsCombatActive, null);
 
             Assert.Contains("Player dead, game over", log);
             Assert.All(GameManager.State.Characters, c => Assert.True(c.Health <= 0));
+            GameOverPanel panel = UnityEngine.Object.FindObjectOfType<GameOverPanel>();
+            Assert.NotNull(panel);
+            Assert.False(panel.OutOfEnergy);
         }
 
         [Fact]
@@ -160,6 +196,23 @@ namespace Game.Tests
         /// </summary>
         private static void StartBattle(List<string> log, string[] classes, Action<Character> prepare, params string[] enemies)
         {
+            NewGame(log, classes);
+            if (prepare != null)
+            {
+                GameManager.State.Characters.ForEach(prepare);
+            }
+
+            GameSceneManager.Instance.combatTestMode = true;
+            foreach (string enemy in enemies)
+            {
+                UnityEngine.Object.Instantiate(Resources.Load<GameObject>("UnitTemplates/Enemies/" + enemy));
+            }
+            GameSceneManager.Instance.LoadShip(null);
+            GameHarness.RunUntil(() => CombatManager.Instance != null && CombatManager.Instance.IsCombatActive);
+        }
+
+        private static void NewGame(List<string> log, string[] classes)
+        {
             GameHarness.Boot();
             Application.logMessageReceived += (text, stack, type) => log.Add(type == LogType.Exception ? "Exception " + text : text);
             GameManager.Instance.OnNewGameButton();
@@ -174,18 +227,63 @@ namespace Game.Tests
             }
             creation.startButton.onClick.Invoke();
             GameHarness.RunUntil(() => GameSceneManager.Instance.ActiveScene == ActiveScene.Base && !GameSceneManager.Instance.IsInTransition);
+        }
+
+        /// <summary>The tile the crew stood on before it stepped onto the enemy spawn.</summary>
+        private static MapTile _previousTile;
+
+        /// <summary>
+        /// A new game (Soldier, Medic, Medic) launched to a generated derelict (GameManager.StartShip),
+        /// the crew walked onto the nearest enemy spawn along a path that crosses no other tile
+        /// contents, through PlayerController's own step loop: the spawn's encounter opens its room,
+        /// its conversation calls StartCombat() and the fight starts when it ends. Returns the
+        /// spawn's tile once the battle runs.
+        /// </summary>
+        private static MapTile StartBattleFromMap(List<string> log, Action<Character> prepare)
+        {
+            NewGame(log, new[] { "Soldier", "Medic", "Medic" });
+            UnityEngine.Random.InitState(Seed);
+            GameManager.State.Starmap.Clear();
+            StarmapGenerator.PopulateStarmap();
+            GameManager.Instance.StartShip(GameManager.State.Starmap[0]);
+            GameHarness.RunUntil(() => GameSceneManager.Instance.ActiveScene == ActiveScene.Map && !GameSceneManager.Instance.IsInTransition);
             if (prepare != null)
             {
                 GameManager.State.Characters.ForEach(prepare);
             }
 
-            GameSceneManager.Instance.combatTestMode = true;
-            foreach (string enemy in enemies)
+            PlayerController player = GameManager.Player;
+            var map = (Map)GameManager.Instance.MapView.Map;
+            List<MapTile> path = map.Tiles.Where(t => t.GetContents<EnemySpawn>() != null)
+                .Select(t =>
+                {
+                    var p = new List<MapTile>();
+                    new TileMapPathfinder(map).FindPath(player.CurrentTile, t, p, PathFinderOptions.NoRestrictions);
+                    p.Remove(player.CurrentTile);
+                    return p;
+                })
+                .Where(p => p.Count > 0 && p.Take(p.Count - 1).All(t => t.Contents.Length == 0))
+                .OrderBy(p => p.Count)
+                .First();
+            MapTile spawnTile = path[path.Count - 1];
+            _previousTile = path.Count > 1 ? path[path.Count - 2] : player.CurrentTile;
+
+            // One step per click, as the player goes into the unexplored: pointing at the next
+            // tile lets the path controller work out its path, and a click starts the same step
+            // loop (no pointer device exists here, so the loop is started directly).
+            var pathController = player.GetComponent<PathController>();
+            MethodInfo movePath = typeof(PlayerController).GetMethod("MovePath", BindingFlags.Instance | BindingFlags.NonPublic);
+            foreach (MapTile step in path)
             {
-                UnityEngine.Object.Instantiate(Resources.Load<GameObject>("UnitTemplates/Enemies/" + enemy));
+                pathController.UpdateCurrentTile(player.CurrentTile);
+                pathController.MakePath(step, new List<MapTile>());
+                player.StartCoroutine((IEnumerator)movePath.Invoke(player, new object[] { new List<MapTile> { step } }));
+                GameHarness.RunUntil(() => !player.IsMoving || GameSceneManager.Instance.IsInTransition, Frames);
             }
-            GameSceneManager.Instance.LoadShip(null);
-            GameHarness.RunUntil(() => CombatManager.Instance != null && CombatManager.Instance.IsCombatActive);
+            GameHarness.RunUntil(() => CombatManager.Instance.IsCombatActive, Frames);
+            Assert.Equal(spawnTile, player.CurrentTile);
+            Assert.Equal(ActiveScene.Combat, GameSceneManager.Instance.ActiveScene);
+            return spawnTile;
         }
 
         private static List<CombatUnit> Crew()
@@ -221,20 +319,26 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Runs the battle until the condition holds. On each turn of the given crew member the
-        /// named card is played from the hand panel when held; every other player turn is ended
-        /// with the End Turn button.
+        /// Runs the battle until the condition holds. On each turn of the given crew member (any
+        /// crew member when null) the first of the named cards it holds is played from the hand
+        /// panel, a target it asks for picked in the target selector; every other player turn is
+        /// ended with the End Turn button.
         /// </summary>
-        private static void PlayUntil(Func<bool> condition, CombatUnit player, string cardName)
+        private static void PlayUntil(Func<bool> condition, CombatUnit player, params string[] cardNames)
         {
             for (int i = 0; i < Frames && !condition(); i++)
             {
-                if (IsPlayerTurnOpen())
+                if (CombatUIManager.Instance.ActiveSelector != null)
+                {
+                    PickTarget(CombatUIManager.Instance.ActiveSelector);
+                }
+                else if (IsPlayerTurnOpen())
                 {
                     CombatUnit unit = CombatManager.Instance.GetCurrentUnit();
-                    if (unit == player && unit.Hand.Cards.Any(c => c.Name == cardName && c.Enabled))
+                    string card = cardNames.FirstOrDefault(n => unit.Hand.Cards.Any(c => c.Name == n && c.Enabled));
+                    if ((player == null || unit == player) && card != null)
                     {
-                        ClickCard(cardName);
+                        ClickCard(card);
                     }
                     else
                     {
@@ -244,6 +348,19 @@ namespace Game.Tests
                 EngineLoop.RunFrame();
             }
             Assert.True(condition(), "the battle did not get there");
+        }
+
+        /// <summary>
+        /// The player's pick: the pointer over the first living enemy's turn-order portrait makes
+        /// it the selector's selection, then the click accepts it (TargetSelector.CheckInput calls
+        /// AcceptSelection on the mouse button; no button is ever pressed here).
+        /// </summary>
+        private static void PickTarget(TargetSelector selector)
+        {
+            CombatUnit enemy = CombatManager.Instance.Units.First(u => u.Team == CombatTeam.Enemy && !u.IsDead);
+            CombatUIManager.Instance.TurnOrderPanel.GetUnitElement(enemy).OnPointerEnter(null);
+            GameHarness.RunFrames(2);
+            typeof(TargetSelector).GetMethod("AcceptSelection", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(selector, null);
         }
 
         private static void ClickCard(string cardName)
