@@ -103,7 +103,42 @@ public static partial class GameScenes
         dialogueUI.dialogueCanvas = ui.AddComponent<Canvas>();
         dialogueUI.PCPanel = Child("PCPanel", ui);
         dialogueUI.NPCPanel = Child("NPCPanel", ui);
+        // The conversation's scroll area; the dialogue stand-in sends no lines, so it needs no
+        // bubble prefab.
+        var conversation = Child("ConversationArea", ui);
+        var scroll = conversation.AddComponent<ScrollRect>();
+        scroll.viewport = (RectTransform)Child("Viewport", conversation).transform;
+        scroll.content = (RectTransform)Child("Content", scroll.viewport.gameObject).transform;
+        var area = conversation.AddComponent<ConversationScrollArea>();
+        area.content = scroll.content;
+        area.scrollIndicator = Child("ScrollIndicator", conversation);
+        area.scrollIndicator.SetActive(false);
+        dialogueUI.conversationArea = area;
+        dialogueUI.barkUI = BuildBarkUI(ui);
         return dialogue;
+    }
+
+    /// <summary>
+    /// The bark UI with its speech bubble: the bubble's layout container holds the frame (background
+    /// and text), and the tail is the bubble's second child, as TMPSpeechBubble looks them up.
+    /// </summary>
+    private static BarkUI BuildBarkUI(GameObject parent)
+    {
+        var barkObject = Child("BarkUI", parent);
+        var barkUI = barkObject.AddComponent<BarkUI>();
+        var bubble = Child("SpeechBubble", barkObject);
+        bubble.AddComponent<CanvasGroup>();
+        var layout = Child("Layout", bubble);
+        layout.AddComponent<VerticalLayoutGroup>();
+        var frame = Child("Frame", layout);
+        frame.AddComponent<Image>();
+        frame.AddComponent<VerticalLayoutGroup>();
+        Child("Text", frame).AddComponent<TextMeshProUGUI>();
+        var tail = Child("Tail", bubble);
+        tail.AddComponent<Image>();
+        tail.AddComponent<UIFlippable>();
+        barkUI.speechBubble = bubble.AddComponent<TMPSpeechBubble>();
+        return barkUI;
     }
 
     private static CrewCreationPanel BuildCrewCreation(GameObject canvas)

@@ -84,6 +84,12 @@ namespace Game.Tests
             var path = new List<MapTile>();
             Assert.True(new TileMapPathfinder(CurrentMap).FindPath(player.CurrentTile, goal, path, PathFinderOptions.NoRestrictions));
             path.Remove(player.CurrentTile);
+            // The player picks a path only through tiles out of the fog; the scanner (as the Lua
+            // ScanTileNamed does) uncovers the ones on the way.
+            foreach (var tile in path.Where(t => t.Visibility == TileVisibility.Invisible))
+            {
+                player.ScanTile(tile.Position, 0);
+            }
             // Pointing at the goal tile lets the path controller work out the path (Update does
             // this while the pointer is over a tile).
             var pathController = player.GetComponent<PathController>();
@@ -91,6 +97,10 @@ namespace Game.Tests
             pathController.MakePath(goal, new List<MapTile>());
             var movePath = typeof(PlayerController).GetMethod("MovePath", BindingFlags.Instance | BindingFlags.NonPublic);
             player.StartCoroutine((IEnumerator)movePath.Invoke(player, new object[] { path }));
+            // As Update does when it starts the loop: the crew is moving, so the tile under the
+            // (absent) pointer no longer remakes the path.
+            var pawnState = typeof(PlayerController).GetField("_pawnState", BindingFlags.Instance | BindingFlags.NonPublic);
+            pawnState.SetValue(player, System.Enum.Parse(pawnState.FieldType, "Moving"));
             GameHarness.RunUntil(() => !player.IsMoving || GameSceneManager.Instance.IsInTransition, 60 * 60 * 5);
         }
 
@@ -223,8 +233,6 @@ namespace Game.Tests
         }
 
         // ---- 5. rooms ------------------------------------------------------------------------------
-
-        private const string NeedsCombatPart = "rooms need the combat part of the ship scene (CombatManager), which GameScenes.Combat.cs adds";
 
         [Fact]
         public void EnteringAndLeavingTheLandingRoom()
