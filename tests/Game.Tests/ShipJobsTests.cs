@@ -166,6 +166,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void OutlineGeneratorFillsAHullWithPiecesLandingEnemiesAndLoot()
+        {
+            NewGame();
+            var generator = new GameObject("ShipGenerator").AddComponent<ShipGenerator>();
+            generator.shipTemplate = AssetFiles.Load<ShipParametersTemplate>("Ships/Tier1Outline");
+            generator.shipParameters = generator.shipTemplate.GetParameters();
+            generator.Initialize();
+
+            Assert.True(generator.Generate(generator.shipParameters.PieceSet));
+
+            var map = generator.Map;
+            var hull = generator.Outline.HullTiles;
+            // Pieces are glued inside the hull outline until it is filled to the minimum.
+            Assert.All(map.Tiles, t => Assert.Contains(t.Position, hull));
+            Assert.True(100f * map.Tiles.Count / hull.Count > generator.shipParameters.MinimumFillPercentage);
+            Assert.True(generator.Graph.Nodes.Length > 2);
+            Assert.True(map.GetLandingTile().HasTag("landing"));
+            Assert.Contains(map.Tiles, t => t.GetContentData<EnemySpawnData>() != null);
+            Assert.Contains(map.Tiles, t => t.GetContentData<SearchableLootTileData>() != null);
+        }
+
+        [Fact]
         public void HandMadeMapLoadsWithItsTileContents()
         {
             NewGame();
