@@ -272,11 +272,23 @@ namespace Game.Tests
             // The landing room shows the return button (LandingTile.OnPrepareRoom).
             var returnButton = FindButton("ReturnToStationButton(Clone)");
             Assert.NotNull(returnButton);
+            // The first entry barks the pilot's line (BarkTileTrigger's BarkUITrigger) in the
+            // dialogue UI's speech bubble, at the trigger's position.
+            var barkUI = DerelictsDialogueUI.Instance.barkUI;
+            GameHarness.RunFrames(2);
+            Assert.True(barkUI.IsPlaying);
+            Assert.True(barkUI.speechBubble.gameObject.activeSelf);
+            Assert.Equal("Docked. I'll keep the engines warm.", barkUI.speechBubble.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+            Assert.Equal(new Vector2(960, 300), ((RectTransform)barkUI.speechBubble.transform).anchoredPosition);
+            Assert.True(CurrentMap.GetLandingTile().GetContentData<BarkTileTriggerData>().HasBeenShown);
 
-            // The room's scanner button goes back to the map; OnExitRoom removes the button.
+            // The room's scanner button goes back to the map; OnExitRoom removes the button and
+            // closes the bark.
             UIManager.Instance.CIMSButton.onClick.Invoke();
             WaitForView(ActiveScene.Map);
             Assert.True(returnButton == null);
+            Assert.False(barkUI.IsPlaying);
+            Assert.False(barkUI.speechBubble.gameObject.activeSelf);
         }
 
         [Fact]
