@@ -84,6 +84,12 @@ namespace Game.Tests
             var path = new List<MapTile>();
             Assert.True(new TileMapPathfinder(CurrentMap).FindPath(player.CurrentTile, goal, path, PathFinderOptions.NoRestrictions));
             path.Remove(player.CurrentTile);
+            // The player picks a path only through tiles out of the fog; the scanner (as the Lua
+            // ScanTileNamed does) uncovers the ones on the way.
+            foreach (var tile in path.Where(t => t.Visibility == TileVisibility.Invisible))
+            {
+                player.ScanTile(tile.Position, 0);
+            }
             // Pointing at the goal tile lets the path controller work out the path (Update does
             // this while the pointer is over a tile).
             var pathController = player.GetComponent<PathController>();
@@ -91,6 +97,10 @@ namespace Game.Tests
             pathController.MakePath(goal, new List<MapTile>());
             var movePath = typeof(PlayerController).GetMethod("MovePath", BindingFlags.Instance | BindingFlags.NonPublic);
             player.StartCoroutine((IEnumerator)movePath.Invoke(player, new object[] { path }));
+            // As Update does when it starts the loop: the crew is moving, so the tile under the
+            // (absent) pointer no longer remakes the path.
+            var pawnState = typeof(PlayerController).GetField("_pawnState", BindingFlags.Instance | BindingFlags.NonPublic);
+            pawnState.SetValue(player, System.Enum.Parse(pawnState.FieldType, "Moving"));
             GameHarness.RunUntil(() => !player.IsMoving || GameSceneManager.Instance.IsInTransition, 60 * 60 * 5);
         }
 
@@ -153,6 +163,28 @@ namespace Game.Tests
             Assert.Equal("Bridge_Console", bridge.GetContentData<EncounterTileData>().ConversationTitle);
             Assert.Contains(bridge.GetContents<LootSpawn>().Items, i => i.Name == "Power Cell");
             Assert.Equal(ship.MapName, GameManager.State.MapName);
+        }
+
+        [Fact]
+        public void OutlineGeneratorFillsAHullWithPiecesLandingEnemiesAndLoot()
+        {
+            NewGame();
+            var generator = new GameObject("ShipGenerator").AddComponent<ShipGenerator>();
+            generator.shipTemplate = AssetFiles.Load<ShipParametersTemplate>("Ships/Tier1Outline");
+            generator.shipParameters = generator.shipTemplate.GetParameters();
+            generator.Initialize();
+
+            Assert.True(generator.Generate(generator.shipParameters.PieceSet));
+
+            var map = generator.Map;
+            var hull = generator.Outline.HullTiles;
+            // Pieces are glued inside the hull outline until it is filled to the minimum.
+            Assert.All(map.Tiles, t => Assert.Contains(t.Position, hull));
+            Assert.True(100f * map.Tiles.Count / hull.Count > generator.shipParameters.MinimumFillPercentage);
+            Assert.True(generator.Graph.Nodes.Length > 2);
+            Assert.True(map.GetLandingTile().HasTag("landing"));
+            Assert.Contains(map.Tiles, t => t.GetContentData<EnemySpawnData>() != null);
+            Assert.Contains(map.Tiles, t => t.GetContentData<SearchableLootTileData>() != null);
         }
 
         [Fact]
@@ -224,8 +256,6 @@ namespace Game.Tests
 
         // ---- 5. rooms ------------------------------------------------------------------------------
 
-        private const string NeedsCombatPart = "rooms need the combat part of the ship scene (CombatManager), which GameScenes.Combat.cs adds";
-
         [Fact]
         public void EnteringAndLeavingTheLandingRoom()
         {
@@ -242,11 +272,23 @@ namespace Game.Tests
             // The landing room shows the return button (LandingTile.OnPrepareRoom).
             var returnButton = FindButton("ReturnToStationButton(Clone)");
             Assert.NotNull(returnButton);
+            // The first entry barks the pilot's line (BarkTileTrigger's BarkUITrigger) in the
+            // dialogue UI's speech bubble, at the trigger's position.
+            var barkUI = DerelictsDialogueUI.Instance.barkUI;
+            GameHarness.RunFrames(2);
+            Assert.True(barkUI.IsPlaying);
+            Assert.True(barkUI.speechBubble.gameObject.activeSelf);
+            Assert.Equal("Docked. I'll keep the engines warm.", barkUI.speechBubble.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+            Assert.Equal(new Vector2(960, 300), ((RectTransform)barkUI.speechBubble.transform).anchoredPosition);
+            Assert.True(CurrentMap.GetLandingTile().GetContentData<BarkTileTriggerData>().HasBeenShown);
 
-            // The room's scanner button goes back to the map; OnExitRoom removes the button.
+            // The room's scanner button goes back to the map; OnExitRoom removes the button and
+            // closes the bark.
             UIManager.Instance.CIMSButton.onClick.Invoke();
             WaitForView(ActiveScene.Map);
             Assert.True(returnButton == null);
+            Assert.False(barkUI.IsPlaying);
+            Assert.False(barkUI.speechBubble.gameObject.activeSelf);
         }
 
         [Fact]
