@@ -60,7 +60,8 @@ namespace Game.Tests
             GameHarness.RunUntil(() => (panel = UnityEngine.Object.FindObjectOfType<CombatRewardsPanel>()) != null
                 && panel.takeAllButton.gameObject.activeSelf, Frames);
             // The enemies' drops were rolled into the tile's loot spawn and shown on the panel.
-            List<InventoryItem> loot = spawnTile.GetContents<LootSpawn>().Items ?? new List<InventoryItem>();
+            List<InventoryItem> loot = spawnTile.GetContents<LootSpawn>().Items.ToList();
+            Assert.NotEmpty(loot);
             Assert.Equal(loot, panel.lootInventoryPanel.inventoryPanel.Inventory.Items.Where(i => i != null));
             int carried = GameManager.State.Inventory.Items.Count(i => i != null);
 
