@@ -164,6 +164,33 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void EmergencyBoostPaysShipEnergyDrawsTwoCardsAndRestoresShields()
+        {
+            var log = new List<string>();
+            StartBattle(log, new[] { "Soldier", "Medic", "Medic" }, "Raider");
+            CombatUnit unit = Crew().Single(u => u.Character.Class.Name == "Soldier");
+            PlayUntil(() => IsPlayerTurnOpen() && CombatManager.Instance.GetCurrentUnit() == unit, null);
+            unit.Stats.SetBaseValue(StatType.Shields, 0f);
+            int energy = GameManager.State.Energy;
+            int hand = unit.Hand.Cards.Count;
+            int deck = unit.Deck.Count;
+            Assert.True(deck > 0);
+            Assert.True(CombatUIManager.Instance.DrawCardButton.interactable);
+
+            // The hand's boost button: a quarter of the ship's energy, two cards (as many as the
+            // deck holds), half the shields back.
+            CombatUIManager.Instance.DrawCardButton.onClick.Invoke();
+            GameHarness.RunUntil(() => CombatUIManager.Instance.EndTurnButton.interactable, 120);
+
+            Assert.Equal(energy - Stats.RoundToInt(GameManager.State.MaxEnergy * 0.25f), GameManager.State.Energy);
+            Assert.Equal(hand + Math.Min(2, deck), unit.Hand.Cards.Count);
+            Assert.Equal(deck - Math.Min(2, deck), unit.Deck.Count);
+            Assert.Equal(unit.Stats[StatType.MaxShields] * 0.5f, unit.Stats[StatType.Shields]);
+            Assert.False(unit.CanBoost);
+            Assert.False(CombatUIManager.Instance.DrawCardButton.interactable);
+        }
+
+        [Fact]
         public void CardScriptReturningFalseFailsTheCard()
         {
             var log = new List<string>();
