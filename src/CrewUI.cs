@@ -120,6 +120,12 @@ namespace Derelicts
             {
                 detailsPanel.Hide();
             }
+
+            // The crew's own inventory lets items be used (double click); the shop's does not.
+            if (inventoryPanel != null)
+            {
+                inventoryPanel.EnableItemUse = true;
+            }
         }
 
         private void Start()

@@ -25,6 +25,22 @@ Item = {
     Ship = "", Payment = 300, Goal = 3, Progress = 0, Kill_Goal = "Raider",
     Entry_Count = 1, Entry_1 = "Defeat 3 raiders", Entry_1_State = "unassigned",
   },
+  Salvage_Run = {
+    Name = "Salvage Run", Group = "Contract", State = "unassigned", Tags = "Contract",
+    Description = "A broker pays for sealed salvage crates.", Used = false, Is_Contract = true,
+    Ship = "", Payment = 200,
+    Entry_Count = 2, Entry_1 = "Bring back 2 salvage crates", Entry_1_State = "unassigned",
+    Entry_1_Item_Goal = "Salvage Crate", Entry_1_Goal = 2, Entry_1_Progress = 0,
+    Entry_2 = "Return to the bar for payment", Entry_2_State = "unassigned",
+  },
+  Raider_Bounty = {
+    Name = "Raider Bounty", Group = "Contract", State = "unassigned", Tags = "Contract",
+    Description = "The station pays a bounty on raiders.", Used = false, Is_Contract = true,
+    Ship = "", Payment = 150,
+    Entry_Count = 2, Entry_1 = "Defeat 2 raiders", Entry_1_State = "unassigned",
+    Entry_1_Kill_Goal = "Raider", Entry_1_Goal = 2, Entry_1_Progress = 0,
+    Entry_2 = "Return to the bar for payment", Entry_2_State = "unassigned",
+  },
 }
 Quest = Item
 
@@ -33,4 +49,6 @@ Variable = {
   AllyIsDead = false,
 }
 
-Conversation = {}
+Conversation = {
+  Governor_Intro = { Title = "Governor Intro", Script = "Variable[\"Met_Governor\"] = true" },
+}
