@@ -103,6 +103,12 @@ public static partial class GameScenes
         dialogueUI.dialogueCanvas = ui.AddComponent<Canvas>();
         dialogueUI.PCPanel = Child("PCPanel", ui);
         dialogueUI.NPCPanel = Child("NPCPanel", ui);
+        // Quest and level-up alerts.
+        var alert = Child("AlertPopup", ui);
+        dialogueUI.alertPopup = alert.AddComponent<AlertPopup>();
+        dialogueUI.alertPopup.content = Child("Content", alert).AddComponent<TextMeshProUGUI>();
+        dialogueUI.alertPopup.content.gameObject.AddComponent<LayoutElement>();
+        dialogueUI.minAlertTime = 2f;
         return dialogue;
     }
 

@@ -93,5 +93,166 @@ namespace Game.Tests
             Assert.Equal(70, GameManager.State.Energy);
             Assert.Equal(0, GameManager.State.Inventory.GetItemCount("Stim Pack"));
         }
+
+        [Fact]
+        public void CharacterSheet_LevelUpAbilitiesCardsAndSpecialization()
+        {
+            var ui = StartAtStation();
+            var soldier = GameManager.State.Characters[0];
+            Click(ui, "ScannerButton");
+            var crew = CrewUI.Instance;
+            Assert.Equal(CrewUI.UIMode.Character, crew.Mode);
+            Assert.Equal(soldier.Name, crew.characterPanel.GetComponentInChildren<CharacterInfoPanel>().characterName.text);
+            Assert.Equal(((int)soldier.Stats[StatType.Weaponry]).ToString(), crew.skillsPanel.layout.Find("Weaponry").GetComponent<SkillsIcon>().text.text);
+            Assert.Equal("0 ABILITY POINTS", crew.abilityPanel.abilityPointsText.text.ToUpper());
+
+            // Experience from a conversation levels the soldier up: one ability point.
+            Lua.Run("AddXP(\"" + soldier.Name + "\", 150)");
+            Assert.Equal(2, soldier.Level);
+            Click(ui.scannerCanvasGroup, "CrewButton");
+            var cover = crew.abilityPanel.abilityLayout.transform.Find("Level2/AbilityButton1").GetComponent<AbilityButton>();
+            Assert.Equal("Covering Fire", cover.GetAbility().Name);
+
+            // Spend the point, drop the card, then cancel in the confirm dialog: all undone.
+            cover.GetComponent<Button>().onClick.Invoke();
+            Assert.Equal(1, soldier.GetAbilityRank(cover.GetAbility()));
+            Assert.Equal(0, soldier.GetAvailableAbilityPoints());
+            Click(cover, "CardButton-");
+            Click(ui.scannerCanvasGroup, "CloseButton");
+            var dialog = Object.FindObjectOfType<ConfirmDialog>();
+            Assert.Equal("Abilities Updated", dialog.Title);
+            dialog.OnCancelButton();
+            Assert.Equal(0, soldier.GetAbilityRank(cover.GetAbility()));
+            Assert.Equal(CrewUI.UIMode.Character, crew.Mode);
+
+            // Again, with the card taken out and put back, and applied: the card joins the deck.
+            cover.GetComponent<Button>().onClick.Invoke();
+            Click(cover, "CardButton-");
+            Click(cover, "CardButton+");
+            Click(ui.scannerCanvasGroup, "CloseButton");
+            dialog.OnConfirmButton();
+            Assert.Equal(CrewUI.UIMode.Hidden, crew.Mode);
+            Assert.Equal(1, soldier.GetAbilityRank(cover.GetAbility()));
+            Assert.Contains(soldier.GetAllCards(), c => c.Name == "Covering Fire");
+
+            // At level 4 the specialisation button opens the picker; the choice is confirmed.
+            Lua.Run("SetLevel(\"" + soldier.Name + "\", 4)");
+            Click(ui, "ScannerButton");
+            GameHarness.RunFrames(30);
+            Assert.Single(crew.handPanel.CardPanels);
+            var choose = crew.abilityPanel.abilityLayout.transform.Find("Level4/AbilityButton1").GetComponent<AbilityButton>();
+            Assert.Equal(-1, choose.GetRank());
+            choose.GetComponent<Button>().onClick.Invoke();
+            GameHarness.RunFrames(30);
+            var picker = Object.FindObjectOfType<AbilitySpecializationPanel>();
+            picker.OnSelectButton();
+            dialog.OnConfirmButton();
+            Assert.Equal("Quartermaster", soldier.Specialization.Entry.Name);
+            Assert.Equal("Haggling", crew.abilityPanel.abilityLayout.transform.Find("Level4/AbilityButton1").GetComponent<AbilityButton>().GetAbility().Name);
+        }
+
+        [Fact]
+        public void Mercenaries_HireChecksCreditsAndCrewSize()
+        {
+            var ui = StartAtStation();
+            Click(ui, "BarButton");
+            GameHarness.RunFrames(30);
+            var panel = Object.FindObjectOfType<MercenariesPanel>();
+            // Nothing in the game calls these; the bar's mercenary board opens with them.
+            panel.Initialize();
+            panel.UpdateContents();
+            var slots = panel.listPanel.layout;
+            System.Func<string, int> slotOf = name => System.Array.FindIndex(panel.mercenaries, m => m.unitName == name);
+            var hire = panel.detailsPanel.hireButtonFrame.GetComponentInChildren<Button>();
+
+            // A full crew of three hires nobody.
+            slots.GetChild(slotOf("Vasquez")).GetComponent<Button>().onClick.Invoke();
+            hire.onClick.Invoke();
+            Assert.Equal("CREW FULL", panel.detailsPanel.signupFee.text);
+            Assert.Equal(500, GameManager.State.Credits);
+
+            // A crew of two (one lost) with 300 credits cannot pay Okafor's 400 but can pay Vasquez's 250.
+            GameManager.State.Characters.RemoveAt(2);
+            GameManager.State.UseCredits(200);
+            slots.GetChild(slotOf("Okafor")).GetComponent<Button>().onClick.Invoke();
+            hire.onClick.Invoke();
+            Assert.Equal("NOT ENOUGH CREDITS", panel.detailsPanel.signupFee.text);
+            slots.GetChild(slotOf("Vasquez")).GetComponent<Button>().onClick.Invoke();
+            hire.onClick.Invoke();
+            Assert.Equal(50, GameManager.State.Credits);
+            Assert.Equal("Vasquez", GameManager.State.Characters[2].Name);
+            Assert.Equal(1, GameManager.State.Characters[2].GetAbilityRank(Database.Instance.GetEntry<CharacterAbility>("Ability_00C001")));
+            Assert.True(DialogueLua.GetVariable("MercenaryHired_Vasquez").AsBool);
+
+            // Once the splash is gone the board lists only Okafor.
+            GameHarness.RunFrames(90);
+            Assert.Equal("Okafor", panel.detailsPanel.nickname.text);
+            Assert.Equal(new Color(0f, 0f, 0f, 0f), slots.GetChild(1).GetComponent<MercenaryButton>().portrait.color);
+        }
+
+        [Fact]
+        public void MedicalBay_HealsAndRevivesForCredits()
+        {
+            var ui = StartAtStation();
+            var crew = GameManager.State.Characters;
+            crew[0].Health = crew[0].MaxHealth - 10;
+            crew[1].Health = 0;
+            Click(ui, "MedicalButton");
+            GameHarness.RunFrames(30);
+            var medical = ui.medicalScreen;
+            Assert.Equal("Heal: 20 cc", medical.patientRows[0].healButtonText.text);
+            Assert.Equal("Revive: 100 cc", medical.patientRows[1].healButtonText.text);
+            Assert.False(medical.patientRows[2].healButton.gameObject.activeSelf);
+
+            Click(medical.patientRows[0], "HealButton");
+            Click(medical.patientRows[1], "HealButton");
+            Assert.Equal(500 - 20 - 100, GameManager.State.Credits);
+            Assert.Equal(crew[0].MaxHealth, crew[0].Health);
+            Assert.Equal(crew[1].MaxHealth, crew[1].Health);
+
+            // Too few credits: the button stays but cannot be clicked.
+            Click(medical, "CloseButton");
+            GameHarness.RunFrames(30);
+            GameManager.State.UseCredits(350);
+            crew[2].Health = crew[2].MaxHealth - 20;
+            Click(ui, "MedicalButton");
+            GameHarness.RunFrames(30);
+            Assert.False(medical.patientRows[2].healButton.interactable);
+        }
+
+        [Fact]
+        public void Shop_BuysAndSellsAtDiscountedPrices()
+        {
+            var ui = StartAtStation();
+            // A trade chip on the soldier's shield gives a 10% price bonus.
+            var shield = GameManager.State.Characters[0].Inventory.Equipment[2];
+            shield.SetMod(0, InventoryItem.CreateItemNamed("Deflector Core"));
+            shield.SetMod(1, InventoryItem.CreateItemNamed("Haggler Module"));
+            Lua.Run("AddItem(\"Stim Pack\")");
+
+            Click(ui, "ShopButton");
+            GameHarness.RunFrames(30);
+            var shop = ui.shopScreen;
+            Assert.Equal(ShopScreen.ShopMode.Buy, shop.Mode);
+            var stock = shop.inventoryPanel.Inventory;
+            var item = stock.GetAllItems().OrderBy(i => i.BuyPrice).First();
+            int index = System.Array.IndexOf(stock.Items, item);
+            int price = Mathf.RoundToInt(item.BuyPrice * 0.9f);
+            ClickSlot(shop.inventoryPanel.GetSlot(100 + index));
+            Assert.Equal(string.Format("Buy: {0}cc", price), shop.detailsPanel.buttonText.text);
+            Click(shop.detailsPanel, "TradeButton");
+            Assert.Equal(500 - price, GameManager.State.Credits);
+            Assert.Contains(item, GameManager.State.Inventory.GetAllItems());
+            Assert.DoesNotContain(item, stock.GetAllItems());
+
+            // Selling the stim pack (sell price 10) pays 11.
+            Click(shop, "SellTab");
+            var sold = InventorySlotOf(shop.inventoryPanel, "Stim Pack");
+            ClickSlot(sold);
+            Assert.Equal("Sell: 11cc", shop.detailsPanel.buttonText.text);
+            Click(shop.detailsPanel, "TradeButton");
+            Assert.Equal(500 - price + 11, GameManager.State.Credits);
+            Assert.Equal(0, GameManager.State.Inventory.GetItemCount("Stim Pack"));
+        }
     }
 }
