@@ -246,13 +246,14 @@ namespace Game.Tests
             Assert.DoesNotContain(item, stock.GetAllItems());
 
             // Selling the stim pack (sell price 10) pays 11.
+            int stims = GameManager.State.Inventory.GetItemCount("Stim Pack");
             Click(shop, "SellTab");
             var sold = InventorySlotOf(shop.inventoryPanel, "Stim Pack");
             ClickSlot(sold);
             Assert.Equal("Sell: 11cc", shop.detailsPanel.buttonText.text);
             Click(shop.detailsPanel, "TradeButton");
             Assert.Equal(500 - price + 11, GameManager.State.Credits);
-            Assert.Equal(0, GameManager.State.Inventory.GetItemCount("Stim Pack"));
+            Assert.Equal(stims - 1, GameManager.State.Inventory.GetItemCount("Stim Pack"));
         }
     }
 }
