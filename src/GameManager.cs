@@ -241,6 +241,7 @@ namespace Derelicts
             Debug.Log(string.Format("New crew {0}: {1}", crewName, string.Join(", ", State.Characters.ConvertAll(c => c.Name))));
 
             StarmapGenerator.PopulateStarmap();
+            TrackQuestItems();
             GoToStation();
         }
 
@@ -444,6 +445,7 @@ namespace Derelicts
                 return;
             }
             SaveFileName = Path.GetFileName(file);
+            TrackQuestItems();
 
             if (string.IsNullOrEmpty(State.MapName))
             {
@@ -459,6 +461,19 @@ namespace Derelicts
                 return;
             }
             StartShip(ship, true);
+        }
+
+        /// <summary>
+        /// Quest item goals follow the inventory of the run's state, which a new game or a load
+        /// has just replaced.
+        /// </summary>
+        private void TrackQuestItems()
+        {
+            var tracker = FindObjectOfType<QuestTracker>();
+            if (tracker != null)
+            {
+                tracker.CheckQuestItems();
+            }
         }
 
         private void SaveCurrentMap()

@@ -255,5 +255,75 @@ namespace Game.Tests
             Assert.Equal(500 - price + 11, GameManager.State.Credits);
             Assert.Equal(stims - 1, GameManager.State.Inventory.GetItemCount("Stim Pack"));
         }
+
+        private static void AcceptContract(BarScreen bar, string title)
+        {
+            var button = bar.contractsPanel.contractListLayout.GetComponentsInChildren<ContractButton>()
+                .FirstOrDefault(b => b.titleText.text == title.ToUpper());
+            Assert.True(button != null, title + " is not offered at the bar");
+            button.GetComponent<Button>().onClick.Invoke();
+            Click(bar.contractsPanel.detailsPanel, "AcceptButton");
+        }
+
+        private static void ReopenBar(BaseUIManager ui)
+        {
+            Click(ui.barScreen, "CloseButton");
+            GameHarness.RunFrames(30);
+            Click(ui, "BarButton");
+            GameHarness.RunFrames(30);
+        }
+
+        [Fact]
+        public void Contracts_AcceptTrackCompleteAndGovernor()
+        {
+            var ui = StartAtStation();
+            Click(ui, "BarButton");
+            GameHarness.RunFrames(30);
+
+            // Taking the contract starts its quest; the quest log lists it.
+            AcceptContract(ui.barScreen, "Salvage Run");
+            Assert.Equal(QuestState.Active, QuestLog.GetQuestState("Salvage Run"));
+            Assert.Equal(QuestState.Active, QuestLog.GetQuestEntryState("Salvage Run", 1));
+            AcceptContract(ui.barScreen, "Raider Bounty");
+            Click(ui, "ScannerButton");
+            Click(ui.scannerCanvasGroup, "QuestLogButton");
+            Assert.True(ui.IsQuestLogVisible);
+            var listed = ui.questLogPanel.questListLayout.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text).ToList();
+            Assert.Contains("SALVAGE RUN", listed);
+            Assert.Contains("RAIDER BOUNTY", listed);
+            Click(ui.scannerCanvasGroup, "CloseButton");
+            GameHarness.RunFrames(30);
+
+            // Item goal: two crates finish the first step and open "return to the bar".
+            Lua.Run("AddItem(\"Salvage Crate\")");
+            Assert.Equal(1, DialogueLua.GetQuestField("Salvage Run", "Entry_1_Progress").AsInt);
+            Lua.Run("AddItem(\"Salvage Crate\")");
+            Assert.Equal(QuestState.Success, QuestLog.GetQuestEntryState("Salvage Run", 1));
+            Assert.Equal(QuestState.Active, QuestLog.GetQuestEntryState("Salvage Run", 2));
+
+            // Kill goal: two raiders.
+            var raider = Resources.Load<UnitTemplate>("UnitTemplates/Enemies/Raider");
+            Events.UnitKilled(raider.GetUnit());
+            Events.UnitKilled(raider.GetUnit());
+            Assert.Equal(QuestState.Active, QuestLog.GetQuestEntryState("Raider Bounty", 2));
+
+            // Completing pays the payment with the crew's bonus and takes the crates.
+            int credits = GameManager.State.Credits;
+            int reward = GameManager.State.GetQuestRewardWithBonus(200);
+            Assert.True(reward >= 200);
+            ReopenBar(ui);
+            AcceptContract(ui.barScreen, "Salvage Run");
+            Assert.Equal(QuestState.Success, QuestLog.GetQuestState("Salvage Run"));
+            Assert.Equal(credits + reward, GameManager.State.Credits);
+            Assert.Equal(0, GameManager.State.Inventory.GetItemCount("Salvage Crate"));
+
+            // The governor's conversation runs, then the office closes by itself.
+            Click(ui.barScreen, "CloseButton");
+            GameHarness.RunFrames(30);
+            Click(ui, "GovernorButton");
+            Assert.Equal(BaseUIManager.UIState.Governor, ui.State);
+            GameHarness.RunUntil(() => ui.State == BaseUIManager.UIState.Base);
+            Assert.True(DialogueLua.GetVariable("Met_Governor").AsBool);
+        }
     }
 }
