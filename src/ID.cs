@@ -24,6 +24,15 @@ namespace Derelicts
             _value = value;
         }
 
+        /// <summary>
+        /// For the save serializer, which rebuilds an entry's ID object before the entry's ID
+        /// string (_DatabaseIDSurrogate) sets the registered one.
+        /// </summary>
+        private ID()
+            : this(NoIDString)
+        {
+        }
+
         public static ID NoID
         {
             get { return _noID; }

@@ -325,5 +325,71 @@ namespace Game.Tests
             GameHarness.RunUntil(() => ui.State == BaseUIManager.UIState.Base);
             Assert.True(DialogueLua.GetVariable("Met_Governor").AsBool);
         }
+
+        [Fact]
+        public void SaveAndLoad_FromTheSettingsPanel()
+        {
+            var ui = StartAtStation();
+            var saves = GameManager.SaveManager;
+            // Arriving at the station saved the run once.
+            Assert.Single(saves.GetAllSaveFileNames());
+
+            var soldier = GameManager.State.Characters[0];
+            Lua.Run("AddXP(\"" + soldier.Name + "\", 150) AddItem(\"Stim Pack\")");
+            GameManager.State.UseCredits(123);
+            QuestLog.StartQuest("Salvage Run");
+            var names = GameManager.State.Characters.Select(c => c.Name).ToList();
+            var ships = GameManager.State.Starmap.Select(ship => ship.ShipName).ToList();
+
+            Click(ui, "MenuButton");
+            Click(ui.pauseMenu, "SettingsButton");
+            var settings = ui.pauseMenu.settingsPanel;
+            Click(settings, "SaveButton");
+            var header = saves.GetAllSaveFiles().Single();
+            Assert.Equal(GameManager.Instance.CrewName, header.Title);
+            Assert.Equal("Level 2 - Deep Sky Station", header.Details);
+
+            // Changes after the save are undone by loading it back.
+            GameManager.State.UseCredits(100);
+            GameManager.State.Inventory.SetItem(GameManager.State.Inventory.FindIndex("Stim Pack"), null);
+            QuestLog.SetQuestState("Salvage Run", QuestState.Success);
+            Click(settings, "LoadButton");
+            GameHarness.RunUntil(() => GameSceneManager.Instance.ActiveScene == ActiveScene.Base && !GameSceneManager.Instance.IsInTransition);
+            Assert.Equal(500 - 123, GameManager.State.Credits);
+            Assert.Equal(1, GameManager.State.Inventory.GetItemCount("Stim Pack"));
+            Assert.Equal(QuestState.Active, QuestLog.GetQuestState("Salvage Run"));
+            Assert.Equal(names, GameManager.State.Characters.Select(c => c.Name).ToList());
+            Assert.Equal(2, GameManager.State.Characters[0].Level);
+            Assert.Equal(ships, GameManager.State.Starmap.Select(ship => ship.ShipName).ToList());
+
+            // The dialogue's DeleteCurrentSave removes the file.
+            Lua.Run("DeleteCurrentSave()");
+            Assert.Empty(saves.GetAllSaveFileNames());
+        }
+
+        [Fact]
+        public void Settings_AppliedAreKeptAndCancelledAreDropped()
+        {
+            var ui = StartAtStation();
+            Click(ui, "MenuButton");
+            Click(ui.pauseMenu, "SettingsButton");
+            var settings = ui.pauseMenu.settingsPanel;
+            settings.groupButtonLayout.GetChild(0).GetComponent<Button>().onClick.Invoke();
+            var tips = settings.contentLayout.GetComponentsInChildren<SettingsToggle>().Single(t => t.SettingName == GameSettings.ShowTutorialTips);
+            // The control prefab's own hookup of its toggle (the engine stand-in copies no listeners).
+            tips.toggle.onValueChanged.AddListener(tips.OnToggleValueChanged);
+            var click = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+
+            tips.toggle.OnPointerClick(click);
+            settings.OnApplyButton();
+            Assert.False(settings.IsVisible);
+            Assert.Equal(0, PlayerPrefs.GetInt(GameSettings.ShowTutorialTips));
+
+            settings.Show(true);
+            tips.toggle.OnPointerClick(click);
+            Assert.True(GameManager.Settings.GetBool(GameSettings.ShowTutorialTips));
+            settings.OnCancelButton();
+            Assert.False(GameManager.Settings.GetBool(GameSettings.ShowTutorialTips));
+        }
     }
 }
