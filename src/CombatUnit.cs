@@ -202,7 +202,11 @@ namespace Derelicts
 
         ~CombatUnit()
         {
-            _hand.OnCardAdded -= OnCardAdded;
+            // A unit that never entered combat has no hand.
+            if (_hand != null)
+            {
+                _hand.OnCardAdded -= OnCardAdded;
+            }
 
             Events.OnStatModifierAdded -= OnStatModifierAdded;
             Events.OnStatModifierRemoved -= OnStatModifierRemoved;

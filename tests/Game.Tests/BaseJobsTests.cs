@@ -17,6 +17,9 @@ namespace Game.Tests
         private static BaseUIManager StartAtStation()
         {
             GameHarness.Boot();
+            // The Lua environment outlives a boot in one test process: start from the shipped
+            // dialogue database, as a freshly started program does.
+            PersistentDataManager.ApplySaveData(null);
             GameManager.Instance.OnNewGameButton();
             GameManager.Instance.crewCreationPanel.OnStartButton();
             GameHarness.RunUntil(() => GameSceneManager.Instance.ActiveScene == ActiveScene.Base && !GameSceneManager.Instance.IsInTransition);
