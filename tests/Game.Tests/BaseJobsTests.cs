@@ -394,5 +394,57 @@ namespace Game.Tests
             settings.OnCancelButton();
             Assert.False(GameManager.Settings.GetBool(GameSettings.ShowTutorialTips));
         }
+
+        [Fact]
+        public void Authoring_SavedTablesCardsAndItemsReadBack()
+        {
+            GameHarness.Boot();
+            // Write into a copy of the data folder, never over the shipped Assets.
+            string shipped = Application.dataPath;
+            string copy = System.IO.Path.Combine(Application.persistentDataPath, "Assets");
+            string bundle = System.IO.Path.Combine(copy, "StreamingAssets", "AssetBundles", Database.BundleName);
+            string xml = System.IO.Path.Combine(copy, DatabaseManager.DatabaseXMLPath);
+            foreach (var folder in new[] { "Characters", "Items", "Cards/Weapon" })
+            {
+                System.IO.Directory.CreateDirectory(System.IO.Path.Combine(xml, folder));
+            }
+            System.IO.Directory.CreateDirectory(bundle);
+            try
+            {
+                Application.dataPath = copy;
+                var ability = Database.Instance.GetEntry<CharacterAbility>("Ability_0BA201");
+                ability.Name = "Suppressing Fire";
+                var item = Database.Instance.GetEntry<InventoryItem>("Item_0BA004");
+                var card = Database.Instance.GetEntry<Card>("Card_0BA101");
+
+                // A new card gets an ID no entry uses.
+                var newId = Card.CreateID();
+                Assert.StartsWith("Card_", newId.ToString());
+                Assert.Null(Database.Instance.GetEntry<Card>(newId.ToString()));
+                card.DatabaseID = newId;
+
+                DatabaseManager.SaveAbilitiesToXML();
+                DatabaseManager.SaveInventoryItemToXML(item);
+                DatabaseManager.SaveCardToXML(card);
+
+                // The written files, as the database bundle, read back into the same entries.
+                foreach (var file in System.IO.Directory.GetFiles(xml, "*.xml", System.IO.SearchOption.AllDirectories))
+                {
+                    System.IO.File.Copy(file, System.IO.Path.Combine(bundle, System.IO.Path.GetFileName(file)));
+                }
+                DatabaseManager.Load();
+                Assert.Equal("Suppressing Fire", Database.Instance.GetEntry<CharacterAbility>("Ability_0BA201").Name);
+                Assert.Equal("Card_0BA101", Database.Instance.GetEntry<CharacterAbility>("Ability_0BA201").CardId);
+                var readItem = Database.Instance.GetEntry<InventoryItem>("Item_0BA004");
+                Assert.Equal("Stim Pack", readItem.Name);
+                Assert.Equal("AddEnergy(20) return true", readItem.GetProperty<ScriptsProperty>().OnUseScript);
+                Assert.Equal("Covering Fire", Database.Instance.GetEntry<Card>(newId.ToString()).Name);
+            }
+            finally
+            {
+                Application.dataPath = shipped;
+                DatabaseManager.Load();
+            }
+        }
     }
 }
