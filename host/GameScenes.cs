@@ -115,6 +115,12 @@ public static partial class GameScenes
         area.scrollIndicator.SetActive(false);
         dialogueUI.conversationArea = area;
         dialogueUI.barkUI = BuildBarkUI(ui);
+        // Quest and level-up alerts.
+        var alert = Child("AlertPopup", ui);
+        dialogueUI.alertPopup = alert.AddComponent<AlertPopup>();
+        dialogueUI.alertPopup.content = Child("Content", alert).AddComponent<TextMeshProUGUI>();
+        dialogueUI.alertPopup.content.gameObject.AddComponent<LayoutElement>();
+        dialogueUI.minAlertTime = 2f;
         return dialogue;
     }
 

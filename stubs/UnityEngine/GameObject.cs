@@ -168,6 +168,15 @@ namespace UnityEngine
                 int i = Lifecycle.IndexOfRef(old._parent._children, old);
                 old._parent._children[i] = t;
             }
+            else
+            {
+                List<Transform> roots = Lifecycle.RootTransforms();
+                int i = Lifecycle.IndexOfRef(roots, old);
+                if (i >= 0)
+                {
+                    roots[i] = t;
+                }
+            }
             _components[Lifecycle.IndexOfRef(_components, (Component)old)] = t;
             _transform = t;
             old._destroyed = true;
