@@ -110,7 +110,7 @@ public static partial class GameScenes
         contracts.contractButtonPrefab = contractButton;
         bar.contractsPanel = contracts;
 
-        BuildMercenaries(screenObject);
+        bar.mercenariesPanel = BuildMercenaries(screenObject);
         return bar;
     }
 

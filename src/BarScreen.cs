@@ -7,12 +7,14 @@ namespace Derelicts
     public class BarScreen : MonoBehaviour
     {
         public ContractsPanel contractsPanel;
+        public MercenariesPanel mercenariesPanel;
         public CreditsDisplay creditsDisplay;
 
         //---------------------------------------------------------------------
 
         public void Initialize()
         {
+            mercenariesPanel.Initialize();
         }
 
         public void Show(bool show)
@@ -35,6 +37,7 @@ namespace Derelicts
             // Give chance for level contracts to be initialized first
             yield return null;
             contractsPanel.UpdateContents();
+            mercenariesPanel.UpdateContents();
         }
 
         //---------------------------------------------------------------------

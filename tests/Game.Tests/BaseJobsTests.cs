@@ -157,10 +157,8 @@ namespace Game.Tests
             var ui = StartAtStation();
             Click(ui, "BarButton");
             GameHarness.RunFrames(30);
-            var panel = Object.FindObjectOfType<MercenariesPanel>();
-            // Nothing in the game calls these; the bar's mercenary board opens with them.
-            panel.Initialize();
-            panel.UpdateContents();
+            // The bar initialises its mercenary board at the station's start and fills it as it opens.
+            var panel = ui.barScreen.mercenariesPanel;
             var slots = panel.listPanel.layout;
             System.Func<string, int> slotOf = name => System.Array.FindIndex(panel.mercenaries, m => m.unitName == name);
             var hire = panel.detailsPanel.hireButtonFrame.GetComponentInChildren<Button>();
