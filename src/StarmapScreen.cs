@@ -51,12 +51,13 @@ namespace Derelicts
 
         public void Show(bool show)
         {
+            // The fader activates the screen first, so the new markers' labels are found.
+            GetComponent<PanelFader>().Show(show);
             if (show)
             {
                 Initialize();
                 UpdateShips();
             }
-            GetComponent<PanelFader>().Show(show);
         }
 
         private void UpdateShips()

@@ -35,13 +35,20 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Launches a derelict as the station's launch button does (GameManager.StartShip; this
-        /// clone's station scene has no starmap screen) and waits until the crew stands on its map.
+        /// Launches a derelict from the station: the ship button opens the starmap, the ship's
+        /// marker selects it and the launch button goes through BaseUIManager.OnLaunchButton
+        /// (energy refill, GameManager.StartShip); waits until the crew stands on its map.
         /// </summary>
         private static void Launch(SavedShipInfo ship)
         {
-            GameManager.Instance.StartShip(ship);
+            var station = BaseUIManager.Instance;
+            FindButton("ShipButton").onClick.Invoke();
+            var marker = station.starmapScreen.mapArea.GetComponentsInChildren<Button>()
+                .First(b => b.GetComponentInChildren<TMPro.TextMeshProUGUI>().text == ship.Registry);
+            marker.onClick.Invoke();
+            station.starmapScreen.launchButton.onClick.Invoke();
             WaitForView(ActiveScene.Map);
+            Assert.Same(ship, GameManager.Instance.CurrentShip);
             Assert.NotNull(GameManager.Player);
         }
 
@@ -142,6 +149,13 @@ namespace Game.Tests
             Assert.Equal(ships[0].ShipName, DialogueLua.GetQuestField("Recover the Logs", "Ship").AsString);
             Assert.Equal(QuestState.Active, QuestLog.GetQuestState("Recover the Logs"));
             Assert.Equal(ships.SelectMany(s => s.Quests).Count(), ships.SelectMany(s => s.Quests).Distinct().Count());
+
+            // Launching from the starmap refills the missing energy at a credit a point first.
+            GameManager.State.Energy = 60;
+            int credits = GameManager.State.Credits;
+            Launch(ships[1]);
+            Assert.Equal(GameManager.State.MaxEnergy, GameManager.State.Energy);
+            Assert.Equal(credits - 40, GameManager.State.Credits);
         }
 
         // ---- 3. ship generation --------------------------------------------------------------------
