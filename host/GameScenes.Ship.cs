@@ -83,7 +83,8 @@ public static partial class GameScenes
     }
 
     /// <summary>
-    /// The room view's canvas: the scanner (CIMS) button back to the map and the pause menu.
+    /// The room view's canvas: the scanner (CIMS) button back to the map and the pause menu (with
+    /// its settings panel, as at the station).
     /// </summary>
     private static GameObject BuildRoomCanvas()
     {
@@ -95,13 +96,7 @@ public static partial class GameScenes
         scanner.AddComponent<Button>();
         scanner.AddComponent<ButtonShiner>();
 
-        var pause = Child("PauseMenu", canvas);
-        pause.AddComponent<CanvasGroup>().alpha = 0f;
-        pause.AddComponent<PanelFader>();
-        var menu = pause.AddComponent<PauseMenu>();
-        menu.resumeButton = Child("ResumeButton", pause).AddComponent<Button>();
-        menu.saveQuitButton = Child("SaveQuitButton", pause).AddComponent<Button>();
-        pause.SetActive(false);
+        BuildPauseMenu(canvas);
         return canvas;
     }
 

@@ -115,6 +115,7 @@ public static partial class GameScenes
         area.scrollIndicator.SetActive(false);
         dialogueUI.conversationArea = area;
         dialogueUI.barkUI = BuildBarkUI(ui);
+        BuildTutorialTips(ui);
         // Quest and level-up alerts.
         var alert = Child("AlertPopup", ui);
         dialogueUI.alertPopup = alert.AddComponent<AlertPopup>();
@@ -145,6 +146,24 @@ public static partial class GameScenes
         tail.AddComponent<UIFlippable>();
         barkUI.speechBubble = bubble.AddComponent<TMPSpeechBubble>();
         return barkUI;
+    }
+
+    /// <summary>
+    /// The tutorial tips: one bark trigger a tip, named after the id Events.Tutorial raises, its
+    /// line the dialogue database's "Tutorial_<id>" conversation.
+    /// </summary>
+    private static void BuildTutorialTips(GameObject parent)
+    {
+        var tips = Child("TutorialTips", parent);
+        tips.AddComponent<TutorialTips>();
+        foreach (var id in new[] { "01_Base_Introduction", "03_Inside_PDA", "05_EP_Used", "06_Battle", "07_Loot",
+            "08_MissionCheckpoint", "09_LevelUp", "10_EP_Low", "11_Recharge", "14_MedBay", "15_MissionCompleted" })
+        {
+            var trigger = Child(id, tips).AddComponent<BarkUITrigger>();
+            trigger.barkConversation = "Tutorial_" + id;
+            trigger.useCustomPosition = true;
+            trigger.customPosition = new Vector2(960f, 540f);
+        }
     }
 
     private static CrewCreationPanel BuildCrewCreation(GameObject canvas)

@@ -57,4 +57,16 @@ Conversation = {
   Bridge_Console = { Title = "Bridge_Console", Actor = "Player", Conversant = "Player",
     Script = 'AddEnergy(5); ScanTileNamed("Bridge", 1)' },
   Governor_Intro = { Title = "Governor Intro", Script = "Variable[\"Met_Governor\"] = true" },
+  -- Tutorial tips (TutorialTips barks each once).
+  Tutorial_01_Base_Introduction = { Title = "Tutorial_01_Base_Introduction", Text = "This is the station. Open the starmap to pick a derelict, or visit the bar, shop and medical bay." },
+  Tutorial_03_Inside_PDA = { Title = "Tutorial_03_Inside_PDA", Text = "The scanner shows the ship map. Scanning costs energy but uncovers the rooms around you." },
+  Tutorial_05_EP_Used = { Title = "Tutorial_05_EP_Used", Text = "Every step costs energy. Keep enough to get back to the landing room." },
+  Tutorial_06_Battle = { Title = "Tutorial_06_Battle", Text = "Play cards from each crew member's hand, then end the turn." },
+  Tutorial_07_Loot = { Title = "Tutorial_07_Loot", Text = "Take what you need; anything left stays in the room." },
+  Tutorial_08_MissionCheckpoint = { Title = "Tutorial_08_MissionCheckpoint", Text = "A mission step is done. The quest log shows what is next." },
+  Tutorial_09_LevelUp = { Title = "Tutorial_09_LevelUp", Text = "Level up! Spend ability points in the crew screen." },
+  Tutorial_10_EP_Low = { Title = "Tutorial_10_EP_Low", Text = "Energy is low. Head back to the landing room before it runs out." },
+  Tutorial_11_Recharge = { Title = "Tutorial_11_Recharge", Text = "Launching from the starmap buys back missing energy for credits." },
+  Tutorial_14_MedBay = { Title = "Tutorial_14_MedBay", Text = "A crew member fell. The medical bay revives them for credits." },
+  Tutorial_15_MissionCompleted = { Title = "Tutorial_15_MissionCompleted", Text = "Mission completed. The reward is paid." },
 }

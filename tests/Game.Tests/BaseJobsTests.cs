@@ -391,6 +391,95 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void PauseMenu_ResumeSettingsAndSaveQuitToTheMainMenu()
+        {
+            var ui = StartAtStation();
+            var menu = ui.pauseMenu;
+
+            Click(ui, "MenuButton");
+            Assert.True(menu.IsVisible);
+            Click(menu, "ResumeButton");
+            Assert.False(menu.IsVisible);
+
+            // Settings hides the menu; closing the settings brings it back.
+            Click(ui, "MenuButton");
+            Click(menu, "SettingsButton");
+            GameHarness.RunFrames(30);
+            Assert.True(menu.settingsPanel.IsVisible);
+            Assert.False(menu.gameObject.activeSelf);
+            Click(menu.settingsPanel, "CancelButton");
+            GameHarness.RunFrames(30);
+            Assert.False(menu.settingsPanel.IsVisible);
+            Assert.True(menu.gameObject.activeSelf);
+
+            // Save & Quit saves the run and leaves the station for the main menu, whose Continue
+            // brings the saved run back.
+            GameManager.State.UseCredits(123);
+            Click(menu, "SaveQuitButton");
+            GameHarness.RunUntil(() => GameManager.Instance.IsInMainMenu);
+            Assert.True(Object.FindObjectOfType<BaseUIManager>() == null);
+            Assert.True(GameManager.Instance.continueButton.interactable);
+            GameManager.State.UseCredits(100);
+            GameManager.Instance.continueButton.onClick.Invoke();
+            GameHarness.RunUntil(() => GameSceneManager.Instance.ActiveScene == ActiveScene.Base && !GameSceneManager.Instance.IsInTransition);
+            Assert.Equal(500 - 123, GameManager.State.Credits);
+        }
+
+        [Fact]
+        public void Credits_RollAndCancelBackToTheMenu()
+        {
+            GameHarness.Boot();
+            var credits = GameManager.Instance.creditsPanel;
+
+            Click(GameManager.Instance.mainMenu, "CreditsButton");
+            Assert.False(GameManager.Instance.IsInMainMenu);
+            Assert.True(credits.gameObject.activeSelf);
+            Assert.Equal(credits.creditsText.text, credits.textField.text);
+            GameHarness.RunFrames(60);
+            Assert.True(credits.scrollRect.verticalNormalizedPosition < 1f);
+
+            // The cancel input (InputManager.onCancel) hides the roll and the menu comes back.
+            InputManager.Instance.onCancel();
+            GameHarness.RunUntil(() => GameManager.Instance.IsInMainMenu);
+            Assert.False(credits.gameObject.activeSelf);
+            Assert.Null(InputManager.Instance.onCancel);
+        }
+
+        [Fact]
+        public void TutorialTips_ShownOnceEachWhileTheSettingIsOn()
+        {
+            var ui = StartAtStation();
+            var bark = DerelictsDialogueUI.Instance.barkUI;
+            System.Action leaveTheBar = () =>
+            {
+                Click(ui, "BarButton");
+                GameHarness.RunFrames(30);
+                Click(ui.barScreen, "CloseButton");
+                GameHarness.RunUntil(() => ui.State == BaseUIManager.UIState.Base);
+                GameHarness.RunFrames(2);
+            };
+
+            // Back at the hub the base introduction is raised; with the setting off nothing shows.
+            GameManager.Settings.SetValue(GameSettings.ShowTutorialTips, false);
+            leaveTheBar();
+            Assert.False(bark.IsPlaying);
+            Assert.False(DialogueLua.GetVariable("01_Base_Introduction_Shown").AsBool);
+
+            GameManager.Settings.SetValue(GameSettings.ShowTutorialTips, true);
+            leaveTheBar();
+            Assert.True(bark.IsPlaying);
+            Assert.StartsWith("This is the station.", bark.speechBubble.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+            Assert.True(DialogueLua.GetVariable("01_Base_Introduction_Shown").AsBool);
+            bark.OnContinue();
+            GameHarness.RunFrames(30);
+            Assert.False(bark.IsPlaying);
+
+            // Shown once: the next return to the hub raises it again, and no tip shows.
+            leaveTheBar();
+            Assert.False(bark.IsPlaying);
+        }
+
+        [Fact]
         public void Authoring_SavedTablesCardsAndItemsReadBack()
         {
             GameHarness.Boot();

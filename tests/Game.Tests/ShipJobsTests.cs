@@ -247,6 +247,34 @@ namespace Game.Tests
             var panel = Object.FindObjectOfType<GameOverPanel>();
             Assert.NotNull(panel);
             Assert.True(panel.OutOfEnergy);
+            GameHarness.RunFrames(2);
+            Assert.Equal(panel.energyDeathText, panel.reasonText.text);
+
+            // Restart reloads the run's last save: the crew is back on the ship as it arrived.
+            panel.transform.Find("Panel/RestartButton").GetComponent<Button>().onClick.Invoke();
+            WaitForView(ActiveScene.Map);
+            Assert.True(panel == null);
+            Assert.Equal(GameManager.State.MaxEnergy, GameManager.State.Energy);
+            Assert.Equal(CurrentMap.GetLandingTile().Position, GameManager.Player.Position);
+        }
+
+        [Fact]
+        public void CrewLostInCombatEndsTheGameAndQuitGoesToTheMainMenu()
+        {
+            NewGame();
+            Launch(GameManager.State.Starmap[0]);
+
+            // What CombatManager.EndCombat hands the player when the whole crew has fallen.
+            GameManager.Player.EndCombat(new CombatResult { result = CombatEnd.GameOver });
+            GameHarness.RunFrames(2);
+
+            var panel = Object.FindObjectOfType<GameOverPanel>();
+            Assert.False(panel.OutOfEnergy);
+            Assert.Equal(panel.combatDeathText, panel.reasonText.text);
+            panel.transform.Find("Panel/QuitButton").GetComponent<Button>().onClick.Invoke();
+            GameHarness.RunUntil(() => GameManager.Instance.IsInMainMenu);
+            Assert.True(panel == null);
+            Assert.True(Object.FindObjectOfType<PlayerController>() == null);
         }
 
         [Fact]
@@ -303,6 +331,64 @@ namespace Game.Tests
             Assert.True(returnButton == null);
             Assert.False(barkUI.IsPlaying);
             Assert.False(barkUI.speechBubble.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void ReturnButtonInTheLandingRoomGoesBackToTheStationWithTheRunSaved()
+        {
+            NewGame();
+            var ship = GameManager.State.Starmap[0];
+            Launch(ship);
+            WalkTo(CurrentMap.GetNeighbors(GameManager.Player.CurrentTile).First(t => t != null && !t.IsEmpty && t.Contents.Length == 0));
+            var explored = GameManager.Player.CurrentTile.Position;
+            WalkTo(CurrentMap.GetLandingTile());
+            int energy = GameManager.State.Energy;
+
+            UIManager.Instance.closeButton.onClick.Invoke();
+            WaitForView(ActiveScene.Room);
+            FindButton("ReturnToStationButton(Clone)").onClick.Invoke();
+            WaitForView(ActiveScene.Base);
+
+            Assert.NotNull(BaseUIManager.Instance);
+            Assert.Null(GameManager.Instance.CurrentShip);
+            // The run was saved at the station with the ship's map as the crew left it.
+            GameManager.SaveManager.LoadFromFile(GameManager.Instance.SaveFileName);
+            Assert.Null(GameManager.State.MapName);
+            Assert.Equal(energy, GameManager.State.Energy);
+            Assert.Equal(TileVisibility.Explored, GameManager.SaveManager.LoadMap(ship.MapName).GetTile(explored).Visibility);
+        }
+
+        [Fact]
+        public void RoomMenuButtonOpensThePauseMenu()
+        {
+            NewGame();
+            var ship = GameManager.State.Starmap[0];
+            Launch(ship);
+            var ui = UIManager.Instance;
+            var menu = ui.pauseMenu;
+
+            ui.pauseMenuButton.onClick.Invoke();
+            Assert.True(menu.IsVisible);
+            menu.resumeButton.onClick.Invoke();
+            Assert.False(menu.IsVisible);
+
+            ui.pauseMenuButton.onClick.Invoke();
+            menu.settingsButton.onClick.Invoke();
+            GameHarness.RunFrames(30);
+            Assert.True(menu.settingsPanel.IsVisible);
+            // The menu button again closes the menu and the settings with it.
+            ui.pauseMenuButton.onClick.Invoke();
+            GameHarness.RunFrames(30);
+            Assert.False(menu.settingsPanel.IsVisible);
+            Assert.False(menu.gameObject.activeSelf);
+
+            ui.pauseMenuButton.onClick.Invoke();
+            menu.saveQuitButton.onClick.Invoke();
+            GameHarness.RunUntil(() => GameManager.Instance.IsInMainMenu);
+            Assert.True(Object.FindObjectOfType<UIManager>() == null);
+            GameManager.Instance.continueButton.onClick.Invoke();
+            WaitForView(ActiveScene.Map);
+            Assert.Equal(ship.MapName, GameManager.Instance.CurrentShip.MapName);
         }
 
         [Fact]
