@@ -392,6 +392,34 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void SaveAndLoadOnTheShipKeepTheMap()
+        {
+            NewGame();
+            Launch(GameManager.State.Starmap[0]);
+            WalkTo(CurrentMap.GetNeighbors(GameManager.Player.CurrentTile).First(t => t != null && !t.IsEmpty && t.Contents.Length == 0));
+            System.Func<string[]> snapshot = () => CurrentMap.Tiles
+                .Select(t => t.Position + " " + (t.Visibility == TileVisibility.Explored) + " " + t.ContentTitle + " " + t.Contents.Length)
+                .OrderBy(x => x).ToArray();
+            // Loading scans around the crew again (InitializeMap), as every arrival does; the
+            // explored tiles, the contents and the crew's tile come back as saved.
+            var saved = snapshot();
+            var position = GameManager.Player.Position;
+
+            var menu = UIManager.Instance.pauseMenu;
+            UIManager.Instance.pauseMenuButton.onClick.Invoke();
+            menu.settingsButton.onClick.Invoke();
+            menu.settingsPanel.saveButton.onClick.Invoke();
+            // Changes after the save are undone by loading it back.
+            WalkTo(CurrentMap.GetLandingTile());
+            CurrentMap.Tiles.First(t => t.Visibility == TileVisibility.Invisible).Visibility = TileVisibility.Explored;
+            menu.settingsPanel.loadButton.onClick.Invoke();
+            WaitForView(ActiveScene.Map);
+
+            Assert.Equal(saved, snapshot());
+            Assert.Equal(position, GameManager.Player.Position);
+        }
+
+        [Fact]
         public void EncounterRunsItsConversationsLuaOnEntering()
         {
             var ship = NewGameOnGeneratedShip();
