@@ -35,13 +35,20 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Launches a derelict as the station's launch button does (GameManager.StartShip; this
-        /// clone's station scene has no starmap screen) and waits until the crew stands on its map.
+        /// Launches a derelict from the station: the ship button opens the starmap, the ship's
+        /// marker selects it and the launch button goes through BaseUIManager.OnLaunchButton
+        /// (energy refill, GameManager.StartShip); waits until the crew stands on its map.
         /// </summary>
         private static void Launch(SavedShipInfo ship)
         {
-            GameManager.Instance.StartShip(ship);
+            var station = BaseUIManager.Instance;
+            FindButton("ShipButton").onClick.Invoke();
+            var marker = station.starmapScreen.mapArea.GetComponentsInChildren<Button>()
+                .First(b => b.GetComponentInChildren<TMPro.TextMeshProUGUI>().text == ship.Registry);
+            marker.onClick.Invoke();
+            station.starmapScreen.launchButton.onClick.Invoke();
             WaitForView(ActiveScene.Map);
+            Assert.Same(ship, GameManager.Instance.CurrentShip);
             Assert.NotNull(GameManager.Player);
         }
 
@@ -142,6 +149,13 @@ namespace Game.Tests
             Assert.Equal(ships[0].ShipName, DialogueLua.GetQuestField("Recover the Logs", "Ship").AsString);
             Assert.Equal(QuestState.Active, QuestLog.GetQuestState("Recover the Logs"));
             Assert.Equal(ships.SelectMany(s => s.Quests).Count(), ships.SelectMany(s => s.Quests).Distinct().Count());
+
+            // Launching from the starmap refills the missing energy at a credit a point first.
+            GameManager.State.Energy = 60;
+            int credits = GameManager.State.Credits;
+            Launch(ships[1]);
+            Assert.Equal(GameManager.State.MaxEnergy, GameManager.State.Energy);
+            Assert.Equal(credits - 40, GameManager.State.Credits);
         }
 
         // ---- 3. ship generation --------------------------------------------------------------------
@@ -233,6 +247,34 @@ namespace Game.Tests
             var panel = Object.FindObjectOfType<GameOverPanel>();
             Assert.NotNull(panel);
             Assert.True(panel.OutOfEnergy);
+            GameHarness.RunFrames(2);
+            Assert.Equal(panel.energyDeathText, panel.reasonText.text);
+
+            // Restart reloads the run's last save: the crew is back on the ship as it arrived.
+            panel.transform.Find("Panel/RestartButton").GetComponent<Button>().onClick.Invoke();
+            WaitForView(ActiveScene.Map);
+            Assert.True(panel == null);
+            Assert.Equal(GameManager.State.MaxEnergy, GameManager.State.Energy);
+            Assert.Equal(CurrentMap.GetLandingTile().Position, GameManager.Player.Position);
+        }
+
+        [Fact]
+        public void CrewLostInCombatEndsTheGameAndQuitGoesToTheMainMenu()
+        {
+            NewGame();
+            Launch(GameManager.State.Starmap[0]);
+
+            // What CombatManager.EndCombat hands the player when the whole crew has fallen.
+            GameManager.Player.EndCombat(new CombatResult { result = CombatEnd.GameOver });
+            GameHarness.RunFrames(2);
+
+            var panel = Object.FindObjectOfType<GameOverPanel>();
+            Assert.False(panel.OutOfEnergy);
+            Assert.Equal(panel.combatDeathText, panel.reasonText.text);
+            panel.transform.Find("Panel/QuitButton").GetComponent<Button>().onClick.Invoke();
+            GameHarness.RunUntil(() => GameManager.Instance.IsInMainMenu);
+            Assert.True(panel == null);
+            Assert.True(Object.FindObjectOfType<PlayerController>() == null);
         }
 
         [Fact]
@@ -289,6 +331,92 @@ namespace Game.Tests
             Assert.True(returnButton == null);
             Assert.False(barkUI.IsPlaying);
             Assert.False(barkUI.speechBubble.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void ReturnButtonInTheLandingRoomGoesBackToTheStationWithTheRunSaved()
+        {
+            NewGame();
+            var ship = GameManager.State.Starmap[0];
+            Launch(ship);
+            WalkTo(CurrentMap.GetNeighbors(GameManager.Player.CurrentTile).First(t => t != null && !t.IsEmpty && t.Contents.Length == 0));
+            var explored = GameManager.Player.CurrentTile.Position;
+            WalkTo(CurrentMap.GetLandingTile());
+            int energy = GameManager.State.Energy;
+
+            UIManager.Instance.closeButton.onClick.Invoke();
+            WaitForView(ActiveScene.Room);
+            FindButton("ReturnToStationButton(Clone)").onClick.Invoke();
+            WaitForView(ActiveScene.Base);
+
+            Assert.NotNull(BaseUIManager.Instance);
+            Assert.Null(GameManager.Instance.CurrentShip);
+            // The run was saved at the station with the ship's map as the crew left it.
+            GameManager.SaveManager.LoadFromFile(GameManager.Instance.SaveFileName);
+            Assert.Null(GameManager.State.MapName);
+            Assert.Equal(energy, GameManager.State.Energy);
+            Assert.Equal(TileVisibility.Explored, GameManager.SaveManager.LoadMap(ship.MapName).GetTile(explored).Visibility);
+        }
+
+        [Fact]
+        public void RoomMenuButtonOpensThePauseMenu()
+        {
+            NewGame();
+            var ship = GameManager.State.Starmap[0];
+            Launch(ship);
+            var ui = UIManager.Instance;
+            var menu = ui.pauseMenu;
+
+            ui.pauseMenuButton.onClick.Invoke();
+            Assert.True(menu.IsVisible);
+            menu.resumeButton.onClick.Invoke();
+            Assert.False(menu.IsVisible);
+
+            ui.pauseMenuButton.onClick.Invoke();
+            menu.settingsButton.onClick.Invoke();
+            GameHarness.RunFrames(30);
+            Assert.True(menu.settingsPanel.IsVisible);
+            // The menu button again closes the menu and the settings with it.
+            ui.pauseMenuButton.onClick.Invoke();
+            GameHarness.RunFrames(30);
+            Assert.False(menu.settingsPanel.IsVisible);
+            Assert.False(menu.gameObject.activeSelf);
+
+            ui.pauseMenuButton.onClick.Invoke();
+            menu.saveQuitButton.onClick.Invoke();
+            GameHarness.RunUntil(() => GameManager.Instance.IsInMainMenu);
+            Assert.True(Object.FindObjectOfType<UIManager>() == null);
+            GameManager.Instance.continueButton.onClick.Invoke();
+            WaitForView(ActiveScene.Map);
+            Assert.Equal(ship.MapName, GameManager.Instance.CurrentShip.MapName);
+        }
+
+        [Fact]
+        public void SaveAndLoadOnTheShipKeepTheMap()
+        {
+            NewGame();
+            Launch(GameManager.State.Starmap[0]);
+            WalkTo(CurrentMap.GetNeighbors(GameManager.Player.CurrentTile).First(t => t != null && !t.IsEmpty && t.Contents.Length == 0));
+            System.Func<string[]> snapshot = () => CurrentMap.Tiles
+                .Select(t => t.Position + " " + (t.Visibility == TileVisibility.Explored) + " " + t.ContentTitle + " " + t.Contents.Length)
+                .OrderBy(x => x).ToArray();
+            // Loading scans around the crew again (InitializeMap), as every arrival does; the
+            // explored tiles, the contents and the crew's tile come back as saved.
+            var saved = snapshot();
+            var position = GameManager.Player.Position;
+
+            var menu = UIManager.Instance.pauseMenu;
+            UIManager.Instance.pauseMenuButton.onClick.Invoke();
+            menu.settingsButton.onClick.Invoke();
+            menu.settingsPanel.saveButton.onClick.Invoke();
+            // Changes after the save are undone by loading it back.
+            WalkTo(CurrentMap.GetLandingTile());
+            CurrentMap.Tiles.First(t => t.Visibility == TileVisibility.Invisible).Visibility = TileVisibility.Explored;
+            menu.settingsPanel.loadButton.onClick.Invoke();
+            WaitForView(ActiveScene.Map);
+
+            Assert.Equal(saved, snapshot());
+            Assert.Equal(position, GameManager.Player.Position);
         }
 
         [Fact]
