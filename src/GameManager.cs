@@ -10,6 +10,7 @@
 using System;
 using System.IO;
 using DG.Tweening;
+using PixelCrushers.DialogueSystem;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -204,6 +205,8 @@ namespace Derelicts
             SaveFileName = null;
             CrewName = null;
             SaveManager.ResetMaps();
+            // A new run starts from the dialogue database's quests and variables.
+            DialogueManager.ResetDatabase(DatabaseResetOptions.RevertToDefault);
 
             crewCreationPanel.Show(OnCrewCreated);
         }

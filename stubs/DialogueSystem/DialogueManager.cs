@@ -40,6 +40,13 @@ namespace PixelCrushers.DialogueSystem
             Instance.StartConversation(title, actor, conversant);
         }
 
+        /// <summary>Starts the dialogue tables afresh from the dialogue database (RevertToDefault).</summary>
+        public static void ResetDatabase(DatabaseResetOptions options)
+        {
+            DialogueDatabase.Load();
+            SendUpdateTracker();
+        }
+
         /// <summary>Tells the quest tracker UIs on the dialogue manager to refresh.</summary>
         public static void SendUpdateTracker()
         {
@@ -56,5 +63,10 @@ namespace PixelCrushers.DialogueSystem
                 _instance = controller;
             }
         }
+    }
+
+    public enum DatabaseResetOptions
+    {
+        RevertToDefault
     }
 }
