@@ -125,10 +125,10 @@ public static partial class GameScenes
         var ui = canvas.AddComponent<UIManager>();
 
         ui.closeButton = Child("CloseButton", canvas).AddComponent<Button>();
-        ui.crewButton = TabButton("CrewButton", canvas);
-        ui.inventoryButton = TabButton("InventoryButton", canvas);
-        ui.questLogButton = TabButton("QuestLogButton", canvas);
-        ui.scannerButton = TabButton("ScannerButton", canvas);
+        ui.crewButton = BaseToggleButton("CrewButton", canvas);
+        ui.inventoryButton = BaseToggleButton("InventoryButton", canvas);
+        ui.questLogButton = BaseToggleButton("QuestLogButton", canvas);
+        ui.scannerButton = BaseToggleButton("ScannerButton", canvas);
         ui.pauseMenuButton = Child("PauseMenuButton", canvas).AddComponent<Button>();
         ui.pauseMenu = roomCanvas.transform.Find("PauseMenu").GetComponent<PauseMenu>();
         ui.scannerFrames = Child("ScannerFrames", canvas);
@@ -151,13 +151,5 @@ public static partial class GameScenes
 
         ui.mapIcons = AssetFiles.Load<MapIconList>("Prefabs/Map/MapIcons");
         return canvas;
-    }
-
-    private static ToggleButton TabButton(string name, GameObject parent)
-    {
-        var go = Child(name, parent);
-        go.AddComponent<Image>();
-        go.AddComponent<Button>();
-        return go.AddComponent<ToggleButton>();
     }
 }
