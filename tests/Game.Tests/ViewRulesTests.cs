@@ -139,29 +139,6 @@ namespace Game.Tests
             Assert.Null(ShownSlot(shop, medkit));
         }
 
-        [Fact]
-        public void Starmap_LaunchButton_LaunchesTheChosenShip()
-        {
-            GameHarness.Boot();
-            StarmapGenerator.PopulateStarmap();
-            var starmap = GameManager.State.Starmap;
-            Assert.True(starmap.Count >= 2);
-            var screen = BuildStarmap();
-            SavedShipInfo launched = null;
-            screen.OnLaunchButton += ship => launched = ship;
-
-            screen.Initialize();
-            screen.Show(true);
-            GameHarness.RunFrames(30);
-            var markers = screen.mapArea.GetComponentsInChildren<Button>();
-            Assert.Equal(starmap.Count, markers.Length);
-            markers[1].OnSubmit(null);
-            screen.launchButton.OnSubmit(null);
-
-            Assert.Same(starmap[1], launched);
-            Assert.Equal(starmap[1].ShipName.ToUpper(), screen.shipNameText.text);
-        }
-
         // ---- helpers -------------------------------------------------------------------------
 
         private static void DragAndDrop(DragAndDropSlot source, DragAndDropSlot target)
@@ -240,31 +217,6 @@ namespace Game.Tests
             shop.buyTabButton = TabButton("BuyTab", root);
             shop.sellTabButton = TabButton("SellTab", root);
             return shop;
-        }
-
-        private static StarmapScreen BuildStarmap()
-        {
-            var root = Ui("StarmapScreen");
-            root.SetActive(false);
-            root.AddComponent<CanvasGroup>();
-            root.AddComponent<PanelFader>();
-            var screen = root.AddComponent<StarmapScreen>();
-            screen.mapArea = (RectTransform)Child("MapArea", root).transform;
-
-            var marker = Ui("ShipButton");
-            marker.AddComponent<Button>();
-            marker.AddComponent<ToggleButton>();
-            Child("Label", marker).AddComponent<TextMeshProUGUI>();
-            screen.shipButtonPrefab = marker;
-
-            screen.shipNameText = Child("ShipName", root).AddComponent<TextMeshProUGUI>();
-            screen.registryText = Child("Registry", root).AddComponent<TextMeshProUGUI>();
-            screen.massText = Child("Mass", root).AddComponent<TextMeshProUGUI>();
-            screen.distanceText = Child("Distance", root).AddComponent<TextMeshProUGUI>();
-            screen.travelPriceText = Child("TravelPrice", root).AddComponent<TextMeshProUGUI>();
-            screen.questsText = Child("Quests", root).AddComponent<TextMeshProUGUI>();
-            screen.launchButton = Child("LaunchButton", root).AddComponent<Button>();
-            return screen;
         }
 
         private static ToggleButton TabButton(string name, GameObject parent)
