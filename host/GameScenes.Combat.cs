@@ -29,7 +29,7 @@ public static partial class GameScenes
         fxCamera.AddComponent<Camera>();
 
         var combatManager = Root("CombatManager");
-        combatManager.AddComponent<CombatManager>();
+        combatManager.AddComponent<CombatManager>().unitCoverPrefab = BuildCoverPrefab();
 
         var textPopup = BuildTextPopupPrefab();
         var pool = Root("ObjectPool");
@@ -205,6 +205,19 @@ public static partial class GameScenes
         panel.title = PrefabChild("Title", popup).AddComponent<TextMeshProUGUI>();
         panel.details = PrefabChild("Details", popup).AddComponent<TextMeshProUGUI>();
         return popup;
+    }
+
+    /// <summary>
+    /// The cover a card script raises in front of a unit (CombatManager.CreateCover): its sprite
+    /// and the bar of its own health.
+    /// </summary>
+    private static GameObject BuildCoverPrefab()
+    {
+        var cover = AssetFiles.NewPrefab("UnitCover");
+        cover.AddComponent<SpriteRenderer>();
+        var unitCover = cover.AddComponent<UnitCover>();
+        unitCover.healthBar = PrefabChild("HealthBar", cover).AddComponent<Image>();
+        return cover;
     }
 
     private static GameObject PrefabChild(string name, GameObject parent)

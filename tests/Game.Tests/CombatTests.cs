@@ -210,6 +210,132 @@ namespace Game.Tests
             Assert.Equal(medic.Stats[StatType.MaxHealth], medic.Stats[StatType.Health]);
         }
 
+        [Fact]
+        public void TurnStartDrawsACardForOneEnergyAndRestRestoresShieldsAndEndsTheTurn()
+        {
+            var log = new List<string>();
+            // Decks larger than the opening hand.
+            StartBattle(log, new[] { "Medic", "Medic", "Medic" }, EquipEngineerKit, "Raider");
+            var atStart = new Dictionary<CombatUnit, int[]>();
+            Events.OnTurnStarted += u => atStart[u] = new[] { u.Hand.Cards.Count, u.Deck.Count, GameManager.State.Energy };
+
+            PlayUntil(() => IsPlayerTurnOpen() && atStart.ContainsKey(CombatManager.Instance.GetCurrentUnit()), null);
+
+            // The turn opened with one card drawn from the deck for one energy.
+            CombatUnit unit = CombatManager.Instance.GetCurrentUnit();
+            int[] before = atStart[unit];
+            Assert.Equal(before[0] + 1, unit.Hand.Cards.Count);
+            Assert.Equal(before[1] - 1, unit.Deck.Count);
+            Assert.Equal(before[2] - 1, GameManager.State.Energy);
+
+            // Rest, through the action the controller reports to CombatManager (no button offers
+            // it): five shields back and the turn is over.
+            unit.Stats.SetBaseValue(StatType.Shields, 0f);
+            CombatManager.Instance.ExecuteUnitAction(unit, new RestAction { unit = unit });
+            Assert.Equal(5f, unit.Stats[StatType.Shields]);
+            GameHarness.RunUntil(() => CombatManager.Instance.GetCurrentUnit() != unit, Frames);
+            Assert.Contains("CombatManager: EndUnitTurn " + unit.Name, log);
+        }
+
+        [Fact]
+        public void TurretDeployedByACardFightsOnTheUsersSideFromTheNextRound()
+        {
+            var log = new List<string>();
+            StartBattle(log, new[] { "Medic", "Medic", "Medic" }, EquipEngineerKit, "Raider");
+            int round = 0;
+            Events.OnRoundStarted += r => round = r;
+            var played = new List<Tuple<CombatUnit, Card, CombatUnit[]>>();
+            Events.OnCardPlayed += (unit, card, targets, others) => played.Add(Tuple.Create(unit, card, targets.ToArray()));
+
+            PlayUntil(() => CombatManager.Instance.Units.Any(u => u.Summoner != null), null, "Deploy Turret");
+
+            // Combat.SummonUnit: the turret joins its summoner's team, queued for the next round.
+            CombatUnit turret = CombatManager.Instance.Units.Single(u => u.Summoner != null);
+            int deployedIn = round;
+            Assert.Equal("Turret", turret.Name);
+            Assert.Equal(CombatTeam.Player, turret.Summoner.Team);
+            Assert.Equal(CombatTeam.Player, turret.Team);
+            Assert.Contains(turret, turret.Summoner.SummonedUnits);
+            Assert.DoesNotContain(turret, CombatManager.Instance.TurnOrder);
+            Assert.Contains(turret, CombatManager.Instance.NextRoundOrder);
+            Assert.NotNull(CombatUIManager.Instance.TurnOrderPanel.GetUnitElement(turret));
+
+            // Its behaviour tree zaps an enemy in a later round.
+            PlayUntil(() => played.Any(p => p.Item1 == turret), null);
+            var turn = played.First(p => p.Item1 == turret);
+            Assert.Equal("Zap", turn.Item2.Name);
+            Assert.Equal(CombatTeam.Enemy, Assert.Single(turn.Item3).Team);
+            Assert.True(round > deployedIn);
+        }
+
+        [Fact]
+        public void BarricadeSoaksHitsUntilItsHealthIsGoneThenBreaksAndRunsItsCallback()
+        {
+            var log = new List<string>();
+            StartBattle(log, new[] { "Medic", "Medic", "Medic" }, EquipEngineerKit, "Raider");
+
+            PlayUntil(() => Crew().Any(u => u.Cover != null), null, "Barricade");
+
+            // Combat.SummonCover with the card's 8 health, in front of the user.
+            CombatUnit unit = Crew().Single(u => u.Cover != null);
+            UnitCover cover = unit.Cover;
+            float shieldsAtHit = 0f;
+            float soaked = 0f;
+            var hits = new List<Tuple<float, bool, float>>();
+            Events.OnUnitsAttacked += (attacker, targets, card) => { if (targets.Contains(unit)) shieldsAtHit = unit.Stats[StatType.Shields]; };
+            Events.OnAttackChainFinished += chain =>
+            {
+                var shots = chain.SelectMany(a => a.targets).Where(t => t.targetUnit == unit)
+                    .SelectMany(t => t.attackResult.shotResults).Where(s => s.hit == HitResult.Hit).ToList();
+                if (shots.Count > 0)
+                {
+                    soaked += shots.Sum(s => s.damage);
+                    float recharged = unit.Stats[StatType.Shields] - (shieldsAtHit - shots.Sum(s => s.shieldDamage));
+                    hits.Add(Tuple.Create(soaked, unit.Cover != null, recharged));
+                }
+            };
+
+            PlayUntil(() => unit.Cover == null, null);
+
+            // It stood while the hits added up to less than its health and broke on the hit that
+            // used it up; its callback recharged 3 shields then.
+            Assert.All(hits.Take(hits.Count - 1), h => Assert.Equal(Tuple.Create(true, 0f), Tuple.Create(h.Item1 < 8f && h.Item2, h.Item3)));
+            Assert.Equal(Tuple.Create(true, false, 3f), Tuple.Create(hits.Last().Item1 >= 8f, hits.Last().Item2, hits.Last().Item3));
+            GameHarness.RunFrames(60);
+            Assert.True(cover == null);
+        }
+
+        [Fact]
+        public void NanoSalveHealsAtEachTurnEndAndTicksOutWithItsView()
+        {
+            var log = new List<string>();
+            StartBattle(log, new[] { "Medic", "Medic", "Medic" }, c => { EquipEngineerKit(c); c.Health -= 10; }, "Raider");
+
+            PlayUntil(() => Crew().Any(u => u.Effects.OfType<UnitEffect>().Any()), null, "Nano Salve");
+
+            // unit:AddEffect("NanoSalve", 2, ...): its view follows the unit's view.
+            CombatUnit unit = Crew().Single(u => u.Effects.OfType<UnitEffect>().Any());
+            UnitEffect effect = unit.Effects.OfType<UnitEffect>().Single();
+            UnitEffectView view = effect.view;
+            Assert.Equal(2, effect.TurnsLeft);
+            Assert.Equal(unit.View.transform, view.transform.parent);
+            float healthAtTurnEnd = 0f;
+            var ticks = new List<Tuple<int, float>>();
+            bool ended = false;
+            Events.OnTurnEnded += u => { if (u == unit) healthAtTurnEnd = u.Stats[StatType.Health]; };
+            Events.OnPostEffectTick += e => { if (e == effect) ticks.Add(Tuple.Create(effect.TurnsLeft, unit.Stats[StatType.Health] - healthAtTurnEnd)); };
+            Events.OnUnitEffectEnded += e => ended |= e == effect;
+
+            PlayUntil(() => ended, null);
+
+            // Added on the user's own turn, the first tick is free; each tick heals 2.
+            Assert.Equal(new[] { 2, 1, 0 }, ticks.Select(t => t.Item1));
+            Assert.All(ticks, t => Assert.Equal(2f, t.Item2));
+            Assert.DoesNotContain(effect, unit.Effects);
+            GameHarness.RunFrames(1);
+            Assert.True(view == null);
+        }
+
         // ---- driving a battle ------------------------------------------------------------------
 
         private static void StartBattle(List<string> log, string[] classes, params string[] enemies)
@@ -312,6 +438,15 @@ namespace Game.Tests
             Assert.Equal(spawnTile, player.CurrentTile);
             Assert.Equal(ActiveScene.Combat, GameSceneManager.Instance.ActiveScene);
             return spawnTile;
+        }
+
+        /// <summary>
+        /// The engineer kit in the tool slot, as the equipment panel puts a tool there: its deck
+        /// holds Deploy Turret, Barricade and Nano Salve.
+        /// </summary>
+        private static void EquipEngineerKit(Character character)
+        {
+            character.Inventory.GetEquipment("Equipment_Tool").SetCoreMod(InventoryItem.CreateItemNamed("Engineer Kit"));
         }
 
         private static List<CombatUnit> Crew()
