@@ -161,6 +161,14 @@ namespace Game.Tests
             GameOverPanel panel = UnityEngine.Object.FindObjectOfType<GameOverPanel>();
             Assert.NotNull(panel);
             Assert.False(panel.OutOfEnergy);
+            GameHarness.RunFrames(2);
+            Assert.Equal(panel.combatDeathText, panel.reasonText.text);
+
+            // Quit ends the run: back at the main menu with no ship left.
+            panel.transform.Find("Panel/QuitButton").GetComponent<Button>().onClick.Invoke();
+            GameHarness.RunUntil(() => GameManager.Instance.IsInMainMenu);
+            Assert.True(panel == null);
+            Assert.True(UnityEngine.Object.FindObjectOfType<PlayerController>() == null);
         }
 
         [Fact]

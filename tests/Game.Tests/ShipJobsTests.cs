@@ -259,25 +259,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void CrewLostInCombatEndsTheGameAndQuitGoesToTheMainMenu()
-        {
-            NewGame();
-            Launch(GameManager.State.Starmap[0]);
-
-            // What CombatManager.EndCombat hands the player when the whole crew has fallen.
-            GameManager.Player.EndCombat(new CombatResult { result = CombatEnd.GameOver });
-            GameHarness.RunFrames(2);
-
-            var panel = Object.FindObjectOfType<GameOverPanel>();
-            Assert.False(panel.OutOfEnergy);
-            Assert.Equal(panel.combatDeathText, panel.reasonText.text);
-            panel.transform.Find("Panel/QuitButton").GetComponent<Button>().onClick.Invoke();
-            GameHarness.RunUntil(() => GameManager.Instance.IsInMainMenu);
-            Assert.True(panel == null);
-            Assert.True(Object.FindObjectOfType<PlayerController>() == null);
-        }
-
-        [Fact]
         public void ScanButtonPaysScanEnergyAndScansAround()
         {
             NewGame();
