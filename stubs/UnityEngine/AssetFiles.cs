@@ -22,6 +22,11 @@
 //    e.g. "Resources/UI/Icons/star"; a reference to an object inside the same prefab is its path in the tree
 //    from the prefab's root: "." (the root), "./Body/Label"; for a component-typed field the component of
 //    that type on the object is taken.
+//  - A UnityEvent field (a Button's "onClick", a Toggle's "onValueChanged", ...) holds its persistent calls,
+//    the inspector's wiring: {"calls": [{"target": ".", "method": "OnQuitButton"}, ...]}.
+//    "target" is a reference as above; on an object, the call goes to the first component that has the
+//    method (public or not) taking the event's argument or no parameter. Invoke calls them before the
+//    listeners added in code; Instantiate copies them with the targets inside the copy remapped.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -29,6 +34,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Newtonsoft.Json.Linq;
+using UnityEngine.Events;
 
 namespace UnityEngine
 {
@@ -71,6 +77,12 @@ namespace UnityEngine
         public static GameObject NewPrefab(string name)
         {
             return new GameObject(name, true);
+        }
+
+        // The inspector's wiring of an event in a prefab made in code: a persistent call to target's method.
+        public static void AddPersistentCall(UnityEventBase unityEvent, Object target, string methodName)
+        {
+            unityEvent.AddPersistentCall(target, methodName);
         }
 
         // ---- file lookup ------------------------------------------------------------------------
@@ -587,6 +599,10 @@ namespace UnityEngine
                 }
                 return list;
             }
+            if (typeof(UnityEventBase).IsAssignableFrom(type))
+            {
+                return ReadEvent((JObject)token, type, ctx);
+            }
             if (token is JObject obj && !type.IsPrimitive && type.Assembly != typeof(Object).Assembly && type.Assembly != typeof(object).Assembly)
             {
                 object value = Cloner.NewInstance(type);
@@ -594,6 +610,29 @@ namespace UnityEngine
                 return value;
             }
             return token.ToObject(type);
+        }
+
+        private static UnityEventBase ReadEvent(JObject data, Type type, Context ctx)
+        {
+            UnityEventBase unityEvent = (UnityEventBase)Activator.CreateInstance(type, true);
+            Type[] args = unityEvent.ArgumentTypes();
+            foreach (JObject call in (data["calls"] as JArray ?? new JArray()).OfType<JObject>())
+            {
+                string method = (string)call["method"];
+                Object target = ResolveReference((string)call["target"], typeof(Object), ctx);
+                GameObject go = target as GameObject;
+                if (go != null)
+                {
+                    Object component = go._components.FirstOrDefault(c => UnityEventBase.FindMethod(c.GetType(), method, args) != null);
+                    if (component == null)
+                    {
+                        Debug.LogWarning("Asset " + ctx.File + ": no component of " + go.name + " has a method " + method);
+                    }
+                    target = component ?? target;
+                }
+                unityEvent.AddPersistentCall(target, method);
+            }
+            return unityEvent;
         }
 
         private static Object ResolveReference(string path, Type type, Context ctx)

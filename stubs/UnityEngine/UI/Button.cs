@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.UI.Button (Unity's uGUI): a click or submit on an active, interactable button runs
-// its onClick listeners.
+// Stand-in for UnityEngine.UI.Button (Unity's uGUI): a click or submit on an active, interactable button invokes
+// its onClick (the persistent calls wired in its prefab, then the listeners added in code).
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -7,6 +7,7 @@ namespace UnityEngine.UI
 {
     public class Button : Selectable, IPointerClickHandler, ISubmitHandler
     {
+        [System.Serializable]
         public class ButtonClickedEvent : UnityEvent
         {
         }

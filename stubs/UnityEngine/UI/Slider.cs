@@ -6,6 +6,7 @@ namespace UnityEngine.UI
 {
     public class Slider : Selectable
     {
+        [System.Serializable]
         public class SliderEvent : UnityEvent<float>
         {
         }
