@@ -253,6 +253,7 @@ public static partial class GameScenes
         var toggleControl = toggle.AddComponent<SettingsToggle>();
         toggleControl.title = BasePrefabChild("Title", toggle).AddComponent<TextMeshProUGUI>();
         toggleControl.toggle = BasePrefabChild("Toggle", toggle).AddComponent<Toggle>();
+        AssetFiles.AddPersistentCall(toggleControl.toggle.onValueChanged, toggleControl, "OnToggleValueChanged");
         settings.togglePrefab = toggle;
 
         var slider = BasePrefab("SettingsSlider");

@@ -381,9 +381,6 @@ namespace Derelicts
             panel.OutOfEnergy = outOfEnergy;
             panel.ShowArenaScore = State.ArenaMode;
             panel.OnButtonPressed += OnGameOverButton;
-            // The panel leaves its buttons to the one that spawns it.
-            panel.panel.transform.Find("QuitButton").GetComponent<Button>().onClick.AddListener(panel.OnQuitButton);
-            panel.panel.transform.Find("RestartButton").GetComponent<Button>().onClick.AddListener(panel.OnRestartButton);
         }
 
         private void OnGameOverButton(GameOverPanel panel, GameOverPanel.GameOverResult result)

@@ -374,8 +374,6 @@ namespace Game.Tests
             var settings = ui.pauseMenu.settingsPanel;
             settings.groupButtonLayout.GetChild(0).GetComponent<Button>().onClick.Invoke();
             var tips = settings.contentLayout.GetComponentsInChildren<SettingsToggle>().Single(t => t.SettingName == GameSettings.ShowTutorialTips);
-            // The control prefab's own hookup of its toggle (the engine stand-in copies no listeners).
-            tips.toggle.onValueChanged.AddListener(tips.OnToggleValueChanged);
             var click = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
 
             tips.toggle.OnPointerClick(click);

@@ -65,9 +65,9 @@ namespace Game.Tests
             Assert.Equal(loot, panel.lootInventoryPanel.inventoryPanel.Inventory.Items.Where(i => i != null));
             int carried = GameManager.State.Inventory.Items.Count(i => i != null);
 
-            // Take All (the panel's button calls TakeAll): loot into the inventory, XP to the
+            // Take All (the prefab wires the button to TakeAll): loot into the inventory, XP to the
             // living crew with the level-up check, and back to the cleared tile on the map.
-            panel.TakeAll();
+            panel.takeAllButton.onClick.Invoke();
             GameHarness.RunUntil(() => GameSceneManager.Instance.ActiveScene == ActiveScene.Map && !GameSceneManager.Instance.IsInTransition, Frames);
             Assert.Equal(carried + loot.Count, GameManager.State.Inventory.Items.Count(i => i != null));
             Assert.All(crew, c => Assert.Equal(experience[c] + xp, c.Experience));

@@ -446,7 +446,7 @@ namespace Game.Tests
             GameHarness.RunUntil(() => spawn.LootPanel != null && spawn.LootPanel.takeAllButton.gameObject.activeSelf);
 
             // The Take All button's click (wired in the panel's prefab) calls LootPanel.TakeAll.
-            spawn.LootPanel.TakeAll();
+            spawn.LootPanel.takeAllButton.onClick.Invoke();
             GameHarness.RunFrames(60);
 
             Assert.True(spawn.IsCleared);
