@@ -2,6 +2,7 @@
 // CombatManager and CombatUIManager find these objects by name (CombatCamera, BattlefieldCamera,
 // BattlefieldFXCamera, CombatUICanvas and its children) and by type (Battlefield, TurnOrderPanel);
 // the panels instantiate the prefabs made here (hand panel, card, turn-order element, popup).
+// ComicSceneDirector plays each attack's comic scene on the two comic panels of the canvas.
 using Derelicts;
 using TMPro;
 using UnityEngine;
@@ -33,15 +34,29 @@ public static partial class GameScenes
 
         var textPopup = BuildTextPopupPrefab();
         var pool = Root("ObjectPool");
-        pool.AddComponent<ObjectPool>().poolInfo = new[] { new ObjectPool.PoolInfo { prefab = textPopup, preload = 0 } };
+        var comicText = BuildComicPanelTextPrefab();
+        pool.AddComponent<ObjectPool>().poolInfo = new[]
+        {
+            new ObjectPool.PoolInfo { prefab = textPopup, preload = 0 },
+            new ObjectPool.PoolInfo { prefab = comicText, preload = 0 },
+        };
 
         var animations = Root("AnimationManager");
         animations.AddComponent<AnimationManager>();
-        // Without comic panels the director completes each scene on the next frame.
-        var comics = Root("ComicSceneDirector");
-        comics.AddComponent<ComicSceneDirector>();
-
         var canvas = BuildCombatCanvas();
+
+        // GameSceneManager takes the scene's color manager when the scenes are loaded; a comic
+        // panel hands it each unit camera it makes (no color theme without a color correction).
+        var colors = Root("SceneColorManager");
+        colors.AddComponent<SceneColorManager>();
+
+        // The effect manager beside the director: PanelSlideComplete plays the scene's sounds
+        // through it, and it places the effects that the database's comic panel effects name.
+        var comics = Root("ComicSceneDirector");
+        comics.AddComponent<ComicPanelEffectManager>();
+        var director = comics.AddComponent<ComicSceneDirector>();
+        director.attackerPanel = BuildComicPanel("AttackerComicPanel", canvas, comicText);
+        director.defenderPanel = BuildComicPanel("DefenderComicPanel", canvas, comicText);
 
         var uiManager = Root("CombatUIManager");
         var ui = uiManager.AddComponent<CombatUIManager>();
@@ -57,7 +72,7 @@ public static partial class GameScenes
         var multiSelector = Child("MultiUnitSelector", selectors);
         multiSelector.AddComponent<MultiUnitTargetSelector>().unitIndicatorPrefab = indicator;
 
-        return new[] { battlefield, combatCamera, battlefieldCamera, fxCamera, pool, animations, comics, canvas, combatManager, uiManager };
+        return new[] { battlefield, combatCamera, battlefieldCamera, fxCamera, pool, animations, colors, comics, canvas, combatManager, uiManager };
     }
 
     private static GameObject BuildCombatCanvas()
@@ -218,6 +233,88 @@ public static partial class GameScenes
         var unitCover = cover.AddComponent<UnitCover>();
         unitCover.healthBar = PrefabChild("HealthBar", cover).AddComponent<Image>();
         return cover;
+    }
+
+    /// <summary>
+    /// A comic panel on the combat canvas, waiting off screen (it reads its width in Awake, so it
+    /// starts active; Hide deactivates it after its first scene). Its attack and result labels sit
+    /// in boxes that SetLabels shows, hides and turns; its cameras are made for each scene from
+    /// the camera prefab.
+    /// </summary>
+    private static ComicPanel BuildComicPanel(string name, GameObject canvas, GameObject resultText)
+    {
+        var go = Child(name, canvas);
+        var rt = (RectTransform)go.transform;
+        rt.sizeDelta = new Vector2(880f, 1000f);
+        rt.anchoredPosition = new Vector2(-1920f, 40f);
+        var panel = go.AddComponent<ComicPanel>();
+        panel.attackLabel = Child("Text", Child("AttackLabel", go)).AddComponent<TextMeshProUGUI>();
+        panel.resultLabel = Child("Text", Child("ResultLabel", go)).AddComponent<TextMeshProUGUI>();
+        panel.backgroundCameraPrefab = BuildComicPanelCameraPrefab("ComicPanelBackgroundCamera");
+        panel.unitCameraPrefab = BuildComicPanelCameraPrefab("ComicPanelUnitCamera");
+        panel.resultTextPrefab = resultText;
+        var animations = ScriptableObject.CreateInstance<UnitAnimations>();
+        animations.dodgeMelee = animations.dodgeRanged = animations.dodgeArea = new[] { "Dodge" };
+        animations.blockMelee = animations.blockRanged = animations.blockArea = new[] { "Block" };
+        animations.damagedMelee = animations.damagedRanged = animations.damagedArea = new[] { "Hit" };
+        animations.deathMelee = animations.deathRanged = animations.deathArea = new[] { "Death" };
+        panel.defenderAnimations = animations;
+        panel.cameraDistance = 10f;
+        panel.multipleUnitsCameraAngle = 20f;
+        panel.multipleUnitsCameraDistance = 14f;
+        panel.unitCircleRadius = 1.5f;
+        panel.unitOffsetRadius = 0.3f;
+        panel.minRotation = 1f;
+        panel.maxRotation = 3f;
+        panel.panelSlideDuration = 0.3f;
+        panel.panelSlideEase = DG.Tweening.Ease.OutQuad;
+        panel.animationDuration = 1.5f;
+        panel.moveMinX = 0.2f;
+        panel.moveMaxX = 0.5f;
+        panel.moveMinY = -0.1f;
+        panel.moveMaxY = 0.1f;
+        panel.rotationOffsetMin = -2f;
+        panel.rotationOffsetMax = 2f;
+        panel.zoomOffsetMin = -0.3f;
+        panel.zoomOffsetMax = -0.1f;
+        panel.resultPopupStartDelay = 0.3f;
+        panel.resultDamageTypeSeparation = 0.5f;
+        panel.resultPopupOffsetXRange = new Vector2(-0.6f, 0.6f);
+        panel.resultPopupOffsetXDeadzone = 0.2f;
+        panel.resultPopupOffsetYRange = new Vector2(0f, 0.4f);
+        panel.resultPopupInterval = 0.2f;
+        return panel;
+    }
+
+    /// <summary>
+    /// A panel camera: ComicPanelCamera keeps the camera's viewport on its panel and moves it.
+    /// </summary>
+    private static GameObject BuildComicPanelCameraPrefab(string name)
+    {
+        var camera = AssetFiles.NewPrefab(name);
+        var cam = camera.AddComponent<Camera>();
+        cam.orthographicSize = 3f;
+        cam.fieldOfView = 30f;
+        camera.AddComponent<ComicPanelCamera>().borderWidth = 8f;
+        return camera;
+    }
+
+    /// <summary>
+    /// A number or word over a unit's head in a comic panel (damage, EVADED, STUN ...), taken
+    /// from the object pool.
+    /// </summary>
+    private static GameObject BuildComicPanelTextPrefab()
+    {
+        var popup = AssetFiles.NewPrefab("ComicPanelText");
+        popup.AddComponent<TextMeshPro>();
+        var text = popup.AddComponent<ComicPanelText>();
+        text.offsetMultiplierRange = new Vector2(1f, 1.5f);
+        text.moveDuration = 0.8f;
+        text.fadeDelay = 0.6f;
+        text.fadeDuration = 0.4f;
+        text.normalSize = 6f;
+        text.largeSize = 9f;
+        return popup;
     }
 
     private static GameObject PrefabChild(string name, GameObject parent)

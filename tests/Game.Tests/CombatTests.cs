@@ -39,7 +39,23 @@ namespace Game.Tests
             CombatUnit target = enemies.First();
             float shields = target.Stats[StatType.Shields];
             float health = target.Stats[StatType.Health];
-            PlayUntil(() => attacks.Any(a => a.attacker == soldier), soldier, "Shoot");
+            // The attack is presented first: the attacker panel with the soldier's view slides in,
+            // then the defender panel with the target's, each holding its own copy of the view.
+            ComicSceneDirector director = ComicSceneDirector.Instance;
+            var slides = new List<Tuple<ComicPanel, CombatUnit, int>>();
+            foreach (ComicPanel comic in new[] { director.attackerPanel, director.defenderPanel })
+            {
+                comic.OnAnimationsStarted += () => slides.Add(Tuple.Create(comic,
+                    comic.AttackerViews.Concat(comic.DefenderViews).Single(v => v.HUD == null).Unit, attacks.Count));
+            }
+            var popups = new HashSet<string>();
+            bool panelsUpAtEnd = true;
+            Events.OnAttackChainFinished += chain => panelsUpAtEnd = director.attackerPanel.gameObject.activeSelf || director.defenderPanel.gameObject.activeSelf;
+            PlayUntil(() =>
+            {
+                popups.UnionWith(UnityEngine.Object.FindObjectsOfType<ComicPanelText>().Select(t => t.GetComponent<TMPro.TextMeshPro>().text));
+                return attacks.Any(a => a.attacker == soldier);
+            }, soldier, "Shoot");
             AttackTarget shotAt = attacks.First(a => a.attacker == soldier).targets.Single();
             Assert.Equal(target, shotAt.targetUnit);
             ShotResult shot = shotAt.attackResult.shotResults.Single();
@@ -47,6 +63,18 @@ namespace Game.Tests
             Assert.Equal(expected, shot.damage);
             Assert.Equal(Math.Min(expected, shields), shot.shieldDamage);
             Assert.Equal(health - (expected - shot.shieldDamage), target.Stats[StatType.Health]);
+            // Both slid in while the shot's attack chain was still open (the chains finished before
+            // it are counted), the damage popped up over the target, and the panels were hidden
+            // before the battle went on.
+            int chain = attacks.FindIndex(a => a.attacker == soldier);
+            Assert.Equal(new[] { Tuple.Create(director.attackerPanel, soldier, chain), Tuple.Create(director.defenderPanel, target, chain) },
+                slides.Where(s => s.Item3 == chain).ToArray());
+            if (shot.shieldDamage > 0f)
+            {
+                Assert.Contains(Stats.RoundToInt(shot.shieldDamage).ToString(), popups);
+            }
+            Assert.False(panelsUpAtEnd);
+            Assert.DoesNotContain(log, l => l.StartsWith("ComicSceneDirector"));
 
             // Every crew member fires until the enemies fall; the rewards panel shows the XP.
             PlayUntil(() => !CombatManager.Instance.IsCombatActive, null, "Suppressing Fire", "Shoot", "Slash");
