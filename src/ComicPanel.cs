@@ -545,7 +545,7 @@ namespace Derelicts
         private UnitView CreateUnitView(CombatUnit unit)
         {
             int layer = LayerMask.NameToLayer("AttackScene");
-            UnitView result = Instantiate(unit.Character != null ? unit.Character.UnitView : unit.Template.unitView).GetComponent<UnitView>();
+            UnitView result = Instantiate(unit.Character.UnitView).GetComponent<UnitView>();
             result.characterMap = unit.CharacterMap;
             result.gameObject.layer = layer;
             result.Unit = unit;

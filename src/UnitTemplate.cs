@@ -57,6 +57,10 @@ namespace Derelicts
 
             unit.Inventory = CreateInventory(null);
             unit.Inventory.Initialize();
+            // The unit's character carries its view for the comic panels (ComicPanel reads
+            // unit.Character.UnitView) and shares the unit's inventory.
+            unit.Character = GetCharacter();
+            unit.Character.Inventory = unit.Inventory;
 
             Stats unitStats = unit.Inventory.GetSupportStats();
             unitStats.AddStats(CopyStats());
