@@ -1,6 +1,5 @@
 // Stand-ins for Unity's yield instructions: what a coroutine may yield (null = next frame, WaitForSeconds,
-// WaitForEndOfFrame, WaitUntil, a CustomYieldInstruction, another Coroutine, or a nested IEnumerator).
-using System;
+// WaitForEndOfFrame, a CustomYieldInstruction, another Coroutine, or a nested IEnumerator).
 using System.Collections;
 using System.Collections.Generic;
 
@@ -19,7 +18,6 @@ namespace UnityEngine
         internal object _waitingOn;
         internal float _resumeTime;
         internal int _waitFrame;
-        internal bool _endOfFrame;
 
         internal Coroutine()
         {
@@ -58,21 +56,6 @@ namespace UnityEngine
 
         public void Reset()
         {
-        }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-
-        public WaitUntil(Func<bool> predicate)
-        {
-            _predicate = predicate;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return !_predicate(); }
         }
     }
 }

@@ -15,8 +15,6 @@ namespace UnityEngine.EventSystems
             (handler, eventData) => handler.OnSelect(eventData);
         private static readonly EventFunction<IDeselectHandler> _deselectHandler =
             (handler, eventData) => handler.OnDeselect(eventData);
-        private static readonly EventFunction<IPointerClickHandler> _pointerClickHandler =
-            (handler, eventData) => handler.OnPointerClick(eventData as PointerEventData);
 
         public static EventFunction<IMoveHandler> moveHandler
         {
@@ -31,11 +29,6 @@ namespace UnityEngine.EventSystems
         public static EventFunction<IDeselectHandler> deselectHandler
         {
             get { return _deselectHandler; }
-        }
-
-        public static EventFunction<IPointerClickHandler> pointerClickHandler
-        {
-            get { return _pointerClickHandler; }
         }
 
         /// <summary>

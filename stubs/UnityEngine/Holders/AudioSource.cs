@@ -49,11 +49,6 @@ namespace UnityEngine
             set { _panStereo = Mathf.Clamp(value, -1f, 1f); }
         }
 
-        public bool isPlaying
-        {
-            get { return _playing && _loop && _clip != null; }
-        }
-
         public void Play()
         {
             _playing = true;

@@ -17,12 +17,6 @@ namespace UnityEngine
             get { return s_height; }
         }
 
-        public static bool fullScreen
-        {
-            get { return s_fullScreen; }
-            set { s_fullScreen = value; }
-        }
-
         public static void SetResolution(int width, int height, bool fullscreen)
         {
             s_width = width;

@@ -41,16 +41,6 @@ namespace UnityEngine.SceneManagement
             Queue(s_scenes.Find(r => r.BuildIndex == sceneBuildIndex), "build index " + sceneBuildIndex, mode);
         }
 
-        public static void LoadScene(string sceneName)
-        {
-            LoadScene(sceneName, LoadSceneMode.Single);
-        }
-
-        public static void LoadScene(string sceneName, LoadSceneMode mode)
-        {
-            Queue(s_scenes.Find(r => r.Name == sceneName), "'" + sceneName + "'", mode);
-        }
-
         private static void Queue(Registration scene, string what, LoadSceneMode mode)
         {
             if (scene == null)

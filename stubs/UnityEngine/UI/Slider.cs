@@ -25,26 +25,6 @@ namespace UnityEngine.UI
             set { _onValueChanged = value; }
         }
 
-        public float minValue
-        {
-            get { return _minValue; }
-            set
-            {
-                _minValue = value;
-                Set(_value);
-            }
-        }
-
-        public float maxValue
-        {
-            get { return _maxValue; }
-            set
-            {
-                _maxValue = value;
-                Set(_value);
-            }
-        }
-
         public float value
         {
             get { return _value; }
