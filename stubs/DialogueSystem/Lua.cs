@@ -54,11 +54,6 @@ namespace PixelCrushers.DialogueSystem
                 }
             }
 
-            public float AsFloat
-            {
-                get { return (float)AsDouble(); }
-            }
-
             public int AsInt
             {
                 get { return (int)AsDouble(); }
