@@ -8,10 +8,8 @@ namespace Panda
     {
         public enum UpdateOrder
         {
-            Update,
-            LateUpdate,
-            FixedUpdate,
-            Manual
+            Update = 0,
+            Manual = 3
         }
 
         /// <summary>Editor display state of a script; nothing reads it here.</summary>
