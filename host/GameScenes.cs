@@ -179,19 +179,27 @@ public static partial class GameScenes
         panelObject.AddComponent<PanelFader>();
         var panel = panelObject.AddComponent<CrewCreationPanel>();
 
-        panel.characterPanels = new CharacterCreationPanel[3];
+        // Two panels: the crew's third place is for a mercenary (MercenariesPanel hires up to three).
+        panel.characterPanels = new CharacterCreationPanel[2];
         panel.characterPreviews = new[]
         {
             AssetFiles.Load<Sprite>("UI/ClassPreviews/Soldier"),
             AssetFiles.Load<Sprite>("UI/ClassPreviews/Medic"),
         };
+        var firstPortrait = Resources.LoadAll<Sprite>("CharacterPortraits/PlayerPortraits")[0];
         for (int i = 0; i < panel.characterPanels.Length; i++)
         {
             var characterObject = Child("CharacterPanel" + (i + 1), panelObject);
             var character = characterObject.AddComponent<CharacterCreationPanel>();
             character.nameField = Child("NameField", characterObject).AddComponent<TMP_InputField>();
+            character.nameField.onValueChanged.AddListener(character.OnNameChanged);
             character.classText = Child("ClassText", characterObject).AddComponent<TextMeshProUGUI>();
             character.portrait = Child("Portrait", characterObject).AddComponent<Image>();
+            character.portrait.sprite = firstPortrait;
+            MenuButton("PreviousClassButton", characterObject, character.OnPreviousClass);
+            MenuButton("NextClassButton", characterObject, character.OnNextClass);
+            MenuButton("PreviousPortraitButton", characterObject, character.OnPreviousPortrait);
+            MenuButton("NextPortraitButton", characterObject, character.OnNextPortrait);
             character.classPreview = Child("ClassPreview", characterObject).AddComponent<Image>();
             character.skillLabels = new TextMeshProUGUI[5];
             for (int s = 0; s < character.skillLabels.Length; s++)
@@ -204,6 +212,8 @@ public static partial class GameScenes
         panel.crewName = Child("CrewName", panelObject).AddComponent<TMP_InputField>();
         panel.backButton = MenuButton("BackButton", panelObject, panel.OnBackButton);
         panel.startButton = MenuButton("StartButton", panelObject, panel.OnStartButton);
+        MenuButton("RandomizeButton", panelObject, panel.OnRandomizeButton);
+        panelObject.SetActive(false);
         return panel;
     }
 

@@ -163,14 +163,7 @@ namespace Game.Tests
             System.Func<string, int> slotOf = name => System.Array.FindIndex(panel.mercenaries, m => m.unitName == name);
             var hire = panel.detailsPanel.hireButtonFrame.GetComponentInChildren<Button>();
 
-            // A full crew of three hires nobody.
-            slots.GetChild(slotOf("Vasquez")).GetComponent<Button>().onClick.Invoke();
-            hire.onClick.Invoke();
-            Assert.Equal("CREW FULL", panel.detailsPanel.signupFee.text);
-            Assert.Equal(500, GameManager.State.Credits);
-
-            // A crew of two (one lost) with 300 credits cannot pay Okafor's 400 but can pay Vasquez's 250.
-            GameManager.State.Characters.RemoveAt(2);
+            // The crew of two with 300 credits cannot pay Okafor's 400 but can pay Vasquez's 250.
             GameManager.State.UseCredits(200);
             slots.GetChild(slotOf("Okafor")).GetComponent<Button>().onClick.Invoke();
             hire.onClick.Invoke();
@@ -186,6 +179,12 @@ namespace Game.Tests
             GameHarness.RunFrames(90);
             Assert.Equal("Okafor", panel.detailsPanel.nickname.text);
             Assert.Equal(new Color(0f, 0f, 0f, 0f), slots.GetChild(1).GetComponent<MercenaryButton>().portrait.color);
+
+            // A full crew of three hires nobody.
+            GameManager.State.UseCredits(-400);
+            hire.onClick.Invoke();
+            Assert.Equal("CREW FULL", panel.detailsPanel.signupFee.text);
+            Assert.Equal(450, GameManager.State.Credits);
         }
 
         [Fact]
@@ -212,10 +211,10 @@ namespace Game.Tests
             Click(medical, "CloseButton");
             GameHarness.RunFrames(30);
             GameManager.State.UseCredits(350);
-            crew[2].Health = crew[2].MaxHealth - 20;
+            crew[1].Health = crew[1].MaxHealth - 20;
             Click(ui, "MedicalButton");
             GameHarness.RunFrames(30);
-            Assert.False(medical.patientRows[2].healButton.interactable);
+            Assert.False(medical.patientRows[1].healButton.interactable);
         }
 
         [Fact]

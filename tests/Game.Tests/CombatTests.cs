@@ -111,7 +111,7 @@ namespace Game.Tests
         {
             var log = new List<string>();
             var played = new List<Tuple<CombatUnit, Card, CombatUnit[]>>();
-            StartBattle(log, new[] { "Soldier", "Medic", "Medic" }, "Raider");
+            StartBattle(log, new[] { "Soldier", "Medic" }, "Raider");
             Events.OnCardPlayed += (unit, card, targets, others) => played.Add(Tuple.Create(unit, card, targets.ToArray()));
             CombatUnit raider = Enemies().Single();
             float crewBefore = Crew().Sum(u => u.Stats[StatType.Shields] + u.Stats[StatType.Health]);
@@ -134,7 +134,7 @@ namespace Game.Tests
         public void StunFromACardStopsTheTargetsTurnAndExpires()
         {
             var log = new List<string>();
-            StartBattle(log, new[] { "Soldier", "Medic", "Medic" }, "Drone");
+            StartBattle(log, new[] { "Soldier", "Medic" }, "Drone");
             CombatUnit drone = Enemies().Single();
             CombatUnit soldier = Crew().Single(u => u.Character.Class.Name == "Soldier");
             var dronePlayed = new List<Card>();
@@ -203,7 +203,7 @@ namespace Game.Tests
         public void EmergencyBoostPaysShipEnergyDrawsTwoCardsAndRestoresShields()
         {
             var log = new List<string>();
-            StartBattle(log, new[] { "Soldier", "Medic", "Medic" }, "Raider");
+            StartBattle(log, new[] { "Soldier", "Medic" }, "Raider");
             CombatUnit unit = Crew().Single(u => u.Character.Class.Name == "Soldier");
             PlayUntil(() => IsPlayerTurnOpen() && CombatManager.Instance.GetCurrentUnit() == unit, null);
             unit.Stats.SetBaseValue(StatType.Shields, 0f);
@@ -230,7 +230,7 @@ namespace Game.Tests
         public void CardScriptReturningFalseFailsTheCard()
         {
             var log = new List<string>();
-            StartBattle(log, new[] { "Medic", "Medic", "Medic" }, "Drone");
+            StartBattle(log, new[] { "Medic", "Medic" }, "Drone");
             CombatUnit medic = WaitForPlayerTurn();
             Assert.Equal(medic.Stats[StatType.MaxHealth], medic.Stats[StatType.Health]);
             int handSize = medic.Hand.Cards.Count;
@@ -251,7 +251,7 @@ namespace Game.Tests
         {
             var log = new List<string>();
             // Decks larger than the opening hand.
-            StartBattle(log, new[] { "Medic", "Medic", "Medic" }, EquipEngineerKit, "Raider");
+            StartBattle(log, new[] { "Medic", "Medic" }, EquipEngineerKit, "Raider");
             var atStart = new Dictionary<CombatUnit, int[]>();
             Events.OnTurnStarted += u => atStart[u] = new[] { u.Hand.Cards.Count, u.Deck.Count, GameManager.State.Energy };
 
@@ -277,7 +277,7 @@ namespace Game.Tests
         public void TurretDeployedByACardFightsOnTheUsersSideFromTheNextRound()
         {
             var log = new List<string>();
-            StartBattle(log, new[] { "Medic", "Medic", "Medic" }, EquipEngineerKit, "Raider");
+            StartBattle(log, new[] { "Medic", "Medic" }, EquipEngineerKit, "Raider");
             int round = 0;
             Events.OnRoundStarted += r => round = r;
             var played = new List<Tuple<CombatUnit, Card, CombatUnit[]>>();
@@ -308,7 +308,7 @@ namespace Game.Tests
         public void BarricadeSoaksHitsUntilItsHealthIsGoneThenBreaksAndRunsItsCallback()
         {
             var log = new List<string>();
-            StartBattle(log, new[] { "Medic", "Medic", "Medic" }, EquipEngineerKit, "Raider");
+            StartBattle(log, new[] { "Medic", "Medic" }, EquipEngineerKit, "Raider");
 
             PlayUntil(() => Crew().Any(u => u.Cover != null), null, "Barricade");
 
@@ -345,7 +345,7 @@ namespace Game.Tests
         public void NanoSalveHealsAtEachTurnEndAndTicksOutWithItsView()
         {
             var log = new List<string>();
-            StartBattle(log, new[] { "Medic", "Medic", "Medic" }, c => { EquipEngineerKit(c); c.Health -= 10; }, "Raider");
+            StartBattle(log, new[] { "Medic", "Medic" }, c => { EquipEngineerKit(c); c.Health -= 10; }, "Raider");
 
             PlayUntil(() => Crew().Any(u => u.Effects.OfType<UnitEffect>().Any()), null, "Nano Salve");
 
@@ -412,7 +412,7 @@ namespace Game.Tests
                 CharacterCreationPanel panel = creation.characterPanels[i];
                 while (panel.GetClass().Name != classes[i])
                 {
-                    panel.OnNextClass();
+                    panel.transform.Find("NextClassButton").GetComponent<Button>().onClick.Invoke();
                 }
             }
             creation.startButton.onClick.Invoke();
@@ -423,7 +423,7 @@ namespace Game.Tests
         private static MapTile _previousTile;
 
         /// <summary>
-        /// A new game (Soldier, Medic, Medic) launched to a generated derelict (GameManager.StartShip),
+        /// A new game (Soldier, Medic) launched to a generated derelict (GameManager.StartShip),
         /// the crew walked onto the nearest enemy spawn along a path that crosses no other tile
         /// contents, through PlayerController's own step loop: the spawn's encounter opens its room,
         /// its conversation calls StartCombat() and the fight starts when it ends. Returns the
@@ -431,7 +431,7 @@ namespace Game.Tests
         /// </summary>
         private static MapTile StartBattleFromMap(List<string> log, Action<Character> prepare)
         {
-            NewGame(log, new[] { "Soldier", "Medic", "Medic" });
+            NewGame(log, new[] { "Soldier", "Medic" });
             UnityEngine.Random.InitState(Seed);
             GameManager.State.Starmap.Clear();
             StarmapGenerator.PopulateStarmap();

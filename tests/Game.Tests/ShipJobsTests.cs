@@ -114,17 +114,50 @@ namespace Game.Tests
         // ---- 1. new game ---------------------------------------------------------------------------
 
         [Fact]
-        public void NewGameMakesACrewOfThreeAndTheDefaultStarmap()
+        public void NewGameMakesACrewOfTwoAndTheDefaultStarmap()
         {
             NewGame();
 
             var crew = GameManager.State.Characters;
-            Assert.Equal(3, crew.Count);
+            Assert.Equal(2, crew.Count);
             Assert.All(crew, c => Assert.False(string.IsNullOrEmpty(c.Name)));
             Assert.All(crew, c => Assert.NotNull(c.Class));
             Assert.False(string.IsNullOrEmpty(GameManager.Instance.CrewName));
             // A new save gets the configuration's fixed first starmap.
             Assert.Equal(new[] { "Kestrel", "Heron" }, GameManager.State.Starmap.Select(s => s.ShipName).ToArray());
+        }
+
+        [Fact]
+        public void CrewCreationPicksClassAndPortraitWithItsButtons()
+        {
+            GameHarness.Boot();
+            var creation = GameManager.Instance.crewCreationPanel;
+            Assert.False(creation.gameObject.activeSelf);
+            FindButton("NewGameButton").onClick.Invoke();
+            GameHarness.RunFrames(60);
+            var second = creation.characterPanels[1];
+            System.Action<string> click = name => second.transform.Find(name).GetComponent<Button>().onClick.Invoke();
+            var portraits = Resources.LoadAll<Sprite>("CharacterPortraits/PlayerPortraits");
+            Assert.Equal(portraits[0], second.portrait.sprite);
+
+            click("NextClassButton");
+            click("NextPortraitButton");
+            click("NextPortraitButton");
+            click("PreviousPortraitButton");
+            Assert.Equal("Medic", second.classText.text);
+            Assert.Equal(portraits[1], second.portrait.sprite);
+            // A crew member needs a name before the crew can start.
+            string name = second.nameField.text;
+            second.nameField.text = "";
+            Assert.False(creation.startButton.interactable);
+            second.nameField.text = name;
+            Assert.True(creation.startButton.interactable);
+            creation.startButton.onClick.Invoke();
+            GameHarness.RunUntil(() => GameSceneManager.Instance.ActiveScene == ActiveScene.Base && !GameSceneManager.Instance.IsInTransition);
+
+            var crew = GameManager.State.Characters;
+            Assert.Equal(new[] { "Soldier", "Medic" }, crew.Select(c => c.Class.Name).ToArray());
+            Assert.Equal(new[] { portraits[0], portraits[1] }, crew.Select(c => c.Portrait).ToArray());
         }
 
         // ---- 2. starmap ----------------------------------------------------------------------------
@@ -434,7 +467,8 @@ namespace Game.Tests
         {
             NewGame();
             Launch(GameManager.State.Starmap[0]);
-            var lootTile = CurrentMap.Tiles.First(t => t.GetContents<SearchableLootTile>() != null);
+            var lootTile = CurrentMap.Tiles.Where(t => t.GetContents<SearchableLootTile>() != null)
+                .OrderBy(t => CurrentMap.Distance(t.Position, GameManager.Player.Position)).First();
             int before = GameManager.State.Inventory.Items.Count(i => i != null);
 
             WalkTo(lootTile);
