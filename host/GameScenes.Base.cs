@@ -46,6 +46,7 @@ public static partial class GameScenes
         manager.starmapScreen = BuildStarmapScreen(canvas);
         manager.governorScreen = BaseFadedPanel("GovernorOffice", canvas).AddComponent<GovernorOfficeScreen>();
         manager.governorScreen.introConversation = "Governor Intro";
+        manager.governorScreen.gameObject.SetActive(false);
         manager.barScreen = BuildBarScreen(canvas);
         manager.shopScreen = BuildShopScreen(canvas);
         manager.medicalScreen = BuildMedicalScreen(canvas);
@@ -272,6 +273,19 @@ public static partial class GameScenes
         var resolutionControl = resolution.AddComponent<SettingsResolutionSelector>();
         resolutionControl.title = BasePrefabChild("Title", resolution).AddComponent<TextMeshProUGUI>();
         resolutionControl.valueText = BasePrefabChild("Value", resolution).AddComponent<TextMeshProUGUI>();
+        // The value opens the list of the screen's resolutions.
+        AssetFiles.AddPersistentCall(resolutionControl.valueText.gameObject.AddComponent<Button>().onClick, resolutionControl, "OnDropdownClicked");
+        var dropdown = BasePrefab("ResolutionDropdown");
+        dropdown.AddComponent<CanvasGroup>();
+        dropdown.AddComponent<PanelFader>();
+        var dropdownList = dropdown.AddComponent<TextDropdown>();
+        dropdownList.content = BasePrefabChild("Content", dropdown).transform;
+        dropdownList.content.gameObject.AddComponent<VerticalLayoutGroup>();
+        var row = BasePrefab("ResolutionRow");
+        row.AddComponent<Button>();
+        BasePrefabChild("Text", row).AddComponent<TextMeshProUGUI>();
+        dropdownList.buttonPrefab = row;
+        resolutionControl.dropdownPrefab = dropdown;
         settings.resolutionPrefab = resolution;
         settingsObject.SetActive(false);
 
@@ -325,6 +339,8 @@ public static partial class GameScenes
         crew.equipmentPanel = BuildEquipmentPanel(crewObject);
         crew.inventoryPanel = BaseInventoryPanel(crewObject);
         crew.handPanel = BaseHandPanel("HandPanel", crewObject);
+        MenuButton("PreviousCharacterButton", crewObject, crew.OnPreviousCharacterButton);
+        MenuButton("NextCharacterButton", crewObject, crew.OnNextCharacterButton);
 
         var detailsObject = Child("DetailsPanel", crewObject);
         detailsObject.AddComponent<CanvasGroup>();
@@ -341,8 +357,12 @@ public static partial class GameScenes
         var confirm = dialog.AddComponent<ConfirmDialog>();
         confirm.title = BasePrefabChild("Title", dialog).AddComponent<TextMeshProUGUI>();
         confirm.details = BasePrefabChild("Details", dialog).AddComponent<TextMeshProUGUI>();
-        confirm.cancelText = BasePrefabChild("CancelLabel", dialog).AddComponent<TextMeshProUGUI>();
-        confirm.confirmText = BasePrefabChild("ConfirmLabel", dialog).AddComponent<TextMeshProUGUI>();
+        var cancelButton = BasePrefabChild("CancelButton", dialog);
+        AssetFiles.AddPersistentCall(cancelButton.AddComponent<Button>().onClick, confirm, "OnCancelButton");
+        confirm.cancelText = BasePrefabChild("CancelLabel", cancelButton).AddComponent<TextMeshProUGUI>();
+        var confirmButton = BasePrefabChild("ConfirmButton", dialog);
+        AssetFiles.AddPersistentCall(confirmButton.AddComponent<Button>().onClick, confirm, "OnConfirmButton");
+        confirm.confirmText = BasePrefabChild("ConfirmLabel", confirmButton).AddComponent<TextMeshProUGUI>();
         crew.confirmDialogPrefab = dialog;
         return crew;
     }
@@ -391,6 +411,8 @@ public static partial class GameScenes
         treeAbilities.AddComponent<CharacterAbilityLayout>();
         specialization.abilityButtons = treeAbilities.transform;
         specialization.skillTitle = BasePrefabChild("SkillTitle", picker).AddComponent<TextMeshProUGUI>();
+        AssetFiles.AddPersistentCall(BasePrefabChild("SelectButton", picker).AddComponent<Button>().onClick, specialization, "OnSelectButton");
+        AssetFiles.AddPersistentCall(BasePrefabChild("CancelButton", picker).AddComponent<Button>().onClick, specialization, "OnCancelButton");
         panel.specializationPanelPrefab = picker;
         return panel;
     }

@@ -223,7 +223,8 @@ public static partial class GameScenes
         creditsObject.AddComponent<CanvasGroup>().alpha = 0f;
         var credits = creditsObject.AddComponent<CreditsPanel>();
         credits.creditsText = Resources.Load<TextAsset>("Credits");
-        credits.scrollSpeed = 1f;
+        // CreditsPanel scrolls 50 / lines * scrollSpeed of the text a second: the 8 lines take 8 s.
+        credits.scrollSpeed = 0.02f;
         credits.scrollRect = Child("ScrollRect", creditsObject).AddComponent<ScrollRect>();
         credits.textField = Child("Text", credits.scrollRect.gameObject).AddComponent<TextMeshProUGUI>();
         creditsObject.SetActive(false);

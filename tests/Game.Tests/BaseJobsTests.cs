@@ -121,7 +121,7 @@ namespace Game.Tests
             Click(ui.scannerCanvasGroup, "CloseButton");
             var dialog = Object.FindObjectOfType<ConfirmDialog>();
             Assert.Equal("Abilities Updated", dialog.Title);
-            dialog.OnCancelButton();
+            Click(dialog, "CancelButton");
             Assert.Equal(0, soldier.GetAbilityRank(cover.GetAbility()));
             Assert.Equal(CrewUI.UIMode.Character, crew.Mode);
 
@@ -130,7 +130,7 @@ namespace Game.Tests
             Click(cover, "CardButton-");
             Click(cover, "CardButton+");
             Click(ui.scannerCanvasGroup, "CloseButton");
-            dialog.OnConfirmButton();
+            Click(dialog, "ConfirmButton");
             Assert.Equal(CrewUI.UIMode.Hidden, crew.Mode);
             Assert.Equal(1, soldier.GetAbilityRank(cover.GetAbility()));
             Assert.Contains(soldier.GetAllCards(), c => c.Name == "Covering Fire");
@@ -145,8 +145,8 @@ namespace Game.Tests
             choose.GetComponent<Button>().onClick.Invoke();
             GameHarness.RunFrames(30);
             var picker = Object.FindObjectOfType<AbilitySpecializationPanel>();
-            picker.OnSelectButton();
-            dialog.OnConfirmButton();
+            Click(picker, "SelectButton");
+            Click(dialog, "ConfirmButton");
             Assert.Equal("Quartermaster", soldier.Specialization.Entry.Name);
             Assert.Equal("Haggling", crew.abilityPanel.abilityLayout.transform.Find("Level4/AbilityButton1").GetComponent<AbilityButton>().GetAbility().Name);
         }
