@@ -61,6 +61,20 @@ public static partial class GameScenes
         controller.stickScrollSensitivity = 0.5f;
         controller.edgeScrollAreaPct = new Vector2(2f, 2f);
         controller.maxEdgeScrollSpeed = new Vector2(0.5f, 0.5f);
+
+        // The low-energy warning: LowEnergyBark barks through the BarkUITrigger beside it and
+        // stops the PlayerController of its parent. It measures the way back to the landing tile
+        // on the ship map, which a battle in combat test mode has not.
+        if (GameSceneManager.Instance.combatTestMode)
+        {
+            return player;
+        }
+        var bark = Child("LowEnergyBark", player);
+        var trigger = bark.AddComponent<BarkUITrigger>();
+        trigger.barkConversation = "Low_Energy";
+        trigger.useCustomPosition = true;
+        trigger.customPosition = new Vector2(960f, 300f);
+        bark.AddComponent<LowEnergyBark>();
         return player;
     }
 
@@ -84,7 +98,7 @@ public static partial class GameScenes
 
     /// <summary>
     /// The room view's canvas: the scanner (CIMS) button back to the map and the pause menu (with
-    /// its settings panel, as at the station).
+    /// its settings panel, as at the station) with its menu button.
     /// </summary>
     private static GameObject BuildRoomCanvas()
     {
@@ -97,20 +111,17 @@ public static partial class GameScenes
         scanner.AddComponent<ButtonShiner>();
 
         BuildPauseMenu(canvas);
+        Child("PauseMenuButton", canvas).AddComponent<Button>();
         return canvas;
     }
 
     /// <summary>
-    /// The crew overlay; closed until the crew or inventory button opens it.
+    /// The crew overlay, as at the station; closed until the crew or inventory button opens it.
     /// </summary>
     private static GameObject BuildCrewCanvas()
     {
-        var canvas = Root("CrewUICanvas");
-        canvas.AddComponent<RectTransform>();
-        canvas.AddComponent<Canvas>();
-        var crew = Child("CrewUI", canvas);
-        var crewUI = crew.AddComponent<CrewUI>();
-        crewUI.abilityPanel = Child("AbilityPanel", crew).AddComponent<AbilityPanel>();
+        var canvas = BaseCanvas("CrewUICanvas");
+        BuildCrewUI(canvas);
         return canvas;
     }
 
@@ -129,7 +140,7 @@ public static partial class GameScenes
         ui.inventoryButton = BaseToggleButton("InventoryButton", canvas);
         ui.questLogButton = BaseToggleButton("QuestLogButton", canvas);
         ui.scannerButton = BaseToggleButton("ScannerButton", canvas);
-        ui.pauseMenuButton = Child("PauseMenuButton", canvas).AddComponent<Button>();
+        ui.pauseMenuButton = roomCanvas.transform.Find("PauseMenuButton").GetComponent<Button>();
         ui.pauseMenu = roomCanvas.transform.Find("PauseMenu").GetComponent<PauseMenu>();
         ui.scannerFrames = Child("ScannerFrames", canvas);
 
@@ -138,10 +149,13 @@ public static partial class GameScenes
         var layout = Child("Layout", ui.scanButton.gameObject);
         Child("EnergyCostText", layout).AddComponent<TextMeshProUGUI>();
         ui.showDecksButton = Child("ShowDecksButton", console).AddComponent<Button>();
+        ui.scanButton.onClick.AddListener(() => ui.OnScannerPanelButtonsClicked(ui.scanButton));
+        ui.showDecksButton.onClick.AddListener(() => ui.OnScannerPanelButtonsClicked(ui.showDecksButton));
 
         Child("MapLegend", canvas);
         ui.mapLegendButton = Child("MapLegendButton", canvas).AddComponent<Button>();
         ui.mapLegendButton.gameObject.AddComponent<ToggleButton>();
+        ui.mapLegendButton.onClick.AddListener(() => ui.OnScannerPanelButtonsClicked(ui.mapLegendButton));
 
         ui.stopMovingHint = Child("StopMovingHint", canvas).AddComponent<TextMeshProUGUI>();
         var popup = Child("EnergyUsagePopUp", canvas);

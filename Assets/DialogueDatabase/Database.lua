@@ -54,6 +54,7 @@ Conversation = {
   Trader_Greeting = { Title = "Trader_Greeting", Actor = "Player", Conversant = "Trader",
     Script = 'AddItem("Power Cell"); AddEnergy(10); Variable["Trader_Met"] = true' },
   Landing_Pilot = { Title = "Landing_Pilot", Text = "Docked. I'll keep the engines warm." },
+  Low_Energy = { Title = "Low_Energy", Text = "Power is running low. We should head back to the landing room." },
   Bridge_Console = { Title = "Bridge_Console", Actor = "Player", Conversant = "Player",
     Script = 'AddEnergy(5); ScanTileNamed("Bridge", 1)' },
   Governor_Intro = { Title = "Governor Intro", Script = "Variable[\"Met_Governor\"] = true" },

@@ -299,7 +299,7 @@ namespace Game.Tests
             GameHarness.RunFrames(120);
             int energy = GameManager.State.Energy;
 
-            UIManager.Instance.OnScannerPanelButtonsClicked(UIManager.Instance.scanButton);
+            UIManager.Instance.scanButton.onClick.Invoke();
             GameHarness.RunUntil(() => UIManager.Instance.scanButton.interactable, 600);
 
             Assert.Equal(energy - GameManager.Config.scanEnergy, GameManager.State.Energy);
@@ -380,6 +380,9 @@ namespace Game.Tests
             Launch(ship);
             var ui = UIManager.Instance;
             var menu = ui.pauseMenu;
+            // The menu button sits beside the menu on the room canvas.
+            ui.closeButton.onClick.Invoke();
+            WaitForView(ActiveScene.Room);
 
             ui.pauseMenuButton.onClick.Invoke();
             Assert.True(menu.IsVisible);
@@ -419,13 +422,23 @@ namespace Game.Tests
             var saved = snapshot();
             var position = GameManager.Player.Position;
 
-            var menu = UIManager.Instance.pauseMenu;
-            UIManager.Instance.pauseMenuButton.onClick.Invoke();
+            var ui = UIManager.Instance;
+            var menu = ui.pauseMenu;
+            ui.closeButton.onClick.Invoke();
+            WaitForView(ActiveScene.Room);
+            ui.pauseMenuButton.onClick.Invoke();
             menu.settingsButton.onClick.Invoke();
             menu.settingsPanel.saveButton.onClick.Invoke();
+            ui.pauseMenuButton.onClick.Invoke();
+            ui.CIMSButton.onClick.Invoke();
+            WaitForView(ActiveScene.Map);
             // Changes after the save are undone by loading it back.
             WalkTo(CurrentMap.GetLandingTile());
             CurrentMap.Tiles.First(t => t.Visibility == TileVisibility.Invisible).Visibility = TileVisibility.Explored;
+            ui.closeButton.onClick.Invoke();
+            WaitForView(ActiveScene.Room);
+            ui.pauseMenuButton.onClick.Invoke();
+            menu.settingsButton.onClick.Invoke();
             menu.settingsPanel.loadButton.onClick.Invoke();
             WaitForView(ActiveScene.Map);
 
