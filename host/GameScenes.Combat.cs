@@ -35,6 +35,9 @@ public static partial class GameScenes
         var textPopup = BuildTextPopupPrefab();
         var pool = Root("ObjectPool");
         var comicText = BuildComicPanelTextPrefab();
+        // The shading a comic panel puts behind its defenders (ComicPanel.SetGradientPosition).
+        var gradient = AssetFiles.NewPrefab("GradientOverlay");
+        gradient.AddComponent<SpriteRenderer>();
         pool.AddComponent<ObjectPool>().poolInfo = new[]
         {
             new ObjectPool.PoolInfo { prefab = textPopup, preload = 0 },
@@ -55,8 +58,8 @@ public static partial class GameScenes
         var comics = Root("ComicSceneDirector");
         comics.AddComponent<ComicPanelEffectManager>();
         var director = comics.AddComponent<ComicSceneDirector>();
-        director.attackerPanel = BuildComicPanel("AttackerComicPanel", canvas, comicText);
-        director.defenderPanel = BuildComicPanel("DefenderComicPanel", canvas, comicText);
+        director.attackerPanel = BuildComicPanel("AttackerComicPanel", canvas, comicText, gradient);
+        director.defenderPanel = BuildComicPanel("DefenderComicPanel", canvas, comicText, gradient);
 
         var uiManager = Root("CombatUIManager");
         var ui = uiManager.AddComponent<CombatUIManager>();
@@ -241,7 +244,7 @@ public static partial class GameScenes
     /// in boxes that SetLabels shows, hides and turns; its cameras are made for each scene from
     /// the camera prefab.
     /// </summary>
-    private static ComicPanel BuildComicPanel(string name, GameObject canvas, GameObject resultText)
+    private static ComicPanel BuildComicPanel(string name, GameObject canvas, GameObject resultText, GameObject gradientOverlay)
     {
         var go = Child(name, canvas);
         var rt = (RectTransform)go.transform;
@@ -253,6 +256,7 @@ public static partial class GameScenes
         panel.backgroundCameraPrefab = BuildComicPanelCameraPrefab("ComicPanelBackgroundCamera");
         panel.unitCameraPrefab = BuildComicPanelCameraPrefab("ComicPanelUnitCamera");
         panel.resultTextPrefab = resultText;
+        panel.gradientOverlayPrefab = gradientOverlay;
         var animations = ScriptableObject.CreateInstance<UnitAnimations>();
         animations.dodgeMelee = animations.dodgeRanged = animations.dodgeArea = new[] { "Dodge" };
         animations.blockMelee = animations.blockRanged = animations.blockArea = new[] { "Block" };
