@@ -109,14 +109,14 @@ public static partial class GameScenes
         dialogueUI.dialogueCanvas = ui.AddComponent<Canvas>();
         dialogueUI.PCPanel = Child("PCPanel", ui);
         dialogueUI.NPCPanel = Child("NPCPanel", ui);
-        // The conversation's scroll area; the dialogue stand-in sends no lines, so it needs no
-        // bubble prefab.
+        // The conversation's scroll area: each line is a speech bubble in its content.
         var conversation = Child("ConversationArea", ui);
         var scroll = conversation.AddComponent<ScrollRect>();
         scroll.viewport = (RectTransform)Child("Viewport", conversation).transform;
         scroll.content = (RectTransform)Child("Content", scroll.viewport.gameObject).transform;
         var area = conversation.AddComponent<ConversationScrollArea>();
         area.content = scroll.content;
+        area.speechBubblePrefab = AssetFiles.Load<GameObject>("Prefabs/UI/SpeechBubble");
         area.scrollIndicator = Child("ScrollIndicator", conversation);
         area.scrollIndicator.SetActive(false);
         dialogueUI.conversationArea = area;

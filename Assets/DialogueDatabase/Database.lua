@@ -1,9 +1,11 @@
 -- The dialogue database: actors, quests and variables (Dialogue System tables, keyed by table index).
 
+-- ID 0 is the narrator (the dialogue UI's narratorId): its lines are centred.
 Actor = {
-  Player = { Name = "Player", IsPlayer = true, TileNPCTags = "", FlipPortrait = false },
-  Trader = { Name = "Trader", IsPlayer = false, TileNPCTags = "", FlipPortrait = false },
-  Governor = { Name = "Governor", IsPlayer = false, TileNPCTags = "", FlipPortrait = false },
+  Narrator = { ID = 0, Name = "Narrator", IsPlayer = false, TileNPCTags = "", FlipPortrait = false },
+  Player = { ID = 1, Name = "Player", IsPlayer = true, TileNPCTags = "", FlipPortrait = false },
+  Trader = { ID = 2, Name = "Trader", IsPlayer = false, TileNPCTags = "", FlipPortrait = false },
+  Governor = { ID = 3, Name = "Governor", IsPlayer = false, TileNPCTags = "", FlipPortrait = false },
 }
 
 Item = {
@@ -49,17 +51,45 @@ Variable = {
   AllyIsDead = false,
 }
 
+-- A conversation's Entries: the first is where it starts; each entry's Links lead on to the entries whose
+-- Conditions hold. Script runs when an entry is reached; the game's Lua functions are in DialogueHelpers.
+-- Player entries linked together make a response menu (Menu_Text on the buttons). Text only: a bark.
 Conversation = {
-  -- Ship encounters: each conversation's Script runs the game's Lua functions (DialogueHelpers).
-  Trader_Greeting = { Title = "Trader_Greeting", Actor = "Player", Conversant = "Trader",
-    Script = 'AddItem("Power Cell"); AddEnergy(10); Variable["Trader_Met"] = true' },
+  -- Ship encounters.
+  Trader_Greeting = { Title = "Trader_Greeting", ID = 1, Actor = "Player", Conversant = "Trader", Entries = {
+    { ID = 0, Actor = "Player", Links = { 1 } },
+    { ID = 1, Actor = "Trader", Dialogue_Text = "Power cells, straight off a wreck. Take one, I've got plenty.",
+      Script = 'Variable["Trader_Met"] = true', Links = { 2, 3 } },
+    { ID = 2, Actor = "Player", Menu_Text = "Take a power cell.", Dialogue_Text = "We'll take one, thanks.",
+      Script = 'AddItem("Power Cell")', Links = { 4 } },
+    { ID = 3, Actor = "Player", Conditions = 'SkillCheck("Speech", 2)', Menu_Text = "[Speech] Ask for a recharge.",
+      Dialogue_Text = "Spare some charge for our suits? We'll send customers your way.", Script = 'AddEnergy(10)', Links = { 5 } },
+    { ID = 4, Actor = "Trader", Dialogue_Text = "Safe travels." },
+    { ID = 5, Actor = "Trader", Dialogue_Text = "Ha! Fine, plug in over there." },
+  } },
   Landing_Pilot = { Title = "Landing_Pilot", Text = "Docked. I'll keep the engines warm." },
-  Bridge_Console = { Title = "Bridge_Console", Actor = "Player", Conversant = "Player",
-    Script = 'AddEnergy(5); ScanTileNamed("Bridge", 1)' },
-  Governor_Intro = { Title = "Governor Intro", Script = "Variable[\"Met_Governor\"] = true" },
-  -- Enemy spawns (EnemySpawns.csv): the fight starts when the conversation ends.
-  Raiders_Ambush = { Title = "Raiders_Ambush", Text = "Raiders! Weapons up.", Script = 'StartCombat()' },
-  Drones_Ambush = { Title = "Drones_Ambush", Text = "Security drones, hostile.", Script = 'StartCombat()' },
+  Bridge_Console = { Title = "Bridge_Console", ID = 2, Actor = "Player", Conversant = "Player", Entries = {
+    { ID = 0, Actor = "Player", Links = { 1 } },
+    { ID = 1, Actor = "Player", Dialogue_Text = "The console still has power. Pulling the deck plans.",
+      Script = 'AddEnergy(5); ScanTileNamed("Bridge", 1)' },
+  } },
+  Governor_Intro = { Title = "Governor Intro", ID = 3, Actor = "Player", Conversant = "Governor", Entries = {
+    { ID = 0, Actor = "Player", Links = { 1 } },
+    { ID = 1, Actor = "Governor", Dialogue_Text = "So you're the new salvage crew. This station runs on what you bring back.", Links = { 2 } },
+    { ID = 2, Actor = "Player", Dialogue_Text = "Then it won't run short.", Links = { 3 } },
+    { ID = 3, Actor = "Governor", Dialogue_Text = "Good. The bar has contracts for you.", Script = 'Variable["Met_Governor"] = true' },
+  } },
+  -- Enemy spawns (EnemySpawns.csv): StartCombat() starts the fight when the conversation ends.
+  Raiders_Ambush = { Title = "Raiders_Ambush", ID = 4, Actor = "Player", Conversant = "Narrator", Entries = {
+    { ID = 0, Actor = "Player", Links = { 1 } },
+    { ID = 1, Actor = "Narrator", Dialogue_Text = "Raiders step out from behind the crates, guns raised.", Links = { 2 } },
+    { ID = 2, Actor = "Player", Dialogue_Text = "Raiders! Weapons up.", Script = 'StartCombat()' },
+  } },
+  Drones_Ambush = { Title = "Drones_Ambush", ID = 5, Actor = "Player", Conversant = "Narrator", Entries = {
+    { ID = 0, Actor = "Player", Links = { 1 } },
+    { ID = 1, Actor = "Narrator", Dialogue_Text = "Security drones whir awake and turn their lenses on the crew.", Links = { 2 } },
+    { ID = 2, Actor = "Player", Dialogue_Text = "Security drones, hostile.", Script = 'StartCombat()' },
+  } },
   -- Tutorial tips (TutorialTips barks each once).
   Tutorial_01_Base_Introduction = { Title = "Tutorial_01_Base_Introduction", Text = "This is the station. Open the starmap to pick a derelict, or visit the bar, shop and medical bay." },
   Tutorial_03_Inside_PDA = { Title = "Tutorial_03_Inside_PDA", Text = "The scanner shows the ship map. Scanning costs energy but uncovers the rooms around you." },

@@ -1,10 +1,12 @@
 // Stand-in for the Dialogue System's DialogueSystemController, the dialogue manager component of the scene.
 // It loads the dialogue database (see DialogueDatabase) and registers the library's Lua functions on Awake.
-// Conversations are plain: StartConversation sends OnConversationStart to the manager, the dialogue UI and
-// both participants, runs the conversation's "Script" field (Lua) from the Conversation table if it has
-// one, and ends on the next frame, sending OnConversationEnd (which DialogueSystemEvents turns into
-// conversationEvents.onConversationEnd). A conversation started while one runs starts after it.
-using System;
+// StartConversation sends OnConversationStart to the manager, the dialogue UI and both participants, then
+// plays the conversation's dialogue entries (ConversationController): its lines go to the dialogue UI's
+// ShowSubtitle and as OnConversationLine, its player choices as OnConversationResponseMenu and the dialogue
+// UI's response buttons. OnCancelSubtitle (the dialogue UI's cancel) ends the shown line early and sends
+// OnConversationLineCancelled. The conversation ends where its entries end, or on StopConversation, sending
+// OnConversationEnd (which DialogueSystemEvents turns into conversationEvents.onConversationEnd). A
+// conversation started while one runs starts after it.
 using System.Collections.Generic;
 using Language.Lua;
 using PixelCrushers.DialogueSystem.TextMeshPro;
@@ -50,6 +52,7 @@ namespace PixelCrushers.DialogueSystem
         public Transform CurrentActor { get; private set; }
         public Transform CurrentConversant { get; private set; }
         public bool IsConversationActive { get; private set; }
+        internal ConversationController CurrentConversation { get; private set; }
 
         private void Awake()
         {
@@ -88,22 +91,11 @@ namespace PixelCrushers.DialogueSystem
             Debug.Log("Dialogue System: conversation '" + title + "' started");
 
             Send("OnConversationStart", actor);
-            LuaString script = record != null ? record.GetValue("Script") as LuaString : null;
-            if (script != null && IsConversationActive && _conversationNumber == number)
+            if (IsConversationActive && _conversationNumber == number)
             {
-                Lua.Run(script.Text);
+                CurrentConversation = new ConversationController(this, record);
+                StartCoroutine(CurrentConversation.Play(initialDialogueEntryID));
             }
-
-            Action end = null;
-            end = () =>
-            {
-                EngineLoop.FrameTick -= end;
-                if (this != null && IsConversationActive && _conversationNumber == number)
-                {
-                    StopConversation();
-                }
-            };
-            EngineLoop.FrameTick += end;
         }
 
         public void StopConversation()
@@ -113,6 +105,11 @@ namespace PixelCrushers.DialogueSystem
                 return;
             }
             IsConversationActive = false;
+            CurrentConversation = null;
+            if (DialogueUI != null)
+            {
+                DialogueUI.HideResponses();
+            }
             _conversationNumber++;
             Debug.Log("Dialogue System: conversation '" + LastConversationStarted + "' ended");
             Send("OnConversationEnd", CurrentActor);
@@ -124,7 +121,16 @@ namespace PixelCrushers.DialogueSystem
             }
         }
 
-        private void Send(string message, Transform actor)
+        /// <summary>The cancel message of the dialogue UI: the line being shown ends now.</summary>
+        private void OnCancelSubtitle(Subtitle subtitle)
+        {
+            if (CurrentConversation != null)
+            {
+                CurrentConversation.CancelSubtitle();
+            }
+        }
+
+        internal void Send(string message, object parameter)
         {
             List<GameObject> receivers = new List<GameObject>();
             AddReceiver(receivers, gameObject);
@@ -135,7 +141,7 @@ namespace PixelCrushers.DialogueSystem
             {
                 if (receiver != null)
                 {
-                    receiver.SendMessage(message, actor, SendMessageOptions.DontRequireReceiver);
+                    receiver.SendMessage(message, parameter, SendMessageOptions.DontRequireReceiver);
                 }
             }
         }
@@ -148,9 +154,9 @@ namespace PixelCrushers.DialogueSystem
             }
         }
 
-        // A participant from the conversation record's actor name, else the transform's name; the shown name
-        // is the transform's OverrideActorName, else the actor record's Display_Name or Name.
-        private static CharacterInfo MakeCharacterInfo(LuaTable conversation, string field, Transform transform, CharacterType defaultType)
+        // A participant (or an entry's speaker) from the record's actor name, else the transform's name; the
+        // shown name is the transform's OverrideActorName, else the actor record's Display_Name or Name.
+        internal static CharacterInfo MakeCharacterInfo(LuaTable conversation, string field, Transform transform, CharacterType defaultType)
         {
             LuaString recordName = conversation != null ? conversation.GetValue(field) as LuaString : null;
             string actorName = recordName != null ? recordName.Text : transform != null ? transform.name : null;

@@ -400,31 +400,67 @@ namespace Game.Tests
             Assert.Equal(position, GameManager.Player.Position);
         }
 
-        [Fact]
-        public void EncounterRunsItsConversationsLuaOnEntering()
+        /// <summary>
+        /// Walks the crew into the trader's room; its encounter starts the trader's conversation on
+        /// the first visit.
+        /// </summary>
+        private static void EnterTheTradersRoom()
         {
-            var ship = NewGameOnGeneratedShip();
-            var trader = CurrentMap.Tiles.FirstOrDefault(t => t.ContentTitle == "Trader");
-            if (trader == null)
-            {
-                // The first ship's side quest may be another one; the bridge encounter is always there.
-                trader = CurrentMap.Tiles.Single(t => t.ContentTitle == "Bridge");
-            }
-            int energy = GameManager.State.Energy;
-
-            WalkTo(trader);
+            WalkTo(CurrentMap.Tiles.Single(t => t.ContentTitle == "Trader"));
             WaitForView(ActiveScene.Room);
-            GameHarness.RunUntil(() => !DialogueManager.IsConversationActive && trader.GetContentData<EncounterTileData>().HasBeenVisited);
+        }
 
-            Assert.True(trader.GetContentData<EncounterTileData>().HasBeenVisited);
-            if (trader.ContentTitle == "Trader")
-            {
-                Assert.True(GameManager.State.Inventory.Items.Any(i => i != null && i.Name == "Power Cell"));
-            }
-            else
-            {
-                Assert.True(GameManager.State.Energy > energy - 40);
-            }
+        /// <summary>The response buttons the dialogue UI shows, by their labels.</summary>
+        private static Dictionary<string, Button> ResponseButtons()
+        {
+            return DerelictsDialogueUI.Instance.GetComponentsInChildren<Button>()
+                .ToDictionary(b => b.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+        }
+
+        /// <summary>The texts of the speech bubbles in the conversation area.</summary>
+        private static string[] Bubbles()
+        {
+            return DerelictsDialogueUI.Instance.conversationArea.content.GetComponentsInChildren<TMPSpeechBubble>()
+                .Select(b => b.GetComponentInChildren<TMPro.TextMeshProUGUI>().text).ToArray();
+        }
+
+        [Fact]
+        public void EncounterConversationShowsLinesAsBubblesAndRunsTheChosenResponse()
+        {
+            NewGameOnGeneratedShip();
+            int cells = GameManager.State.Inventory.GetItemCount("Power Cell");
+            // One crew member passes the trader's speech check (SkillCheck in the response's Conditions).
+            var talker = GameManager.State.Characters[0];
+            talker.BonusStats = new[] { new Stat { StatType = StatType.Speech, ModifierType = StatModifierType.Add, Value = 2 } };
+
+            EnterTheTradersRoom();
+            GameHarness.RunUntil(() => ResponseButtons().Count > 0);
+            Assert.Equal(new[] { "Take a power cell.", "[Speech] Ask for a recharge." }, ResponseButtons().Keys.ToArray());
+            GameHarness.RunUntil(() => Bubbles().Length == 2);
+            Assert.Equal(new[] { "Power cells, straight off a wreck. Take one, I've got plenty.", talker.Name + " succeeded in a Speech challenge!" }, Bubbles());
+            Assert.True(DialogueLua.GetVariable("Trader_Met").AsBool);
+
+            ResponseButtons()["Take a power cell."].onClick.Invoke();
+            GameHarness.RunUntil(() => Bubbles().Contains("Safe travels."));
+            Assert.Contains("We'll take one, thanks.", Bubbles());
+            Assert.Empty(ResponseButtons());
+            Assert.Equal(cells + 1, GameManager.State.Inventory.GetItemCount("Power Cell"));
+            // The last line links nowhere: the conversation ends and its bubbles go.
+            GameHarness.RunUntil(() => !DialogueManager.IsConversationActive);
+            Assert.Empty(Bubbles());
+        }
+
+        [Fact]
+        public void FalseConditionLeavesAResponseOut()
+        {
+            NewGameOnGeneratedShip();
+            // No one in the crew passes the trader's speech check.
+            GameManager.State.Characters.ForEach(c => c.BonusStats = new[] { new Stat { StatType = StatType.Speech, ModifierType = StatModifierType.Add, Value = -2 } });
+
+            EnterTheTradersRoom();
+            GameHarness.RunUntil(() => ResponseButtons().Count > 0);
+
+            Assert.Equal(new[] { "Take a power cell." }, ResponseButtons().Keys.ToArray());
         }
 
         // ---- 6. loot -------------------------------------------------------------------------------

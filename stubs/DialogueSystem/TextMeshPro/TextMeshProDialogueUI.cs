@@ -1,5 +1,8 @@
 // Stand-in for the Dialogue System's TextMesh Pro dialogue UI (base of the game's dialogue UI): holds the
 // subtitle panels' portrait image and name. Panels the scene leaves unassigned are made as child objects.
+// A response menu is a "Response Menu" child with one Button a response (its label a TextMeshProUGUI child),
+// top to bottom; a click picks that response. With autoFocus the first button is selected.
+using System;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
@@ -10,6 +13,8 @@ namespace PixelCrushers.DialogueSystem.TextMeshPro
     {
         public TextMeshProDialogueControls dialogue = new TextMeshProDialogueControls();
         public bool autoFocus;
+
+        private GameObject _responseMenu;
 
         private void Awake()
         {
@@ -40,6 +45,42 @@ namespace PixelCrushers.DialogueSystem.TextMeshPro
             if (subtitle.speakerInfo.portrait != null)
             {
                 panel.portraitImage.sprite = UITools.CreateSprite(subtitle.speakerInfo.portrait);
+            }
+        }
+
+        internal void ShowResponses(Response[] responses, Action<Response> onChosen)
+        {
+            HideResponses();
+            _responseMenu = new GameObject("Response Menu");
+            _responseMenu.AddComponent<RectTransform>();
+            _responseMenu.transform.SetParent(transform, false);
+            for (int i = 0; i < responses.Length; i++)
+            {
+                Response response = responses[i];
+                GameObject buttonObject = new GameObject("Response Button");
+                buttonObject.AddComponent<RectTransform>();
+                buttonObject.transform.SetParent(_responseMenu.transform, false);
+                buttonObject.transform.localPosition = new Vector3(0f, -40f * i, 0f);
+                GameObject label = new GameObject("Text");
+                label.AddComponent<RectTransform>();
+                label.transform.SetParent(buttonObject.transform, false);
+                label.AddComponent<TextMeshProUGUI>().text = response.formattedText.text;
+                Button button = buttonObject.AddComponent<Button>();
+                button.onClick.AddListener(() => onChosen(response));
+                if (autoFocus && i == 0)
+                {
+                    button.Select();
+                }
+            }
+        }
+
+        internal void HideResponses()
+        {
+            if (_responseMenu != null)
+            {
+                _responseMenu.SetActive(false);
+                Destroy(_responseMenu);
+                _responseMenu = null;
             }
         }
 
