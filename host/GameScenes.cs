@@ -28,8 +28,9 @@ public static partial class GameScenes
 
     private static void BuildLoading()
     {
+        // A plain object (the loading screen only switches it): a Camera here would be Camera.main
+        // while a scene loads, and the ship's PlayerController would take it for the map camera.
         var camera = Root("LoadingCamera");
-        camera.AddComponent<Camera>();
 
         var canvas = Root("LoadingScene");
         canvas.AddComponent<Canvas>();

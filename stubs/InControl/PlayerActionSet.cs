@@ -1,5 +1,6 @@
-// Stand-in for InControl: action sets and actions that hold their bindings. No input device is present
-// in the stand-in, so no action is ever pressed, axes read 0 and the last input type never changes.
+// Stand-in for InControl: action sets and actions that hold their bindings. An action is pressed while a key
+// or mouse button bound to it is pressed in the engine's Input stand-in; no device (gamepad) is present, so
+// device bindings and the mouse's movement and wheel never press, and the last input type never changes.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -64,16 +65,39 @@ namespace InControl
             _defaultBindings.Add(keys);
         }
 
-        /// <summary>Held this frame: no bound device exists, so never.</summary>
+        /// <summary>Held this frame: a bound key combination or mouse button is held.</summary>
         public bool IsPressed
         {
-            get { return false; }
+            get { return _defaultBindings.Exists(b => IsBindingDown(b, Input.GetKey, Input.GetMouseButton)); }
         }
 
-        /// <summary>Went down this frame: never, without devices.</summary>
+        /// <summary>Went down this frame: a bound key combination or mouse button went down.</summary>
         public bool WasPressed
         {
-            get { return false; }
+            get { return _defaultBindings.Exists(b => IsBindingDown(b, Input.GetKeyDown, Input.GetMouseButtonDown)); }
+        }
+
+        private static bool IsBindingDown(object binding, Func<KeyCode, bool> key, Func<int, bool> mouseButton)
+        {
+            Key[] keys = binding as Key[];
+            if (keys != null)
+            {
+                // The bound keys are Shift (read as the left shift key) and Escape.
+                return Array.TrueForAll(keys, k => key(k == Key.Shift ? KeyCode.LeftShift : KeyCode.Escape));
+            }
+            if (binding is Mouse)
+            {
+                switch ((Mouse)binding)
+                {
+                    case Mouse.LeftButton:
+                        return mouseButton(0);
+                    case Mouse.RightButton:
+                        return mouseButton(1);
+                    case Mouse.MiddleButton:
+                        return mouseButton(2);
+                }
+            }
+            return false;
         }
 
         internal float Value

@@ -1,6 +1,7 @@
 // Part of the engine stand-in: the host-facing frame loop (only the start and the tests call it).
 // One frame: pending scene load, time step, Start, Update, Invoke/coroutines, FrameTick (plug-in schedulers:
-// DOTween, Panda), LateUpdate, end-of-frame destruction, WaitForEndOfFrame coroutines.
+// DOTween, Panda), LateUpdate, end-of-frame destruction, WaitForEndOfFrame coroutines, release of the frame's
+// key and mouse presses.
 using System;
 using System.Collections.Generic;
 
@@ -39,6 +40,7 @@ namespace UnityEngine
                 ProcessDestroys();
                 Coroutines.RunEndOfFramePhase();
                 ProcessDestroys();
+                Input.EndFrame();
             }
             finally
             {
@@ -59,7 +61,7 @@ namespace UnityEngine
             return frames;
         }
 
-        // Destroys every object, forgets the scene registrations, pending work and the clock (for tests).
+        // Destroys every object, forgets the scene registrations, pending work, the clock and the input (for tests).
         public static void Reset()
         {
             Coroutines.Reset();
@@ -70,6 +72,7 @@ namespace UnityEngine
             SceneManagement.SceneManager.ResetRegistrations();
             AssetFiles.ClearCache();
             Time.ResetClock();
+            Input.Reset();
         }
 
         private static void RaiseFrameTick()

@@ -1,10 +1,15 @@
-// Stand-in for UnityEngine.Input: no device is present, so no key or mouse button is ever pressed. The mouse
-// position stays where it was last set (the host or a test may set it).
+// Stand-in for UnityEngine.Input: no device is present. A caller (the tests) sets the mouse position and
+// presses keys and mouse buttons for the next frame: during that frame the key or button went down and is
+// held, after it nothing is pressed again. A release (GetMouseButtonUp) is never reported.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public class Input
     {
         private static Vector3 s_mousePosition;
+        private static readonly HashSet<KeyCode> s_keys = new HashSet<KeyCode>();
+        private static readonly HashSet<int> s_mouseButtons = new HashSet<int>();
 
         public static Vector3 mousePosition
         {
@@ -12,19 +17,57 @@ namespace UnityEngine
             set { s_mousePosition = value; }
         }
 
+        /// <summary>Host-facing: the key goes down for the next frame.</summary>
+        public static void PressKey(KeyCode key)
+        {
+            s_keys.Add(key);
+        }
+
+        /// <summary>Host-facing: the mouse button (0 left, 1 right, 2 middle) goes down for the next frame.</summary>
+        public static void PressMouseButton(int button)
+        {
+            s_mouseButtons.Add(button);
+        }
+
         public static bool GetKeyDown(KeyCode key)
         {
-            return false;
+            return s_keys.Contains(key);
+        }
+
+        /// <summary>Held: a press lasts its one frame, so the same as GetKeyDown.</summary>
+        public static bool GetKey(KeyCode key)
+        {
+            return s_keys.Contains(key);
         }
 
         public static bool GetMouseButtonDown(int button)
         {
-            return false;
+            return s_mouseButtons.Contains(button);
+        }
+
+        /// <summary>Held: a press lasts its one frame, so the same as GetMouseButtonDown.</summary>
+        public static bool GetMouseButton(int button)
+        {
+            return s_mouseButtons.Contains(button);
         }
 
         public static bool GetMouseButtonUp(int button)
         {
             return false;
+        }
+
+        // The frame loop releases the presses after the frame they were made for.
+        internal static void EndFrame()
+        {
+            s_keys.Clear();
+            s_mouseButtons.Clear();
+        }
+
+        // For tests: nothing pressed, the mouse back at the origin.
+        internal static void Reset()
+        {
+            EndFrame();
+            s_mousePosition = Vector3.zero;
         }
     }
 }
