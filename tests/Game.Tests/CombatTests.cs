@@ -4,10 +4,8 @@
 // turns ended and retreats called with the hand's and the canvas's buttons; enemies act through
 // AIUnitController and their behaviour-tree scripts.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Derelicts;
 using UnityEngine;
 using UnityEngine.UI;
@@ -458,17 +456,10 @@ namespace Game.Tests
             MapTile spawnTile = path[path.Count - 1];
             _previousTile = path.Count > 1 ? path[path.Count - 2] : player.CurrentTile;
 
-            // One step per click, as the player goes into the unexplored: pointing at the next
-            // tile lets the path controller work out its path, and a click starts the same step
-            // loop (no pointer device exists here, so the loop is started directly).
-            var pathController = player.GetComponent<PathController>();
-            MethodInfo movePath = typeof(PlayerController).GetMethod("MovePath", BindingFlags.Instance | BindingFlags.NonPublic);
+            // One step per click on the next tile, as the player goes into the unexplored.
             foreach (MapTile step in path)
             {
-                pathController.UpdateCurrentTile(player.CurrentTile);
-                pathController.MakePath(step, new List<MapTile>());
-                player.StartCoroutine((IEnumerator)movePath.Invoke(player, new object[] { new List<MapTile> { step } }));
-                GameHarness.RunUntil(() => !player.IsMoving || GameSceneManager.Instance.IsInTransition, Frames);
+                ShipJobsTests.WalkTo(step);
             }
             GameHarness.RunUntil(() => CombatManager.Instance.IsCombatActive, Frames);
             Assert.Equal(spawnTile, player.CurrentTile);
@@ -529,7 +520,7 @@ namespace Game.Tests
             {
                 if (CombatUIManager.Instance.ActiveSelector != null)
                 {
-                    PickTarget(CombatUIManager.Instance.ActiveSelector);
+                    PickTarget();
                 }
                 else if (IsPlayerTurnOpen())
                 {
@@ -551,15 +542,15 @@ namespace Game.Tests
 
         /// <summary>
         /// The player's pick: the pointer over the first living enemy's turn-order portrait makes
-        /// it the selector's selection, then the click accepts it (TargetSelector.CheckInput calls
-        /// AcceptSelection on the mouse button; no button is ever pressed here).
+        /// it the selector's selection, then a click of the left mouse button on the next frame
+        /// accepts it (TargetSelector.CheckInput).
         /// </summary>
-        private static void PickTarget(TargetSelector selector)
+        private static void PickTarget()
         {
             CombatUnit enemy = CombatManager.Instance.Units.First(u => u.Team == CombatTeam.Enemy && !u.IsDead);
             CombatUIManager.Instance.TurnOrderPanel.GetUnitElement(enemy).OnPointerEnter(null);
             GameHarness.RunFrames(2);
-            typeof(TargetSelector).GetMethod("AcceptSelection", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(selector, null);
+            Input.PressMouseButton(0);
         }
 
         private static void ClickCard(string cardName)

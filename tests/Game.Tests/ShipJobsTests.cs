@@ -1,9 +1,7 @@
 // Jobs from a new game to the ship: crew, starmap, launch, ship generation, exploration, rooms and
 // loot, each run from the program's start (GameHarness.Boot) through the entry the player reaches.
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Derelicts;
 using PixelCrushers.DialogueSystem;
 using UnityEngine;
@@ -81,33 +79,40 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Walks the crew to a tile along the path finder's path, through PlayerController's own
-        /// step loop (MovePath). A click on the map starts the same loop; no pointer device exists
-        /// here, so the loop is started directly.
+        /// Walks the crew to a tile as the player does: the pointer on the goal tile and a click
+        /// (PlayerController.Update and PathController.MakePath take the path on Select). A second
+        /// click on the goal while the crew moves (the double click) enters its room on arrival.
         /// </summary>
-        private static void WalkTo(MapTile goal)
+        internal static void WalkTo(MapTile goal, bool doubleClick = false)
         {
             var player = GameManager.Player;
             var path = new List<MapTile>();
             Assert.True(new TileMapPathfinder(CurrentMap).FindPath(player.CurrentTile, goal, path, PathFinderOptions.NoRestrictions));
-            path.Remove(player.CurrentTile);
             // The player picks a path only through tiles out of the fog; the scanner (as the Lua
             // ScanTileNamed does) uncovers the ones on the way.
             foreach (var tile in path.Where(t => t.Visibility == TileVisibility.Invisible))
             {
                 player.ScanTile(tile.Position, 0);
             }
-            // Pointing at the goal tile lets the path controller work out the path (Update does
-            // this while the pointer is over a tile).
-            var pathController = player.GetComponent<PathController>();
-            pathController.UpdateCurrentTile(player.CurrentTile);
-            pathController.MakePath(goal, new List<MapTile>());
-            var movePath = typeof(PlayerController).GetMethod("MovePath", BindingFlags.Instance | BindingFlags.NonPublic);
-            player.StartCoroutine((IEnumerator)movePath.Invoke(player, new object[] { path }));
-            // As Update does when it starts the loop: the crew is moving, so the tile under the
-            // (absent) pointer no longer remakes the path.
-            var pawnState = typeof(PlayerController).GetField("_pawnState", BindingFlags.Instance | BindingFlags.NonPublic);
-            pawnState.SetValue(player, System.Enum.Parse(pawnState.FieldType, "Moving"));
+            // The map scrolls until the goal shows well inside the screen: the pointer rests on the
+            // screen's edge toward it (PlayerController's edge scrolling), then on the goal.
+            var world = GameManager.Instance.MapView.TileToWorldPosition(goal.Position);
+            var inside = new Rect(0.1f * Screen.width, 0.1f * Screen.height, 0.8f * Screen.width, 0.8f * Screen.height);
+            System.Func<float, float, float> toward = (v, size) => v < 0.1f * size ? 0f : v >= 0.9f * size ? size : v;
+            GameHarness.RunUntil(() =>
+            {
+                var point = Camera.main.WorldToScreenPoint(world);
+                Input.mousePosition = new Vector3(toward(point.x, Screen.width), toward(point.y, Screen.height), 0f);
+                return inside.Contains(point);
+            });
+            // A frame's rest on the goal draws the path, then the click.
+            GameHarness.RunFrames(1);
+            Input.PressMouseButton(0);
+            GameHarness.RunFrames(1);
+            if (doubleClick)
+            {
+                Input.PressMouseButton(0);
+            }
             GameHarness.RunUntil(() => !player.IsMoving || GameSceneManager.Instance.IsInTransition, 60 * 60 * 5);
         }
 
@@ -322,10 +327,10 @@ namespace Game.Tests
             Launch(ship);
             WalkTo(CurrentMap.GetNeighbors(GameManager.Player.CurrentTile).First(t => t != null && !t.IsEmpty && t.Contents.Length == 0));
             var explored = GameManager.Player.CurrentTile.Position;
-            WalkTo(CurrentMap.GetLandingTile());
+            // A double click on the landing tile walks back and enters its room.
+            WalkTo(CurrentMap.GetLandingTile(), true);
             int energy = GameManager.State.Energy;
 
-            UIManager.Instance.closeButton.onClick.Invoke();
             WaitForView(ActiveScene.Room);
             FindButton("ReturnToStationButton(Clone)").onClick.Invoke();
             WaitForView(ActiveScene.Base);
