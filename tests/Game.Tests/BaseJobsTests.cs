@@ -435,8 +435,8 @@ namespace Game.Tests
             GameHarness.RunFrames(60);
             Assert.True(credits.scrollRect.verticalNormalizedPosition < 1f);
 
-            // The cancel input (InputManager.onCancel) hides the roll and the menu comes back.
-            InputManager.Instance.onCancel();
+            // The cancel key (Escape, through InputManager.onCancel) hides the roll and the menu comes back.
+            Input.PressKey(KeyCode.Escape);
             GameHarness.RunUntil(() => GameManager.Instance.IsInMainMenu);
             Assert.False(credits.gameObject.activeSelf);
             Assert.Null(InputManager.Instance.onCancel);
