@@ -289,6 +289,11 @@ namespace Derelicts
             }
 
             UIManager.Instance.Show(target);
+            if (target == ActiveScene.Combat)
+            {
+                // CombatManager.EndCombat hid and deactivated the combat canvas; each battle shows it again.
+                CombatUIManager.Instance.ShowCombatUI(true);
+            }
             ActiveScene = target;
 
             yield return Fade(false);

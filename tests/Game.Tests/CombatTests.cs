@@ -104,6 +104,17 @@ namespace Game.Tests
             Assert.Null(spawnTile.GetContents<EnemySpawn>());
             Assert.Equal(spawnTile, GameManager.Player.CurrentTile);
             Assert.Empty(log.Where(l => l.StartsWith("Exception")));
+
+            // A second battle on the same trip: the transition into combat shows the combat UI
+            // again, and the battle is won like the first.
+            MapTile second = WalkIntoNearestSpawn();
+            PlayUntil(() => !CombatManager.Instance.IsCombatActive, null, "Suppressing Fire", "Shoot", "Slash");
+            Assert.Equal(2, log.Count(l => l == "Enemies dead, yay"));
+            GameHarness.RunUntil(() => (panel = UnityEngine.Object.FindObjectOfType<CombatRewardsPanel>()) != null
+                && panel.takeAllButton.gameObject.activeSelf, Frames);
+            panel.takeAllButton.onClick.Invoke();
+            GameHarness.RunUntil(() => GameSceneManager.Instance.ActiveScene == ActiveScene.Map && !GameSceneManager.Instance.IsInTransition, Frames);
+            Assert.Null(second.GetContents<EnemySpawn>());
         }
 
         [Fact]
@@ -441,7 +452,15 @@ namespace Game.Tests
             {
                 GameManager.State.Characters.ForEach(prepare);
             }
+            return WalkIntoNearestSpawn();
+        }
 
+        /// <summary>
+        /// Walks the crew onto the nearest enemy spawn of the ship's map, as above; returns the
+        /// spawn's tile once the battle runs.
+        /// </summary>
+        private static MapTile WalkIntoNearestSpawn()
+        {
             PlayerController player = GameManager.Player;
             var map = (Map)GameManager.Instance.MapView.Map;
             List<MapTile> path = map.Tiles.Where(t => t.GetContents<EnemySpawn>() != null)
