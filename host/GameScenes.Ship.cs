@@ -30,7 +30,8 @@ public static partial class GameScenes
     }
 
     /// <summary>
-    /// The ship map: TileMapView over a TileMapMesh; GameManager.StartShip gives it the map.
+    /// The ship map: TileMapView over a TileMapMesh; GameManager.StartShip gives it the map, or
+    /// for a ship without a template it loads its hand-made map (xmlMapAsset).
     /// </summary>
     private static GameObject BuildMap()
     {
@@ -44,6 +45,7 @@ public static partial class GameScenes
         mesh.textureColumns = 1;
         var view = map.AddComponent<TileMapView>();
         view.tileColors = new MapTileColors();
+        view.xmlMapAsset = AssetFiles.Load<TextAsset>("Ships/DockMap");
         return map;
     }
 

@@ -275,8 +275,11 @@ namespace Derelicts
             GameSceneManager.Instance.LoadShip(() =>
             {
                 bool newMap = !SaveManager.IsMapSaved(ship.MapName);
-                Map map = newMap ? GenerateShip(ship) : SaveManager.LoadMap(ship.MapName);
-                if (map == null)
+                // A ship without a template has no parameters to generate from: it gets the
+                // hand-made map that TileMapView.Initialize loads when no map was set.
+                bool handMade = newMap && ship.ShipParameters == null;
+                Map map = handMade ? null : newMap ? GenerateShip(ship) : SaveManager.LoadMap(ship.MapName);
+                if (map == null && !handMade)
                 {
                     Debug.LogError("Could not create the map of " + ship.ShipName);
                     GoToStation();
@@ -284,8 +287,11 @@ namespace Derelicts
                 }
 
                 var mapView = FindObjectOfType<TileMapView>();
-                mapView.SetMap(map);
-                mapView.CreateTileContentsFromMap();
+                if (!handMade)
+                {
+                    mapView.SetMap(map);
+                    mapView.CreateTileContentsFromMap();
+                }
                 mapView.Initialize();
                 if (newMap)
                 {

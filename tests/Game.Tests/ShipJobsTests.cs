@@ -124,7 +124,7 @@ namespace Game.Tests
             Assert.All(crew, c => Assert.NotNull(c.Class));
             Assert.False(string.IsNullOrEmpty(GameManager.Instance.CrewName));
             // A new save gets the configuration's fixed first starmap.
-            Assert.Equal(new[] { "Kestrel", "Heron" }, GameManager.State.Starmap.Select(s => s.ShipName).ToArray());
+            Assert.Equal(new[] { "Kestrel", "Heron", "Tern" }, GameManager.State.Starmap.Select(s => s.ShipName).ToArray());
         }
 
         // ---- 2. starmap ----------------------------------------------------------------------------
@@ -202,16 +202,18 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void HandMadeMapLoadsWithItsTileContents()
+        public void ShipWithoutATemplateGetsTheHandMadeMapWithItsTileContents()
         {
             NewGame();
-            Launch(GameManager.State.Starmap[0]);
+            var ship = GameManager.State.Starmap.Single(s => s.ShipName == "Tern");
+            Assert.Null(ship.ShipParameters);
+
+            // The ship scene's map view loads its hand-made map (xmlMapAsset, Ships/DockMap).
+            Launch(ship);
             var view = Object.FindObjectOfType<TileMapView>();
-
-            view.LoadXmlMap(AssetFiles.Load<TextAsset>("Ships/DockMap"));
-
             Assert.Equal(7, view.Map.Tiles.Count);
             Assert.NotNull(view.Map.GetLandingTile().GetContents<LandingTile>());
+            Assert.Equal(view.Map.GetLandingTile().Position, GameManager.Player.Position);
             Assert.Equal("Trader_Greeting", view.Map.GetTile(new Vector2i(4, 0)).GetContents<EncounterTile>().saveData.ConversationTitle);
         }
 
