@@ -2,7 +2,7 @@
  * Shows one mercenary template's portrait, name, class, stats, per-mission payment and signup fee,
  * and raises OnHireMercenaryButton when hire is pressed. SetHireFail shows the failure message on
  * the signup-fee line and flashes the button frame red. SetDetails restores the frame colour
- * captured in Initialize, so Initialize must run first.
+ * captured in Initialize, so Initialize must run first, and enables the Hire button again.
  */
 using System;
 using DG.Tweening;
@@ -65,6 +65,7 @@ namespace Derelicts
       signupFee.text = string.Format("SIGNUP FEE: {0}cc", unit.hireCost);
 
       hireButtonFrame.color = _frameColor;
+      EnableHireButton(true);
     }
 
     public void OnHireButton()

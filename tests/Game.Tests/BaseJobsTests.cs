@@ -176,6 +176,8 @@ namespace Game.Tests
             hire.onClick.Invoke();
             Assert.Equal("NOT ENOUGH CREDITS", panel.detailsPanel.signupFee.text);
             slots.GetChild(slotOf("Vasquez")).GetComponent<Button>().onClick.Invoke();
+            // The refusals left the Hire button usable for another mercenary.
+            Assert.True(hire.interactable);
             hire.onClick.Invoke();
             Assert.Equal(50, GameManager.State.Credits);
             Assert.Equal("Vasquez", GameManager.State.Characters[2].Name);
