@@ -334,6 +334,12 @@ namespace Derelicts
         public void ReturnToStation()
         {
             SaveCurrentMap();
+            // Once every ship on the starmap has been visited (its map saved), generated ships
+            // with their quests join them.
+            if (State.Starmap.TrueForAll(s => SaveManager.IsMapSaved(s.MapName)))
+            {
+                StarmapGenerator.PopulateStarmap();
+            }
             GoToStation();
         }
 

@@ -158,6 +158,33 @@ namespace Game.Tests
             Assert.Equal(credits - 40, GameManager.State.Credits);
         }
 
+        [Fact]
+        public void ReturningAfterEveryFixedShipIsVisitedAddsGeneratedShipsWithQuests()
+        {
+            NewGame();
+            var fixedShips = GameManager.State.Starmap.ToList();
+
+            // Each fixed ship visited, back through the landing room's return button.
+            foreach (var ship in fixedShips)
+            {
+                Assert.Equal(fixedShips.Count, GameManager.State.Starmap.Count);
+                Launch(ship);
+                UIManager.Instance.closeButton.onClick.Invoke();
+                WaitForView(ActiveScene.Room);
+                FindButton("ReturnToStationButton(Clone)").onClick.Invoke();
+                WaitForView(ActiveScene.Base);
+            }
+
+            var ships = GameManager.State.Starmap;
+            Assert.Equal(fixedShips, ships.Take(fixedShips.Count));
+            var generated = ships.Skip(fixedShips.Count).ToList();
+            Assert.Equal(3, generated.Count);
+            Assert.All(generated, s => Assert.NotNull(s.ShipParameters));
+            Assert.Equal(ships.Count, ships.Select(s => s.ShipName).Distinct().Count());
+            Assert.Contains("Recover the Logs", generated.SelectMany(s => s.Quests));
+            Assert.Equal(QuestState.Active, QuestLog.GetQuestState("Recover the Logs"));
+        }
+
         // ---- 3. ship generation --------------------------------------------------------------------
 
         [Fact]
