@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.AssetBundle: a bundle is a folder (Assets/StreamingAssets/AssetBundles/<bundle>/);
 // each file in it is an asset named by its path inside the folder without extension (file format in
-// AssetFiles.cs). LoadAsset also finds an asset by its bare file name, as Unity does.
+// AssetFiles.cs). LoadAsset also finds an asset by its bare file name, as Unity does. A bundle that
+// Unity's bundle build makes from a folder of the project (s_builtFrom) is that folder itself.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,6 +11,13 @@ namespace UnityEngine
 {
     public class AssetBundle : Object
     {
+        // Bundle name -> the folder under Assets/ whose files Unity's bundle build puts into it: the
+        // database bundle holds the XML that DatabaseManager's save methods write.
+        private static readonly Dictionary<string, string> s_builtFrom = new Dictionary<string, string>
+        {
+            { "database", "XMLDatabase" },
+        };
+
         private string _folder;
         private readonly List<Object> _loaded = new List<Object>();
 
@@ -19,6 +27,12 @@ namespace UnityEngine
 
         public static AssetBundle LoadFromFile(string path)
         {
+            string name = path == null ? null : Path.GetFileName(path.TrimEnd('/', '\\'));
+            string source;
+            if (name != null && s_builtFrom.TryGetValue(name, out source))
+            {
+                path = Path.Combine(Application.dataPath, source);
+            }
             if (path == null || !Directory.Exists(path))
             {
                 Debug.LogError("Unable to open archive file: " + path);
@@ -26,7 +40,7 @@ namespace UnityEngine
             }
             AssetBundle bundle = new AssetBundle();
             bundle._folder = path;
-            bundle.name = Path.GetFileName(path.TrimEnd('/', '\\'));
+            bundle.name = name;
             return bundle;
         }
 

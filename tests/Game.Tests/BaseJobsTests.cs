@@ -486,13 +486,11 @@ namespace Game.Tests
             // Write into a copy of the data folder, never over the shipped Assets.
             string shipped = Application.dataPath;
             string copy = System.IO.Path.Combine(Application.persistentDataPath, "Assets");
-            string bundle = System.IO.Path.Combine(copy, "StreamingAssets", "AssetBundles", Database.BundleName);
             string xml = System.IO.Path.Combine(copy, DatabaseManager.DatabaseXMLPath);
             foreach (var folder in new[] { "Characters", "Items", "Cards/Weapon" })
             {
                 System.IO.Directory.CreateDirectory(System.IO.Path.Combine(xml, folder));
             }
-            System.IO.Directory.CreateDirectory(bundle);
             try
             {
                 Application.dataPath = copy;
@@ -511,11 +509,8 @@ namespace Game.Tests
                 DatabaseManager.SaveInventoryItemToXML(item);
                 DatabaseManager.SaveCardToXML(card);
 
-                // The written files, as the database bundle, read back into the same entries.
-                foreach (var file in System.IO.Directory.GetFiles(xml, "*.xml", System.IO.SearchOption.AllDirectories))
-                {
-                    System.IO.File.Copy(file, System.IO.Path.Combine(bundle, System.IO.Path.GetFileName(file)));
-                }
+                // The database bundle is built from the folder they are written to: they read back
+                // into the same entries.
                 DatabaseManager.Load();
                 Assert.Equal("Suppressing Fire", Database.Instance.GetEntry<CharacterAbility>("Ability_0BA201").Name);
                 Assert.Equal("Card_0BA101", Database.Instance.GetEntry<CharacterAbility>("Ability_0BA201").CardId);
