@@ -65,7 +65,7 @@ Conversation = {
   Tutorial_03_Inside_PDA = { Title = "Tutorial_03_Inside_PDA", Text = "The scanner shows the ship map. Scanning costs energy but uncovers the rooms around you." },
   Tutorial_05_EP_Used = { Title = "Tutorial_05_EP_Used", Text = "Every step costs energy. Keep enough to get back to the landing room." },
   Tutorial_06_Battle = { Title = "Tutorial_06_Battle", Text = "Play cards from each crew member's hand, then end the turn." },
-  Tutorial_07_Loot = { Title = "Tutorial_07_Loot", Text = "Take what you need; anything left stays in the room." },
+  Tutorial_07_Loot = { Title = "Tutorial_07_Loot", Text = "Take what you need. Loot left behind after a battle is gone; a searched room keeps the rest." },
   Tutorial_08_MissionCheckpoint = { Title = "Tutorial_08_MissionCheckpoint", Text = "A mission step is done. The quest log shows what is next." },
   Tutorial_09_LevelUp = { Title = "Tutorial_09_LevelUp", Text = "Level up! Spend ability points in the crew screen." },
   Tutorial_10_EP_Low = { Title = "Tutorial_10_EP_Low", Text = "Energy is low. Head back to the landing room before it runs out." },

@@ -117,6 +117,8 @@ namespace Game.Tests
             cover.GetComponent<Button>().onClick.Invoke();
             Assert.Equal(1, soldier.GetAbilityRank(cover.GetAbility()));
             Assert.Equal(0, soldier.GetAvailableAbilityPoints());
+            // The details beside the button show the ability's text at that rank.
+            Assert.Equal("Adds one Covering Fire card to the deck.", crew.detailsPanel.details.text);
             Click(cover, "CardButton-");
             Click(ui.scannerCanvasGroup, "CloseButton");
             var dialog = Object.FindObjectOfType<ConfirmDialog>();
@@ -224,24 +226,42 @@ namespace Game.Tests
         public void Shop_BuysAndSellsAtDiscountedPrices()
         {
             var ui = StartAtStation();
-            // A trade chip on the soldier's shield gives a 10% price bonus.
+            var shop = ui.shopScreen;
+            // The shop stocks the trade chip among its mods (restocked once the restock time has
+            // passed); bought at full price and put on the soldier's shield, it gives a 10% price bonus.
+            InventoryItem module = null;
+            for (int visit = 0; visit < 20 && module == null; visit++)
+            {
+                GameManager.State.Time += GameManager.Config.shopRestockTime;
+                Click(ui, "ShopButton");
+                GameHarness.RunFrames(30);
+                module = shop.inventoryPanel.Inventory.GetAllItems().FirstOrDefault(i => i.Name == "Haggler Module");
+                if (module == null)
+                {
+                    Click(shop, "CloseButton");
+                    GameHarness.RunFrames(30);
+                }
+            }
+            Assert.NotNull(module);
+            var stock = shop.inventoryPanel.Inventory;
+            ClickSlot(shop.inventoryPanel.GetSlot(100 + System.Array.IndexOf(stock.Items, module)));
+            Click(shop.detailsPanel, "TradeButton");
+            int credits = 500 - module.BuyPrice;
+            Assert.Equal(credits, GameManager.State.Credits);
+            GameManager.State.Inventory.SetItem(System.Array.IndexOf(GameManager.State.Inventory.Items, module), null);
             var shield = GameManager.State.Characters[0].Inventory.Equipment[2];
             shield.SetMod(0, InventoryItem.CreateItemNamed("Deflector Core"));
-            shield.SetMod(1, InventoryItem.CreateItemNamed("Haggler Module"));
+            shield.SetMod(1, module);
             Lua.Run("AddItem(\"Stim Pack\")");
 
-            Click(ui, "ShopButton");
-            GameHarness.RunFrames(30);
-            var shop = ui.shopScreen;
             Assert.Equal(ShopScreen.ShopMode.Buy, shop.Mode);
-            var stock = shop.inventoryPanel.Inventory;
             var item = stock.GetAllItems().OrderBy(i => i.BuyPrice).First();
             int index = System.Array.IndexOf(stock.Items, item);
             int price = Mathf.RoundToInt(item.BuyPrice * 0.9f);
             ClickSlot(shop.inventoryPanel.GetSlot(100 + index));
             Assert.Equal(string.Format("Buy: {0}cc", price), shop.detailsPanel.buttonText.text);
             Click(shop.detailsPanel, "TradeButton");
-            Assert.Equal(500 - price, GameManager.State.Credits);
+            Assert.Equal(credits - price, GameManager.State.Credits);
             Assert.Contains(item, GameManager.State.Inventory.GetAllItems());
             Assert.DoesNotContain(item, stock.GetAllItems());
 
@@ -252,7 +272,7 @@ namespace Game.Tests
             ClickSlot(sold);
             Assert.Equal("Sell: 11cc", shop.detailsPanel.buttonText.text);
             Click(shop.detailsPanel, "TradeButton");
-            Assert.Equal(500 - price + 11, GameManager.State.Credits);
+            Assert.Equal(credits - price + 11, GameManager.State.Credits);
             Assert.Equal(stims - 1, GameManager.State.Inventory.GetItemCount("Stim Pack"));
         }
 

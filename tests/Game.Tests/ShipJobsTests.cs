@@ -459,6 +459,22 @@ namespace Game.Tests
         // ---- 6. loot -------------------------------------------------------------------------------
 
         [Fact]
+        public void ShipLootOffersTheEngineerKitAndTheSalvageCrate()
+        {
+            NewGame();
+            var ship = GameManager.State.Starmap[0];
+            var generator = new LootGenerator();
+
+            // The rolls of the ship's searched rooms (LootSpawn.RollLoot, the ship's loot table).
+            var names = Enumerable.Range(0, 200)
+                .SelectMany(_ => generator.LootSpawn(ship.ShipParameters, new LootParameters { Level = 1 }))
+                .Select(i => i.Name).ToList();
+
+            Assert.Contains("Engineer Kit", names);
+            Assert.Contains("Salvage Crate", names);
+        }
+
+        [Fact]
         public void SearchingALootRoomRollsItemsAndTakeAllAddsThem()
         {
             NewGame();
