@@ -242,6 +242,13 @@ namespace Game.Tests
             Assert.NotNull(view.Map.GetLandingTile().GetContents<LandingTile>());
             Assert.Equal(view.Map.GetLandingTile().Position, GameManager.Player.Position);
             Assert.Equal("Trader_Greeting", view.Map.GetTile(new Vector2i(4, 0)).GetContents<EncounterTile>().saveData.ConversationTitle);
+
+            // Its cargo room is searched like any other.
+            var cargo = CurrentMap.Tiles.Single(t => t.ContentTitle == "Loot");
+            WalkTo(cargo);
+            WaitForView(ActiveScene.Room);
+            FindButton("LootButton(Clone)").onClick.Invoke();
+            Assert.NotEmpty(cargo.GetContents<LootSpawn>().Items);
         }
 
         // ---- 4. exploration ------------------------------------------------------------------------
