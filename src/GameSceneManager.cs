@@ -291,7 +291,8 @@ namespace Derelicts
             UIManager.Instance.Show(target);
             if (target == ActiveScene.Combat)
             {
-                // CombatManager.EndCombat hid and deactivated the combat canvas; each battle shows it again.
+                // CombatManager.EndCombat hid and deactivated the combat canvas; each battle
+                // shows it again.
                 CombatUIManager.Instance.ShowCombatUI(true);
             }
             ActiveScene = target;
