@@ -129,7 +129,7 @@ namespace Game.Tests
             Assert.All(crew, c => Assert.NotNull(c.Class));
             Assert.False(string.IsNullOrEmpty(GameManager.Instance.CrewName));
             // A new save gets the configuration's fixed first starmap.
-            Assert.Equal(new[] { "Kestrel", "Heron" }, GameManager.State.Starmap.Select(s => s.ShipName).ToArray());
+            Assert.Equal(new[] { "Kestrel", "Heron", "Tern" }, GameManager.State.Starmap.Select(s => s.ShipName).ToArray());
         }
 
         [Fact]
@@ -196,6 +196,33 @@ namespace Game.Tests
             Assert.Equal(credits - 40, GameManager.State.Credits);
         }
 
+        [Fact]
+        public void ReturningAfterEveryFixedShipIsVisitedAddsGeneratedShipsWithQuests()
+        {
+            NewGame();
+            var fixedShips = GameManager.State.Starmap.ToList();
+
+            // Each fixed ship visited, back through the landing room's return button.
+            foreach (var ship in fixedShips)
+            {
+                Assert.Equal(fixedShips.Count, GameManager.State.Starmap.Count);
+                Launch(ship);
+                UIManager.Instance.closeButton.onClick.Invoke();
+                WaitForView(ActiveScene.Room);
+                FindButton("ReturnToStationButton(Clone)").onClick.Invoke();
+                WaitForView(ActiveScene.Base);
+            }
+
+            var ships = GameManager.State.Starmap;
+            Assert.Equal(fixedShips, ships.Take(fixedShips.Count));
+            var generated = ships.Skip(fixedShips.Count).ToList();
+            Assert.Equal(3, generated.Count);
+            Assert.All(generated, s => Assert.NotNull(s.ShipParameters));
+            Assert.Equal(ships.Count, ships.Select(s => s.ShipName).Distinct().Count());
+            Assert.Contains("Recover the Logs", generated.SelectMany(s => s.Quests));
+            Assert.Equal(QuestState.Active, QuestLog.GetQuestState("Recover the Logs"));
+        }
+
         // ---- 3. ship generation --------------------------------------------------------------------
 
         [Fact]
@@ -240,17 +267,26 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void HandMadeMapLoadsWithItsTileContents()
+        public void ShipWithoutATemplateGetsTheHandMadeMapWithItsTileContents()
         {
             NewGame();
-            Launch(GameManager.State.Starmap[0]);
+            var ship = GameManager.State.Starmap.Single(s => s.ShipName == "Tern");
+            Assert.Null(ship.ShipParameters);
+
+            // The ship scene's map view loads its hand-made map (xmlMapAsset, Ships/DockMap).
+            Launch(ship);
             var view = Object.FindObjectOfType<TileMapView>();
-
-            view.LoadXmlMap(AssetFiles.Load<TextAsset>("Ships/DockMap"));
-
             Assert.Equal(7, view.Map.Tiles.Count);
             Assert.NotNull(view.Map.GetLandingTile().GetContents<LandingTile>());
+            Assert.Equal(view.Map.GetLandingTile().Position, GameManager.Player.Position);
             Assert.Equal("Trader_Greeting", view.Map.GetTile(new Vector2i(4, 0)).GetContents<EncounterTile>().saveData.ConversationTitle);
+
+            // Its cargo room is searched like any other.
+            var cargo = CurrentMap.Tiles.Single(t => t.ContentTitle == "Loot");
+            WalkTo(cargo);
+            WaitForView(ActiveScene.Room);
+            FindButton("LootButton(Clone)").onClick.Invoke();
+            Assert.NotEmpty(cargo.GetContents<LootSpawn>().Items);
         }
 
         // ---- 4. exploration ------------------------------------------------------------------------
@@ -515,6 +551,22 @@ namespace Game.Tests
         }
 
         // ---- 6. loot -------------------------------------------------------------------------------
+
+        [Fact]
+        public void ShipLootOffersTheEngineerKitAndTheSalvageCrate()
+        {
+            NewGame();
+            var ship = GameManager.State.Starmap[0];
+            var generator = new LootGenerator();
+
+            // The rolls of the ship's searched rooms (LootSpawn.RollLoot, the ship's loot table).
+            var names = Enumerable.Range(0, 200)
+                .SelectMany(_ => generator.LootSpawn(ship.ShipParameters, new LootParameters { Level = 1 }))
+                .Select(i => i.Name).ToList();
+
+            Assert.Contains("Engineer Kit", names);
+            Assert.Contains("Salvage Crate", names);
+        }
 
         [Fact]
         public void SearchingALootRoomRollsItemsAndTakeAllAddsThem()
