@@ -95,15 +95,19 @@ namespace Game.Tests
                 player.ScanTile(tile.Position, 0);
             }
             // The map scrolls until the goal shows well inside the screen: the pointer rests on the
-            // screen's edge toward it (PlayerController's edge scrolling), then on the goal.
+            // screen's edge toward it (PlayerController's edge scrolling), then on the goal until the
+            // camera has stopped.
             var world = GameManager.Instance.MapView.TileToWorldPosition(goal.Position);
             var inside = new Rect(0.1f * Screen.width, 0.1f * Screen.height, 0.8f * Screen.width, 0.8f * Screen.height);
             System.Func<float, float, float> toward = (v, size) => v < 0.1f * size ? 0f : v >= 0.9f * size ? size : v;
+            var last = Vector3.zero;
             GameHarness.RunUntil(() =>
             {
                 var point = Camera.main.WorldToScreenPoint(world);
                 Input.mousePosition = new Vector3(toward(point.x, Screen.width), toward(point.y, Screen.height), 0f);
-                return inside.Contains(point);
+                bool settled = inside.Contains(point) && point == last;
+                last = point;
+                return settled;
             });
             // A frame's rest on the goal draws the path, then the click.
             GameHarness.RunFrames(1);
