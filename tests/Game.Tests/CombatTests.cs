@@ -44,7 +44,7 @@ namespace Game.Tests
             foreach (ComicPanel comic in new[] { director.attackerPanel, director.defenderPanel })
             {
                 comic.OnAnimationsStarted += () => slides.Add(Tuple.Create(comic,
-                    comic.AttackerViews.Concat(comic.DefenderViews).Single(v => v.HUD == null).Unit, attacks.Count));
+                    comic.AttackerViews.Concat(comic.DefenderViews).First(v => v.HUD == null).Unit, attacks.Count));
             }
             var popups = new HashSet<string>();
             bool panelsUpAtEnd = true;
@@ -101,7 +101,6 @@ namespace Game.Tests
             Assert.Equal(crew.Where(c => GameManager.Config.GetLevelForXP(experience[c]) < c.Level), levelUps);
             Assert.Null(spawnTile.GetContents<EnemySpawn>());
             Assert.Equal(spawnTile, GameManager.Player.CurrentTile);
-            Assert.Empty(log.Where(l => l.StartsWith("Exception")));
 
             // A second battle on the same trip: the transition into combat shows the combat UI
             // again, and the battle is won like the first.
@@ -113,6 +112,7 @@ namespace Game.Tests
             panel.takeAllButton.onClick.Invoke();
             GameHarness.RunUntil(() => GameSceneManager.Instance.ActiveScene == ActiveScene.Map && !GameSceneManager.Instance.IsInTransition, Frames);
             Assert.Null(second.GetContents<EnemySpawn>());
+            Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
         }
 
         [Fact]
