@@ -15,12 +15,12 @@ namespace Derelicts
 		public void Show(bool show)
         {
             var system = DialogueManager.Instance.GetComponent<DialogueSystemEvents>();
-            system.conversationEvents.onConversationEnd.AddListener(OnConversationEnd);
 
             var panelFader = GetComponent<PanelFader>();
 
             if (show)
             {
+                system.conversationEvents.onConversationEnd.AddListener(OnConversationEnd);
                 panelFader.Show(true, StartGovernor);
             }
             else
