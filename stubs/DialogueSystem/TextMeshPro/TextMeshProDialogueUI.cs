@@ -1,7 +1,8 @@
 // Stand-in for the Dialogue System's TextMesh Pro dialogue UI (base of the game's dialogue UI): holds the
 // subtitle panels' portrait image and name. Panels the scene leaves unassigned are made as child objects.
 // A response menu is a "Response Menu" child with one Button a response (its label a TextMeshProUGUI child),
-// top to bottom; a click picks that response. With autoFocus the first button is selected.
+// top to bottom, with explicit up/down navigation between them; a click picks that response. With autoFocus
+// the first button is selected.
 using System;
 using UnityEngine;
 using UnityEngine.UI;
@@ -54,6 +55,7 @@ namespace PixelCrushers.DialogueSystem.TextMeshPro
             _responseMenu = new GameObject("Response Menu");
             _responseMenu.AddComponent<RectTransform>();
             _responseMenu.transform.SetParent(transform, false);
+            Button previous = null;
             for (int i = 0; i < responses.Length; i++)
             {
                 Response response = responses[i];
@@ -67,6 +69,14 @@ namespace PixelCrushers.DialogueSystem.TextMeshPro
                 label.AddComponent<TextMeshProUGUI>().text = response.formattedText.text;
                 Button button = buttonObject.AddComponent<Button>();
                 button.onClick.AddListener(() => onChosen(response));
+                button.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnUp = previous };
+                if (previous != null)
+                {
+                    Navigation down = previous.navigation;
+                    down.selectOnDown = button;
+                    previous.navigation = down;
+                }
+                previous = button;
                 if (autoFocus && i == 0)
                 {
                     button.Select();
