@@ -37,7 +37,7 @@ namespace PixelCrushers.DialogueSystem
                 Debug.LogWarning("Dialogue System: no dialogue manager to start conversation '" + title + "'");
                 return;
             }
-            Instance.StartConversation(title, actor, conversant);
+            Instance.StartConversation(title, actor, conversant, -1);
         }
 
         /// <summary>Starts the dialogue tables afresh from the dialogue database (RevertToDefault).</summary>

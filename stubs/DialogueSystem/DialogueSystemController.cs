@@ -61,11 +61,6 @@ namespace PixelCrushers.DialogueSystem
             DialogueLuaFunctions.Register();
         }
 
-        public void StartConversation(string title, Transform actor, Transform conversant)
-        {
-            StartConversation(title, actor, conversant, -1);
-        }
-
         public void StartConversation(string title, Transform actor, Transform conversant, int initialDialogueEntryID)
         {
             if (IsConversationActive)
