@@ -66,11 +66,7 @@ namespace PixelCrushers.DialogueSystem
                 string text = Field(entry, "Dialogue_Text");
                 if (!string.IsNullOrEmpty(text))
                 {
-                    IEnumerator speak = Speak(entry, text);
-                    while (speak.MoveNext())
-                    {
-                        yield return speak.Current;
-                    }
+                    yield return Speak(entry, text);
                     if (!IsCurrent)
                     {
                         yield break;
@@ -88,11 +84,7 @@ namespace PixelCrushers.DialogueSystem
                 }
                 else
                 {
-                    IEnumerator menu = ResponseMenu(links);
-                    while (menu.MoveNext())
-                    {
-                        yield return menu.Current;
-                    }
+                    yield return ResponseMenu(links);
                     if (!IsCurrent)
                     {
                         yield break;
