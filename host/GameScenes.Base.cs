@@ -506,6 +506,7 @@ public static partial class GameScenes
         hand.cardPrefab = BaseCardPrefab();
         hand.panelHeight = 280f;
         hand.spacing = 10f;
+        hand.cardTipPanelPrefab = BuildCardTipPanelPrefab();
         return hand;
     }
 

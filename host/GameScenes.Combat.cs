@@ -33,6 +33,7 @@ public static partial class GameScenes
         combatManager.AddComponent<CombatManager>().unitCoverPrefab = BuildCoverPrefab();
 
         var textPopup = BuildTextPopupPrefab();
+        var detailsPopup = BuildDetailsPanelPrefab();
         var pool = Root("ObjectPool");
         var comicText = BuildComicPanelTextPrefab();
         // The shading a comic panel puts behind its defenders (ComicPanel.SetGradientPosition).
@@ -42,6 +43,7 @@ public static partial class GameScenes
         {
             new ObjectPool.PoolInfo { prefab = textPopup, preload = 0 },
             new ObjectPool.PoolInfo { prefab = comicText, preload = 0 },
+            new ObjectPool.PoolInfo { prefab = detailsPopup, preload = 0 },
         };
 
         var animations = Root("AnimationManager");
@@ -64,7 +66,9 @@ public static partial class GameScenes
         var uiManager = Root("CombatUIManager");
         var ui = uiManager.AddComponent<CombatUIManager>();
         ui.textPopupPrefab = textPopup;
-        ui.detailsPanelPrefab = BuildDetailsPanelPrefab();
+        ui.detailsPanelPrefab = detailsPopup;
+        ui.characterPopupPrefab = BuildCharacterPopupPrefab();
+        ui.listBoxPrefab = BuildListBoxPrefab();
         uiManager.AddComponent<UnitIndicator>();
         Child("UnitStatus", uiManager);
         var selectors = Child("TargetSelectors", uiManager);
@@ -95,6 +99,7 @@ public static partial class GameScenes
         var selectorHandPanel = selectorHand.AddComponent<HandPanel>();
         selectorHandPanel.cardPrefab = cardPrefab;
         selectorHandPanel.panelHeight = 280f;
+        selectorHandPanel.cardTipPanelPrefab = BuildCardTipPanelPrefab();
         var selectorPanel = cardSelector.AddComponent<CardSelectorPanel>();
         selectorPanel.handPanel = selectorHandPanel;
         cardSelector.SetActive(false);
@@ -178,7 +183,20 @@ public static partial class GameScenes
         panel.cardPrefab = cardPrefab;
         panel.spacing = 10f;
         panel.cardTipDelay = 0.5f;
+        panel.cardTipPanelPrefab = BuildCardTipPanelPrefab();
         return hand;
+    }
+
+    /// <summary>
+    /// The tip box beside a zoomed card that is disabled or has tip tags (HandPanel.ShowTip).
+    /// </summary>
+    private static GameObject BuildCardTipPanelPrefab()
+    {
+        var tip = AssetFiles.NewPrefab("CardTipPanel");
+        tip.AddComponent<RectTransform>().sizeDelta = new Vector2(300f, 200f);
+        tip.AddComponent<CanvasGroup>();
+        tip.AddComponent<CardTipPanel>().text = PrefabChild("Text", tip).AddComponent<TextMeshProUGUI>();
+        return tip;
     }
 
     private static GameObject BuildTurnOrderElementPrefab()
@@ -223,6 +241,52 @@ public static partial class GameScenes
         panel.title = PrefabChild("Title", popup).AddComponent<TextMeshProUGUI>();
         panel.details = PrefabChild("Details", popup).AddComponent<TextMeshProUGUI>();
         return popup;
+    }
+
+    /// <summary>
+    /// The sheet of a unit that its turn-order portrait opens (CombatUIManager.ToggleCharacterInfo):
+    /// the unit's info and its effects and modifiers.
+    /// </summary>
+    private static GameObject BuildCharacterPopupPrefab()
+    {
+        var popup = AssetFiles.NewPrefab("CharacterCombatPopup");
+        popup.AddComponent<RectTransform>().sizeDelta = new Vector2(400f, 400f);
+        popup.AddComponent<CanvasGroup>();
+        var characterPopup = popup.AddComponent<CharacterCombatPopup>();
+        var info = PrefabChild("InfoPanel", popup);
+        var infoPanel = info.AddComponent<CharacterInfoPanel>();
+        infoPanel.portrait = PrefabChild("Portrait", info).AddComponent<Image>();
+        infoPanel.characterName = PrefabChild("Name", info).AddComponent<TextMeshProUGUI>();
+        infoPanel.nickname = PrefabChild("Nickname", info).AddComponent<TextMeshProUGUI>();
+        infoPanel.characterClass = PrefabChild("Class", info).AddComponent<TextMeshProUGUI>();
+        infoPanel.level = PrefabChild("Level", info).AddComponent<TextMeshProUGUI>();
+        infoPanel.xpBar = PrefabChild("XPBar", info).AddComponent<Image>();
+        infoPanel.health = PrefabChild("Health", info).AddComponent<TextMeshProUGUI>();
+        infoPanel.shields = PrefabChild("Shields", info).AddComponent<TextMeshProUGUI>();
+        characterPopup.infoPanel = infoPanel;
+        characterPopup.effectsText = PrefabChild("Effects", popup).AddComponent<TextMeshProUGUI>();
+        return popup;
+    }
+
+    /// <summary>
+    /// The list a card script offers (CombatUI.ShowListBox): its title in a box, one button per
+    /// entry under the content with its label as first child, faded in and out by its PanelFader.
+    /// </summary>
+    private static GameObject BuildListBoxPrefab()
+    {
+        var box = AssetFiles.NewPrefab("ListBox");
+        box.AddComponent<RectTransform>().sizeDelta = new Vector2(400f, 300f);
+        box.AddComponent<CanvasGroup>();
+        box.AddComponent<PanelFader>();
+        var listBox = box.AddComponent<ListBox>();
+        listBox.title = PrefabChild("Text", PrefabChild("Title", box)).AddComponent<TextMeshProUGUI>();
+        listBox.content = PrefabChild("Content", box).transform;
+        var button = AssetFiles.NewPrefab("ListBoxButton");
+        button.AddComponent<RectTransform>().sizeDelta = new Vector2(360f, 40f);
+        button.AddComponent<Button>();
+        PrefabChild("Text", button).AddComponent<TextMeshProUGUI>();
+        listBox.buttonPrefab = button;
+        return box;
     }
 
     /// <summary>

@@ -35,6 +35,14 @@ namespace Game.Tests
             // The soldier's first Shoot, its target picked in the target selector: Assault Rifle
             // damage 10, no armour, shields first.
             CombatUnit target = enemies.First();
+            // Its turn-order portrait opens its sheet; a second click closes it.
+            Button portrait = CombatUIManager.Instance.TurnOrderPanel.GetUnitElement(target).GetComponent<Button>();
+            portrait.onClick.Invoke();
+            CharacterCombatPopup sheet = UnityEngine.Object.FindObjectOfType<CharacterCombatPopup>();
+            Assert.Equal(target, sheet.Unit);
+            Assert.Equal(target.Name, sheet.infoPanel.characterName.text);
+            portrait.onClick.Invoke();
+            Assert.False(sheet.gameObject.activeSelf);
             float shields = target.Stats[StatType.Shields];
             float health = target.Stats[StatType.Health];
             // The attack is presented first: the attacker panel with the soldier's view slides in,
@@ -112,7 +120,7 @@ namespace Game.Tests
             panel.takeAllButton.onClick.Invoke();
             GameHarness.RunUntil(() => GameSceneManager.Instance.ActiveScene == ActiveScene.Map && !GameSceneManager.Instance.IsInTransition, Frames);
             Assert.Null(second.GetContents<EnemySpawn>());
-            Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
+            Assert.DoesNotContain(log, l => l.StartsWith("Exception") || l.EndsWith("is not pooled!"));
         }
 
         [Fact]
