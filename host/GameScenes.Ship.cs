@@ -128,7 +128,7 @@ public static partial class GameScenes
     }
 
     /// <summary>
-    /// The map view's canvas with the UIManager: top menu, scanner console, map legend, hints.
+    /// The map view's canvas with the UIManager: top menu, scanner console, map legend, hints, quest log.
     /// </summary>
     private static GameObject BuildMapCanvas(GameObject roomCanvas)
     {
@@ -164,6 +164,19 @@ public static partial class GameScenes
         popup.AddComponent<Image>();
         Child("Text", popup).AddComponent<TextMeshProUGUI>();
         ui.energyUsagePopUp = popup.AddComponent<MapViewPopup>();
+        // It shows the energy cost PathController gives it for the path under the cursor.
+        ui.energyUsagePopUp.isFollowCursor = true;
+
+        // The TALK button an encounter room puts over its NPC; its first child holds the label.
+        var talk = BasePrefab("TalkButton");
+        talk.AddComponent<Image>();
+        talk.AddComponent<Button>();
+        BasePrefabChild("Text", talk).AddComponent<Text>().text = "TALK";
+        ui.talkButtonPrefab = talk;
+
+        // The quest log, as at the station; closed until the Quest Log button opens it.
+        ui.questLogPanel = BuildQuestLog(canvas);
+        ui.questLogPanel.gameObject.SetActive(false);
 
         ui.mapIcons = AssetFiles.Load<MapIconList>("Prefabs/Map/MapIcons");
         return canvas;
