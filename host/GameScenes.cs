@@ -90,7 +90,9 @@ public static partial class GameScenes
         gameManager.crewCreationPanel = BuildCrewCreation(menuCanvas);
         gameManager.creditsPanel = BuildCredits(menuCanvas);
 
-        Activate(loadingScreen, sceneManager, cursorCanvas, input, audio, dialogue, menuCanvas, game);
+        // The game manager wakes before the dialogue manager: its Awake makes the game state that the dialogue
+        // UI's credits display reads when it is enabled.
+        Activate(loadingScreen, sceneManager, cursorCanvas, input, audio, game, dialogue, menuCanvas);
     }
 
     /// <summary>
@@ -129,6 +131,8 @@ public static partial class GameScenes
         dialogueUI.alertPopup.content = Child("Content", alert).AddComponent<TextMeshProUGUI>();
         dialogueUI.alertPopup.content.gameObject.AddComponent<LayoutElement>();
         dialogueUI.minAlertTime = 2f;
+        // The credits that the conversations' AddCredits and ShowCredits raise and pay into.
+        dialogueUI.creditPanel = BaseCreditsDisplay(ui);
         return dialogue;
     }
 
