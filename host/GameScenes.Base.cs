@@ -338,6 +338,8 @@ public static partial class GameScenes
         crew.abilityPanel = BuildAbilityPanel(crewObject);
         crew.equipmentPanel = BuildEquipmentPanel(crewObject);
         crew.inventoryPanel = BaseInventoryPanel(crewObject);
+        MenuButton("PreviousPageButton", crew.inventoryPanel.gameObject, crew.inventoryPanel.OnPreviousPage);
+        MenuButton("NextPageButton", crew.inventoryPanel.gameObject, crew.inventoryPanel.OnNextPage);
         crew.handPanel = BaseHandPanel("HandPanel", crewObject);
         MenuButton("PreviousCharacterButton", crewObject, crew.OnPreviousCharacterButton);
         MenuButton("NextCharacterButton", crewObject, crew.OnNextCharacterButton);
