@@ -78,7 +78,7 @@ Conversation = {
     { ID = 0, Actor = "Player", Links = { 1 } },
     { ID = 1, Actor = "Governor", Dialogue_Text = "So you're the new salvage crew. This station runs on what you bring back.", Links = { 2 } },
     { ID = 2, Actor = "Player", Dialogue_Text = "Then it won't run short.", Links = { 3 } },
-    { ID = 3, Actor = "Governor", Dialogue_Text = "Good. The bar has contracts for you.", Script = 'Variable["Met_Governor"] = true' },
+    { ID = 3, Actor = "Governor", Dialogue_Text = "Good. The bar has contracts for you.", Script = 'if not Variable["Met_Governor"] then AddCredits(100) end Variable["Met_Governor"] = true' },
   } },
   -- Enemy spawns (EnemySpawns.csv): StartCombat() starts the fight when the conversation ends.
   Raiders_Ambush = { Title = "Raiders_Ambush", ID = 4, Actor = "Player", Conversant = "Narrator", Entries = {

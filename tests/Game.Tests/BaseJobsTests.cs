@@ -346,6 +346,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void GovernorsFirstMeetingPaysAnAdvanceThatTheDialogueCreditsShow()
+        {
+            var ui = StartAtStation();
+            int credits = GameManager.State.Credits;
+            var display = DerelictsDialogueUI.Instance.creditPanel;
+
+            // The conversation's last line runs AddCredits(100): the credits rise into view with the sum.
+            Click(ui, "GovernorButton");
+            GameHarness.RunUntil(() => GameManager.State.Credits != credits);
+            Assert.Equal(credits + 100, GameManager.State.Credits);
+            Assert.True(display.IsVisible);
+            Assert.StartsWith("+100", display.popupText.text);
+            GameHarness.RunUntil(() => !display.IsVisible);
+            Assert.Equal((credits + 100) + "cc", display.text.text);
+        }
+
+        [Fact]
         public void SaveAndLoad_FromTheSettingsPanel()
         {
             var ui = StartAtStation();
