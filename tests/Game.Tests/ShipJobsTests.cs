@@ -246,6 +246,14 @@ namespace Game.Tests
             Assert.Equal("Bridge_Console", bridge.GetContentData<EncounterTileData>().ConversationTitle);
             Assert.Contains(bridge.GetContents<LootSpawn>().Items, i => i.Name == "Power Cell");
             Assert.Equal(ship.MapName, GameManager.State.MapName);
+
+            // The map's Quest Log button opens the log with the ship's quest; a second click closes it.
+            var ui = UIManager.Instance;
+            ui.questLogButton.Button.onClick.Invoke();
+            Assert.True(ui.questLogPanel.gameObject.activeSelf);
+            Assert.Contains("RECOVER THE LOGS", ui.questLogPanel.questListLayout.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text));
+            ui.questLogButton.Button.onClick.Invoke();
+            Assert.False(ui.questLogPanel.gameObject.activeSelf);
         }
 
         [Fact]
