@@ -1,5 +1,5 @@
 // Stand-in for InControl: action sets and actions that hold their bindings. An action is pressed while a key
-// or mouse button bound to it is pressed in the engine's Input stand-in; no device (gamepad) is present, so
+// or mouse button bound to it is pressed in the engine's Input stand-in and its set is enabled; no device (gamepad) is present, so
 // device bindings and the mouse's movement and wheel never press, and the last input type never changes.
 using System;
 using System.Collections.Generic;
@@ -23,7 +23,7 @@ namespace InControl
 
         protected PlayerAction CreatePlayerAction(string name)
         {
-            var action = new PlayerAction(name);
+            var action = new PlayerAction(name, this);
             _actions.Add(action);
             return action;
         }
@@ -43,11 +43,13 @@ namespace InControl
     public class PlayerAction
     {
         private readonly string _name;
+        private readonly PlayerActionSet _owner;
         private readonly List<object> _defaultBindings = new List<object>();
 
-        internal PlayerAction(string name)
+        internal PlayerAction(string name, PlayerActionSet owner)
         {
             _name = name;
+            _owner = owner;
         }
 
         public void AddDefaultBinding(InputControlType control)
@@ -65,16 +67,16 @@ namespace InControl
             _defaultBindings.Add(keys);
         }
 
-        /// <summary>Held this frame: a bound key combination or mouse button is held.</summary>
+        /// <summary>Held this frame: the set is enabled and a bound key combination or mouse button is held.</summary>
         public bool IsPressed
         {
-            get { return _defaultBindings.Exists(b => IsBindingDown(b, Input.GetKey, Input.GetMouseButton)); }
+            get { return _owner.Enabled && _defaultBindings.Exists(b => IsBindingDown(b, Input.GetKey, Input.GetMouseButton)); }
         }
 
-        /// <summary>Went down this frame: a bound key combination or mouse button went down.</summary>
+        /// <summary>Went down this frame: the set is enabled and a bound key combination or mouse button went down.</summary>
         public bool WasPressed
         {
-            get { return _defaultBindings.Exists(b => IsBindingDown(b, Input.GetKeyDown, Input.GetMouseButtonDown)); }
+            get { return _owner.Enabled && _defaultBindings.Exists(b => IsBindingDown(b, Input.GetKeyDown, Input.GetMouseButtonDown)); }
         }
 
         private static bool IsBindingDown(object binding, Func<KeyCode, bool> key, Func<int, bool> mouseButton)
