@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Input: no device is present. A caller (the tests) sets the mouse position and
 // presses keys and mouse buttons for the next frame: during that frame the key or button went down and is
-// held, after it nothing is pressed again. A release (GetMouseButtonUp) is never reported.
+// held, on the frame after it the mouse button is released (GetMouseButtonUp) and nothing is pressed again.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -10,6 +10,7 @@ namespace UnityEngine
         private static Vector3 s_mousePosition;
         private static readonly HashSet<KeyCode> s_keys = new HashSet<KeyCode>();
         private static readonly HashSet<int> s_mouseButtons = new HashSet<int>();
+        private static readonly HashSet<int> s_releasedMouseButtons = new HashSet<int>();
 
         public static Vector3 mousePosition
         {
@@ -51,14 +52,17 @@ namespace UnityEngine
             return s_mouseButtons.Contains(button);
         }
 
+        /// <summary>Released this frame: the button was pressed for the frame before.</summary>
         public static bool GetMouseButtonUp(int button)
         {
-            return false;
+            return s_releasedMouseButtons.Contains(button);
         }
 
-        // The frame loop releases the presses after the frame they were made for.
+        // The frame loop releases the presses after the frame they were made for; the next frame reports the release.
         internal static void EndFrame()
         {
+            s_releasedMouseButtons.Clear();
+            s_releasedMouseButtons.UnionWith(s_mouseButtons);
             s_keys.Clear();
             s_mouseButtons.Clear();
         }
@@ -67,6 +71,7 @@ namespace UnityEngine
         internal static void Reset()
         {
             EndFrame();
+            s_releasedMouseButtons.Clear();
             s_mousePosition = Vector3.zero;
         }
     }
