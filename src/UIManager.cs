@@ -622,7 +622,14 @@ namespace Derelicts
                 // the quest log was already closed above.
                 _crewUI.gameObject.SetActive(true);
                 ShowScannerConsole(false);
-                SetState(UIState.CrewUI);
+
+                // As in OnInventoryButtonClicked: skipping SetState when already in CrewUI keeps
+                // _previousState pointing at the map or room view.
+                if (State != UIState.CrewUI)
+                {
+                    SetState(UIState.CrewUI);
+                }
+
                 scannerButton.SetSelected(false);
                 InputManager.Instance.SetCursorEnabled(false);
                 _crewUI.ShowCharacter(-1);
