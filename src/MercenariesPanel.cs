@@ -104,6 +104,7 @@ namespace Derelicts
       {
         GameManager.State.UseCredits(_mercenaries[_selectedMercenary].hireCost, true);
         var newCharacter = _mercenaries[_selectedMercenary].GetCharacter(null);
+        newCharacter.Inventory.Initialize();
         if (newCharacter.Class != null)
         {
           // Use the default look of the unit class

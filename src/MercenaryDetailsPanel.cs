@@ -55,6 +55,7 @@ namespace Derelicts
       }
       // A character is built from the template only to read its display values; it is not kept.
       var character = unit.GetCharacter(null);
+      character.Inventory.Initialize();
       portrait.sprite = character.Portrait;
       characterName.text = string.Empty;
       nickname.text = character.Name;
