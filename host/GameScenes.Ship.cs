@@ -16,6 +16,11 @@ public static partial class GameScenes
         var uiCamera = Root("UICamera");
         uiCamera.AddComponent<Camera>();
 
+        // The ship's own InputManager: its Start finds the scene's UIManager (the core scene's starts
+        // before any) and switches the map, room and inventory action sets by the UI state.
+        var input = Root("InputManager");
+        input.AddComponent<InputManager>();
+
         var map = BuildMap();
         var player = BuildPlayer();
         var sceneGenerator = BuildSceneGenerator();
@@ -25,7 +30,7 @@ public static partial class GameScenes
 
         var combatRoots = BuildCombat();
 
-        Activate(mapCamera, uiCamera, map, player, sceneGenerator, roomCanvas, crewCanvas, mapCanvas);
+        Activate(input, mapCamera, uiCamera, map, player, sceneGenerator, roomCanvas, crewCanvas, mapCanvas);
         Activate(combatRoots);
     }
 
