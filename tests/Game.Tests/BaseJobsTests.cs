@@ -151,6 +151,11 @@ namespace Game.Tests
             Click(dialog, "ConfirmButton");
             Assert.Equal("Quartermaster", soldier.Specialization.Entry.Name);
             Assert.Equal("Haggling", crew.abilityPanel.abilityLayout.transform.Find("Level4/AbilityButton1").GetComponent<AbilityButton>().GetAbility().Name);
+
+            // The level-3 slot holds the class's level-3 ability and takes the next point.
+            var hardened = crew.abilityPanel.abilityLayout.transform.Find("Level3/AbilityButton1").GetComponent<AbilityButton>();
+            hardened.GetComponent<Button>().onClick.Invoke();
+            Assert.Equal(1, soldier.GetAbilityRank(hardened.GetAbility()));
         }
 
         [Fact]
@@ -176,6 +181,7 @@ namespace Game.Tests
             hire.onClick.Invoke();
             Assert.Equal(50, GameManager.State.Credits);
             Assert.Equal("Vasquez", GameManager.State.Characters[2].Name);
+            Assert.NotEmpty(GameManager.State.Characters[2].GetAllCards());
             Assert.Equal(1, GameManager.State.Characters[2].GetAbilityRank(Database.Instance.GetEntry<CharacterAbility>("Ability_00C001")));
             Assert.True(DialogueLua.GetVariable("MercenaryHired_Vasquez").AsBool);
 

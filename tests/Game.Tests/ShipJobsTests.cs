@@ -304,12 +304,34 @@ namespace Game.Tests
             var goal = CurrentMap.GetNeighbors(start).First(t => t != null && !t.IsEmpty && t.Contents.Length == 0);
             int energy = GameManager.State.Energy;
 
+            // Inventory, Crew, Crew: the crew overlay opens, switches mode and closes back to the map.
+            var ui = UIManager.Instance;
+            ui.inventoryButton.Button.onClick.Invoke();
+            ui.crewButton.Button.onClick.Invoke();
+            ui.crewButton.Button.onClick.Invoke();
+            Assert.Equal(UIManager.UIState.Map, ui.State);
+
             WalkTo(goal);
 
             Assert.Equal(goal.Position, GameManager.Player.Position);
             Assert.Equal(energy - GameManager.Config.moveEnergy, GameManager.State.Energy);
             Assert.Equal(TileVisibility.Explored, goal.Visibility);
             Assert.Equal(goal.Position, GameManager.State.MapPosition);
+        }
+
+        [Fact]
+        public void MapActionsTakeNoPressWhileTheCrewOverlayIsOpen()
+        {
+            NewGame();
+            Launch(GameManager.State.Starmap[0]);
+            var crewButton = UIManager.Instance.crewButton.Button;
+
+            // The crew overlay's state disables the map's action set: a middle click scrolls no map.
+            crewButton.onClick.Invoke();
+            Input.PressMouseButton(2);
+            Assert.False(InputManager.MapActions.ScrollMap.IsPressed);
+            crewButton.onClick.Invoke();
+            Assert.True(InputManager.MapActions.ScrollMap.IsPressed);
         }
 
         [Fact]
