@@ -1,6 +1,7 @@
-// Stand-in for InControl: action sets and actions that hold their bindings. An action is pressed while a key
-// or mouse button bound to it is pressed in the engine's Input stand-in and its set is enabled; no device (gamepad) is present, so
-// device bindings and the mouse's movement and wheel never press, and the last input type never changes.
+// Stand-in for InControl: action sets and actions that hold their bindings. An action is pressed while its set
+// is enabled and a key or mouse button bound to it is pressed in the engine's Input stand-in; no device
+// (gamepad) is present, so device bindings and the mouse's movement and wheel never press, and the last input
+// type never changes.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
