@@ -164,7 +164,7 @@ namespace Derelicts
             IEnumerable<LuaValue> values = ((LuaTable)args[1]).ListValues;
             List<string> entries = values == null ? new List<string>() : values.Select(v => v.ToString()).ToList();
             LuaFunction callback = (LuaFunction)args[2];
-            CombatUIManager.Instance.ShowListBox(title, entries, index => callback.Invoke(new LuaNumber(index + 1)));
+            CombatUIManager.Instance.ShowListBox(title, entries, index => callback.Invoke(new LuaNumber(index)));
             return LuaNil.Nil;
         }
 
