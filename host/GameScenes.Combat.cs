@@ -85,7 +85,10 @@ public static partial class GameScenes
     private static GameObject BuildCombatCanvas()
     {
         var canvas = Root("CombatUICanvas");
-        canvas.AddComponent<RectTransform>().sizeDelta = new Vector2(1920f, 1080f);
+        var canvasRect = canvas.AddComponent<RectTransform>();
+        canvasRect.sizeDelta = new Vector2(1920f, 1080f);
+        // An overlay canvas covers the screen: its centre is at the screen's centre.
+        canvasRect.anchoredPosition = canvasRect.sizeDelta * 0.5f;
         canvas.AddComponent<Canvas>();
         canvas.AddComponent<CanvasGroup>();
         canvas.AddComponent<CanvasScaler>().referenceResolution = new Vector2(1920f, 1080f);
@@ -120,7 +123,10 @@ public static partial class GameScenes
         retreat.interactable = false;
 
         var turnOrder = Child("TurnOrderPanel", canvas);
-        ((RectTransform)turnOrder.transform).sizeDelta = new Vector2(1920f, 300f);
+        var turnOrderRect = (RectTransform)turnOrder.transform;
+        turnOrderRect.sizeDelta = new Vector2(1920f, 300f);
+        // Along the bottom of the screen; its portraits and hand are laid out from its left edge.
+        turnOrderRect.anchorMin = turnOrderRect.anchorMax = turnOrderRect.pivot = Vector2.zero;
         turnOrder.AddComponent<CanvasGroup>();
         var panel = turnOrder.AddComponent<TurnOrderPanel>();
         panel.elementPrefab = BuildTurnOrderElementPrefab();
@@ -144,7 +150,11 @@ public static partial class GameScenes
     private static GameObject BuildCardPrefab()
     {
         var card = AssetFiles.NewPrefab("CardPanel");
-        card.AddComponent<RectTransform>().sizeDelta = CardPanel.defaultSize;
+        var rect = card.AddComponent<RectTransform>();
+        rect.sizeDelta = CardPanel.defaultSize;
+        // Placed by its bottom centre from its hand's bottom left corner (HandPanel.LayoutCards).
+        rect.anchorMin = rect.anchorMax = Vector2.zero;
+        rect.pivot = new Vector2(0.5f, 0f);
         card.AddComponent<CanvasGroup>();
         card.AddComponent<Button>();
         var panel = card.AddComponent<CardPanel>();
@@ -176,7 +186,9 @@ public static partial class GameScenes
         PrefabChild("Text", endTurn).AddComponent<TextMeshProUGUI>().text = "End Turn";
 
         var hand = AssetFiles.NewPrefab("HandPanel");
-        hand.AddComponent<RectTransform>();
+        // Its width grows from the turn-order panel's left edge (TurnOrderPanel.Layout).
+        var handRect = hand.AddComponent<RectTransform>();
+        handRect.anchorMin = handRect.anchorMax = handRect.pivot = Vector2.zero;
         hand.AddComponent<CanvasGroup>();
         var panel = hand.AddComponent<HandPanel>();
         panel.turnButtonsPrefab = turnButtons;
@@ -193,7 +205,12 @@ public static partial class GameScenes
     private static GameObject BuildCardTipPanelPrefab()
     {
         var tip = AssetFiles.NewPrefab("CardTipPanel");
-        tip.AddComponent<RectTransform>().sizeDelta = new Vector2(300f, 200f);
+        var rect = tip.AddComponent<RectTransform>();
+        rect.sizeDelta = new Vector2(300f, 200f);
+        // Placed on the canvas from the screen's bottom left by its top left corner, level with
+        // the top of the zoomed card (HandPanel.ShowTip).
+        rect.anchorMin = rect.anchorMax = Vector2.zero;
+        rect.pivot = new Vector2(0f, 1f);
         tip.AddComponent<CanvasGroup>();
         tip.AddComponent<CardTipPanel>().text = PrefabChild("Text", tip).AddComponent<TextMeshProUGUI>();
         return tip;

@@ -281,6 +281,15 @@ namespace Game.Tests
             Assert.Equal(before[1] - 1, unit.Deck.Count);
             Assert.Equal(before[2] - 1, GameManager.State.Energy);
 
+            // The pointer over the drawn card, where the overlay canvas shows it on the screen,
+            // zooms it.
+            CardPanel drawn = CombatUIManager.Instance.TurnOrderPanel.HandPanel.CardPanels.Last();
+            var corners = new Vector3[4];
+            ((RectTransform)drawn.transform).GetWorldCorners(corners);
+            Input.mousePosition = (corners[0] + corners[2]) * 0.5f;
+            Assert.True(new Rect(0f, 0f, Screen.width, Screen.height).Contains(Input.mousePosition));
+            GameHarness.RunUntil(() => drawn.IsZoomed, Frames);
+
             // Rest, through the action the controller reports to CombatManager (no button offers
             // it): five shields back and the turn is over.
             unit.Stats.SetBaseValue(StatType.Shields, 0f);
