@@ -515,6 +515,10 @@ public static partial class GameScenes
     private static GameObject BaseCardPrefab()
     {
         var card = BasePrefab("Card");
+        // Placed by its bottom centre from its hand's bottom left corner (HandPanel.LayoutCards).
+        var rect = (RectTransform)card.transform;
+        rect.anchorMin = rect.anchorMax = Vector2.zero;
+        rect.pivot = new Vector2(0.5f, 0f);
         card.AddComponent<CanvasGroup>();
         card.AddComponent<Button>();
         var panel = card.AddComponent<CardPanel>();
@@ -568,6 +572,8 @@ public static partial class GameScenes
         var canvas = Root(name);
         var rect = canvas.AddComponent<RectTransform>();
         rect.sizeDelta = BaseScreenSize;
+        // An overlay canvas covers the screen: its centre is at the screen's centre.
+        rect.anchoredPosition = BaseScreenSize * 0.5f;
         canvas.AddComponent<Canvas>();
         return canvas;
     }

@@ -214,6 +214,7 @@ namespace Derelicts
             if (!_isHandInitialized)
             {
                 handPanel.Initialize(false);
+                handPanel.IsActive = true;
                 _isHandInitialized = true;
             }
             handPanel.ShowHand(new Hand(character.GetAllCards()));
