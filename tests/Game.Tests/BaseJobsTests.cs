@@ -85,6 +85,13 @@ namespace Game.Tests
             Assert.Equal(1, GameManager.State.Inventory.GetItemCount("Haggler Module"));
             Assert.Equal(shieldsBefore, soldier.MaxShields);
 
+            // The shop's rifle in the weapon's core slot brings its own Shoot cards.
+            Lua.Run("AddItem(\"Pulse Rifle\")");
+            ClickSlot(InventorySlotOf(crew.inventoryPanel, "Pulse Rifle"));
+            ClickSlot(crew.equipmentPanel.elements[0].modSlots[0]);
+            Assert.Equal("Pulse Rifle", soldier.Inventory.Equipment[0].Mods[0].Name);
+            Assert.Equal(2, soldier.GetAllCards().Count(c => c.Name == "Shoot"));
+
             // Double click uses the stim pack: its OnUse script gives 20 energy and it is gone.
             GameManager.State.UseEnergy(50);
             var stim = InventorySlotOf(crew.inventoryPanel, "Stim Pack");
