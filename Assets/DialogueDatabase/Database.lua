@@ -72,7 +72,7 @@ Conversation = {
   Bridge_Console = { Title = "Bridge_Console", ID = 2, Actor = "Player", Conversant = "Player", Entries = {
     { ID = 0, Actor = "Player", Links = { 1 } },
     { ID = 1, Actor = "Player", Dialogue_Text = "The console still has power. Pulling the deck plans.",
-      Script = 'AddEnergy(5); ScanTileNamed("Bridge", 1)' },
+      Script = 'AddEnergy(5); ScanTileNamed("Bridge", 1); SetQuestEntryState("Recover the Logs", 1, "success"); SetQuestState("Recover the Logs", "success")' },
   } },
   Governor_Intro = { Title = "Governor Intro", ID = 3, Actor = "Player", Conversant = "Governor", Entries = {
     { ID = 0, Actor = "Player", Links = { 1 } },
