@@ -59,7 +59,8 @@ Conversation = {
   Trader_Greeting = { Title = "Trader_Greeting", ID = 1, Actor = "Player", Conversant = "Trader", Entries = {
     { ID = 0, Actor = "Player", Links = { 1 } },
     { ID = 1, Actor = "Trader", Dialogue_Text = "Power cells, straight off a wreck. Take one, I've got plenty.",
-      Script = 'Variable["Trader_Met"] = true', Links = { 2, 3 } },
+      Script = 'Variable["Trader_Met"] = true; if GetQuestState("Power Cells") == "unassigned" and GetQuestShip("Power Cells") == GetShipName() then SetQuestState("Power Cells", "active") end',
+      Links = { 2, 3 } },
     { ID = 2, Actor = "Player", Menu_Text = "Take a power cell.", Dialogue_Text = "We'll take one, thanks.",
       Script = 'AddItem("Power Cell")', Links = { 4 } },
     { ID = 3, Actor = "Player", Conditions = 'SkillCheck("Speech", 2)', Menu_Text = "[Speech] Ask for a recharge.",

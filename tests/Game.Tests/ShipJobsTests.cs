@@ -560,12 +560,15 @@ namespace Game.Tests
             GameHarness.RunUntil(() => Bubbles().Length == 2);
             Assert.Equal(new[] { "Power cells, straight off a wreck. Take one, I've got plenty.", talker.Name + " succeeded in a Speech challenge!" }, Bubbles());
             Assert.True(DialogueLua.GetVariable("Trader_Met").AsBool);
+            // Meeting the trader of the ship's side quest starts that quest.
+            Assert.Equal(QuestState.Active, QuestLog.GetQuestState("Power Cells"));
 
             ResponseButtons()["Take a power cell."].onClick.Invoke();
             GameHarness.RunUntil(() => Bubbles().Contains("Safe travels."));
             Assert.Contains("We'll take one, thanks.", Bubbles());
             Assert.Empty(ResponseButtons());
             Assert.Equal(cells + 1, GameManager.State.Inventory.GetItemCount("Power Cell"));
+            Assert.Equal(cells + 1, DialogueLua.GetQuestField("Power Cells", "Progress").AsInt);
             // The last line links nowhere: the conversation ends and its bubbles go.
             GameHarness.RunUntil(() => !DialogueManager.IsConversationActive);
             Assert.Empty(Bubbles());
