@@ -13,13 +13,13 @@ Item = {
     Name = "Recover the Logs", Group = "Main", State = "unassigned", Tags = "Tier1",
     Description = "Find the flight recorder of the [SHIP].", Used = false, Is_Contract = false,
     Ship = "", Payment = 0, Goal = 1, Progress = 0,
-    Entry_Count = 1, Entry_1 = "Reach the bridge", Entry_1_State = "unassigned",
+    Entry_Count = 1, Entry_1 = "Reach the bridge", Entry_1_State = "active",
   },
   Power_Cells = {
     Name = "Power Cells", Group = "Side", State = "unassigned", Tags = "Tier1",
     Description = "Salvage power cells from the [SHIP].", Used = false, Is_Contract = false,
     Ship = "", Payment = 0, Goal = 3, Progress = 0, Item_Goal = "Power Cell",
-    Entry_Count = 1, Entry_1 = "Collect 3 power cells", Entry_1_State = "unassigned",
+    Entry_Count = 1, Entry_1 = "Collect 3 power cells", Entry_1_State = "active",
   },
   Clear_the_Hold = {
     Name = "Clear the Hold", Group = "Side", State = "unassigned", Tags = "Contract",

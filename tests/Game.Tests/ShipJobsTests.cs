@@ -252,6 +252,7 @@ namespace Game.Tests
             ui.questLogButton.Button.onClick.Invoke();
             Assert.True(ui.questLogPanel.gameObject.activeSelf);
             Assert.Contains("RECOVER THE LOGS", ui.questLogPanel.questListLayout.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text));
+            Assert.Contains("Reach the bridge", ui.questLogPanel.details.text);
             ui.questLogButton.Button.onClick.Invoke();
             Assert.False(ui.questLogPanel.gameObject.activeSelf);
         }
