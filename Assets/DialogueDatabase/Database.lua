@@ -13,13 +13,13 @@ Item = {
     Name = "Recover the Logs", Group = "Main", State = "unassigned", Tags = "Tier1",
     Description = "Find the flight recorder of the [SHIP].", Used = false, Is_Contract = false,
     Ship = "", Payment = 0, Goal = 1, Progress = 0,
-    Entry_Count = 1, Entry_1 = "Reach the bridge", Entry_1_State = "unassigned",
+    Entry_Count = 1, Entry_1 = "Reach the bridge", Entry_1_State = "active",
   },
   Power_Cells = {
     Name = "Power Cells", Group = "Side", State = "unassigned", Tags = "Tier1",
     Description = "Salvage power cells from the [SHIP].", Used = false, Is_Contract = false,
     Ship = "", Payment = 0, Goal = 3, Progress = 0, Item_Goal = "Power Cell",
-    Entry_Count = 1, Entry_1 = "Collect 3 power cells", Entry_1_State = "unassigned",
+    Entry_Count = 1, Entry_1 = "Collect 3 power cells", Entry_1_State = "active",
   },
   Clear_the_Hold = {
     Name = "Clear the Hold", Group = "Side", State = "unassigned", Tags = "Contract",
@@ -59,7 +59,8 @@ Conversation = {
   Trader_Greeting = { Title = "Trader_Greeting", ID = 1, Actor = "Player", Conversant = "Trader", Entries = {
     { ID = 0, Actor = "Player", Links = { 1 } },
     { ID = 1, Actor = "Trader", Dialogue_Text = "Power cells, straight off a wreck. Take one, I've got plenty.",
-      Script = 'Variable["Trader_Met"] = true', Links = { 2, 3 } },
+      Script = 'Variable["Trader_Met"] = true; if GetQuestState("Power Cells") == "unassigned" and GetQuestShip("Power Cells") == GetShipName() then SetQuestState("Power Cells", "active") end',
+      Links = { 2, 3 } },
     { ID = 2, Actor = "Player", Menu_Text = "Take a power cell.", Dialogue_Text = "We'll take one, thanks.",
       Script = 'AddItem("Power Cell")', Links = { 4 } },
     { ID = 3, Actor = "Player", Conditions = 'SkillCheck("Speech", 2)', Menu_Text = "[Speech] Ask for a recharge.",
@@ -72,7 +73,7 @@ Conversation = {
   Bridge_Console = { Title = "Bridge_Console", ID = 2, Actor = "Player", Conversant = "Player", Entries = {
     { ID = 0, Actor = "Player", Links = { 1 } },
     { ID = 1, Actor = "Player", Dialogue_Text = "The console still has power. Pulling the deck plans.",
-      Script = 'AddEnergy(5); ScanTileNamed("Bridge", 1)' },
+      Script = 'AddEnergy(5); ScanTileNamed("Bridge", 1); SetQuestEntryState("Recover the Logs", 1, "success"); SetQuestState("Recover the Logs", "success")' },
   } },
   Governor_Intro = { Title = "Governor Intro", ID = 3, Actor = "Player", Conversant = "Governor", Entries = {
     { ID = 0, Actor = "Player", Links = { 1 } },
