@@ -44,16 +44,9 @@ namespace UnityEngine
 
         public static event LogCallback logMessageReceived;
 
-        // Raised when the game asks to quit; the host stops its frame loop on it.
-        public static event Action quitting;
-
+        // Nothing to stop: the host's frame loop has already returned once the main menu is reached.
         public static void Quit()
         {
-            Action handler = quitting;
-            if (handler != null)
-            {
-                handler();
-            }
         }
 
         internal static void Report(LogType type, string condition, string stackTrace)
