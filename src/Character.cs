@@ -204,6 +204,7 @@ namespace Derelicts
             unit.Team = CombatTeam.Player;
             unit.Type = UnitType.Biological | UnitType.Mechanical;
             unit.Name = this.Name;
+            unit.Level = this.Level;
             unit.Order = this.Order;
             unit.Portrait = this.Portrait;
             unit.Inventory = this.Inventory;

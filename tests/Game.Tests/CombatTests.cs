@@ -43,6 +43,11 @@ namespace Game.Tests
             Assert.Equal(target.Name, sheet.infoPanel.characterName.text);
             portrait.onClick.Invoke();
             Assert.False(sheet.gameObject.activeSelf);
+            // A crew member's sheet shows its character's level.
+            Button own = CombatUIManager.Instance.TurnOrderPanel.GetUnitElement(soldier).GetComponent<Button>();
+            own.onClick.Invoke();
+            Assert.Equal("LEVEL 1", sheet.infoPanel.level.text);
+            own.onClick.Invoke();
             float shields = target.Stats[StatType.Shields];
             float health = target.Stats[StatType.Health];
             // The attack is presented first: the attacker panel with the soldier's view slides in,
