@@ -386,6 +386,8 @@ namespace Game.Tests
             UnitEffectView view = effect.view;
             Assert.Equal(2, effect.TurnsLeft);
             Assert.Equal(unit.View.transform, view.transform.parent);
+            // Its icon shows on the unit's HUD.
+            Assert.Single(unit.View.HUD.Icons.GetComponentsInChildren<StatusIcon>());
             float healthAtTurnEnd = 0f;
             var ticks = new List<Tuple<int, float>>();
             bool ended = false;
@@ -401,6 +403,7 @@ namespace Game.Tests
             Assert.DoesNotContain(effect, unit.Effects);
             GameHarness.RunFrames(1);
             Assert.True(view == null);
+            Assert.Empty(unit.View.HUD.Icons.GetComponentsInChildren<StatusIcon>());
         }
 
         // ---- driving a battle ------------------------------------------------------------------
