@@ -347,6 +347,7 @@ namespace Derelicts
 
         private void OnRetreat()
         {
+            if (_state != ControllerState.Default) return;
             _actionDelegate(_unit, new RetreatAction());
         }
 

@@ -185,7 +185,16 @@ namespace Game.Tests
             var log = new List<string>();
             MapTile spawnTile = StartBattleFromMap(log, null);
             MapTile previous = _previousTile;
-            WaitForPlayerTurn();
+            CombatUnit unit = WaitForPlayerTurn();
+            // While a card waits for its target the retreat is refused, as End Turn is; Escape
+            // puts the card back.
+            ClickCard("Shoot");
+            CombatUIManager.Instance.RetreatButton.onClick.Invoke();
+            GameHarness.RunFrames(120);
+            Assert.Equal(unit, CombatManager.Instance.GetCurrentUnit());
+            Input.PressKey(KeyCode.Escape);
+            GameHarness.RunFrames(2);
+            Assert.Null(CombatUIManager.Instance.ActiveSelector);
 
             CombatUIManager.Instance.RetreatButton.onClick.Invoke();
 
