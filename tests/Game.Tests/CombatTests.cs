@@ -43,6 +43,11 @@ namespace Game.Tests
             Assert.Equal(target.Name, sheet.infoPanel.characterName.text);
             portrait.onClick.Invoke();
             Assert.False(sheet.gameObject.activeSelf);
+            // A crew member's sheet shows its character's level.
+            Button own = CombatUIManager.Instance.TurnOrderPanel.GetUnitElement(soldier).GetComponent<Button>();
+            own.onClick.Invoke();
+            Assert.Equal("LEVEL 1", sheet.infoPanel.level.text);
+            own.onClick.Invoke();
             float shields = target.Stats[StatType.Shields];
             float health = target.Stats[StatType.Health];
             // The attack is presented first: the attacker panel with the soldier's view slides in,
@@ -180,7 +185,16 @@ namespace Game.Tests
             var log = new List<string>();
             MapTile spawnTile = StartBattleFromMap(log, null);
             MapTile previous = _previousTile;
-            WaitForPlayerTurn();
+            CombatUnit unit = WaitForPlayerTurn();
+            // While a card waits for its target the retreat is refused, as End Turn is; Escape
+            // puts the card back.
+            ClickCard("Shoot");
+            CombatUIManager.Instance.RetreatButton.onClick.Invoke();
+            GameHarness.RunFrames(120);
+            Assert.Equal(unit, CombatManager.Instance.GetCurrentUnit());
+            Input.PressKey(KeyCode.Escape);
+            GameHarness.RunFrames(2);
+            Assert.Null(CombatUIManager.Instance.ActiveSelector);
 
             CombatUIManager.Instance.RetreatButton.onClick.Invoke();
 
@@ -381,6 +395,8 @@ namespace Game.Tests
             UnitEffectView view = effect.view;
             Assert.Equal(2, effect.TurnsLeft);
             Assert.Equal(unit.View.transform, view.transform.parent);
+            // Its icon shows on the unit's HUD.
+            Assert.Single(unit.View.HUD.Icons.GetComponentsInChildren<StatusIcon>());
             float healthAtTurnEnd = 0f;
             var ticks = new List<Tuple<int, float>>();
             bool ended = false;
@@ -396,6 +412,7 @@ namespace Game.Tests
             Assert.DoesNotContain(effect, unit.Effects);
             GameHarness.RunFrames(1);
             Assert.True(view == null);
+            Assert.Empty(unit.View.HUD.Icons.GetComponentsInChildren<StatusIcon>());
         }
 
         // ---- driving a battle ------------------------------------------------------------------
