@@ -525,7 +525,7 @@ namespace Derelicts
             else
             {
                 //unzoom
-                if(_zoomedCardIndex != -1 && _zoomedCardIndex != zoom)
+                if(_zoomedCardIndex != -1 && _zoomedCardIndex < _cardPanels.Count && _zoomedCardIndex != zoom)
                 {
                     _cardPanels[_zoomedCardIndex].SetZoom(false);
                     _zoomedCardIndex = -1;

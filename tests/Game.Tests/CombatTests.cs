@@ -295,14 +295,18 @@ namespace Game.Tests
             Assert.Equal(before[1] - 1, unit.Deck.Count);
             Assert.Equal(before[2] - 1, GameManager.State.Energy);
 
-            // The pointer over the drawn card, where the overlay canvas shows it on the screen,
-            // zooms it.
+            // The pointer over the drawn card, where the overlay canvas shows it on the screen
+            // (its left part, over the card before it), zooms it.
             CardPanel drawn = CombatUIManager.Instance.TurnOrderPanel.HandPanel.CardPanels.Last();
             var corners = new Vector3[4];
             ((RectTransform)drawn.transform).GetWorldCorners(corners);
-            Input.mousePosition = (corners[0] + corners[2]) * 0.5f;
+            Input.mousePosition = new Vector3(corners[0].x + 10f, corners[0].y + 10f, 0f);
             Assert.True(new Rect(0f, 0f, Screen.width, Screen.height).Contains(Input.mousePosition));
             GameHarness.RunUntil(() => drawn.IsZoomed, Frames);
+            // Another card played and gone, the hand closes up under the pointer without a fault.
+            CardPanel first = CombatUIManager.Instance.TurnOrderPanel.HandPanel.CardPanels.First();
+            PlayUntil(() => first == null, unit, first.Card.Name);
+            Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
 
             // Rest, through the action the controller reports to CombatManager (no button offers
             // it): five shields back and the turn is over.
