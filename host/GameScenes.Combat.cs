@@ -84,12 +84,7 @@ public static partial class GameScenes
 
     private static GameObject BuildCombatCanvas()
     {
-        var canvas = Root("CombatUICanvas");
-        var canvasRect = canvas.AddComponent<RectTransform>();
-        canvasRect.sizeDelta = new Vector2(1920f, 1080f);
-        // An overlay canvas covers the screen: its centre is at the screen's centre.
-        canvasRect.anchoredPosition = canvasRect.sizeDelta * 0.5f;
-        canvas.AddComponent<Canvas>();
+        var canvas = BaseCanvas("CombatUICanvas");
         canvas.AddComponent<CanvasGroup>();
         canvas.AddComponent<CanvasScaler>().referenceResolution = new Vector2(1920f, 1080f);
 
