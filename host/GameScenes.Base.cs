@@ -338,8 +338,6 @@ public static partial class GameScenes
         crew.abilityPanel = BuildAbilityPanel(crewObject);
         crew.equipmentPanel = BuildEquipmentPanel(crewObject);
         crew.inventoryPanel = BaseInventoryPanel(crewObject);
-        MenuButton("PreviousPageButton", crew.inventoryPanel.gameObject, crew.inventoryPanel.OnPreviousPage);
-        MenuButton("NextPageButton", crew.inventoryPanel.gameObject, crew.inventoryPanel.OnNextPage);
         crew.handPanel = BaseHandPanel("HandPanel", crewObject);
         MenuButton("PreviousCharacterButton", crewObject, crew.OnPreviousCharacterButton);
         MenuButton("NextCharacterButton", crewObject, crew.OnNextCharacterButton);
@@ -478,7 +476,7 @@ public static partial class GameScenes
     // ---- shared pieces -----------------------------------------------------------------------
 
     /// <summary>
-    /// An inventory grid ("Frame/InventorySlotLayout", 6 x 3 cells) with its slot prefab.
+    /// An inventory grid ("Frame/InventorySlotLayout", 6 x 3 cells) with its slot prefab and page buttons.
     /// </summary>
     private static InventoryPanel BaseInventoryPanel(GameObject parent)
     {
@@ -489,6 +487,8 @@ public static partial class GameScenes
         grid.cellSize = new Vector2(100f, 100f);
         var panel = panelObject.AddComponent<InventoryPanel>();
         panel.titleText = BaseText("Title", panelObject);
+        MenuButton("PreviousPageButton", panelObject, panel.OnPreviousPage);
+        MenuButton("NextPageButton", panelObject, panel.OnNextPage);
 
         var slot = BasePrefab("InventorySlot");
         slot.AddComponent<Image>();

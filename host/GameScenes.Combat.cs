@@ -127,7 +127,9 @@ public static partial class GameScenes
         panel.elementPrefab = BuildTurnOrderElementPrefab();
         panel.handPanelPrefab = BuildHandPanelPrefab(cardPrefab);
         var roundIndicator = AssetFiles.NewPrefab("RoundIndicator");
-        roundIndicator.AddComponent<RectTransform>().sizeDelta = new Vector2(40f, 100f);
+        var roundRect = roundIndicator.AddComponent<RectTransform>();
+        roundRect.sizeDelta = new Vector2(40f, 100f);
+        roundRect.anchorMin = roundRect.anchorMax = roundRect.pivot = Vector2.zero;
         panel.roundIndicatorPrefab = roundIndicator;
         panel.normalPortraitSize = new Vector2(80f, 100f);
         panel.expandedPortraitSize = new Vector2(120f, 150f);
@@ -214,7 +216,10 @@ public static partial class GameScenes
     private static GameObject BuildTurnOrderElementPrefab()
     {
         var element = AssetFiles.NewPrefab("TurnOrderElement");
-        element.AddComponent<RectTransform>().sizeDelta = new Vector2(120f, 150f);
+        var rect = element.AddComponent<RectTransform>();
+        rect.sizeDelta = new Vector2(120f, 150f);
+        // Placed by TurnOrderPanel.Layout from the panel's bottom left, right of the hand.
+        rect.anchorMin = rect.anchorMax = rect.pivot = Vector2.zero;
         element.AddComponent<Button>();
         var turnOrder = element.AddComponent<TurnOrderElement>();
         PrefabChild("Portrait", element).AddComponent<Image>();

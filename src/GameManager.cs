@@ -65,7 +65,13 @@ namespace Derelicts
         public static GameState State
         {
             get { return _state; }
-            set { _state = value; }
+            set
+            {
+                // A new or loaded run's credits reach the credits displays that are already enabled.
+                int oldCredits = _state != null ? _state.Credits : 0;
+                _state = value;
+                Events.CreditsChanged(value.Credits, oldCredits);
+            }
         }
 
         public static GameSettings Settings { get; private set; }
@@ -200,8 +206,7 @@ namespace Derelicts
         {
             HideMainMenu();
 
-            State = new GameState();
-            State.Credits = config.initialCredits;
+            State = new GameState { Credits = config.initialCredits };
             SaveFileName = null;
             CrewName = null;
             SaveManager.ResetMaps();

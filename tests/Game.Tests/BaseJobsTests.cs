@@ -364,6 +364,8 @@ namespace Game.Tests
             var ui = StartAtStation();
             int credits = GameManager.State.Credits;
             var display = DerelictsDialogueUI.Instance.creditPanel;
+            // Enabled at boot, the display follows the new run's credits, so the sum counts up from them.
+            GameHarness.RunUntil(() => display.text.text == credits + "cc");
 
             // The conversation's last line runs AddCredits(100): the credits rise into view with the sum.
             Click(ui, "GovernorButton");

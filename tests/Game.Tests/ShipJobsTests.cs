@@ -12,7 +12,7 @@ namespace Game.Tests
 {
     public class ShipJobsTests
     {
-        private const int Seed = 7;
+        private const int Seed = 1;
 
         // ---- shared steps ------------------------------------------------------------------------
 
