@@ -173,7 +173,11 @@ public static partial class GameScenes
     private static GameObject BuildHandPanelPrefab(GameObject cardPrefab)
     {
         var turnButtons = AssetFiles.NewPrefab("TurnButtons");
-        turnButtons.AddComponent<RectTransform>().sizeDelta = new Vector2(160f, 280f);
+        var turnButtonsRect = turnButtons.AddComponent<RectTransform>();
+        turnButtonsRect.sizeDelta = new Vector2(160f, 280f);
+        // Placed by its bottom centre from the hand's bottom left, right of the cards (HandPanel.LayoutCards).
+        turnButtonsRect.anchorMin = turnButtonsRect.anchorMax = Vector2.zero;
+        turnButtonsRect.pivot = new Vector2(0.5f, 0f);
         var draw = PrefabChild("DrawCardButton", turnButtons);
         draw.AddComponent<Button>();
         PrefabChild("Text", draw).AddComponent<TextMeshProUGUI>();
