@@ -339,10 +339,11 @@ namespace Derelicts
         public void ReturnToStation()
         {
             SaveCurrentMap();
-            // Once every ship on the starmap has been visited (its map saved), generated ships
-            // with their quests join them.
+            // Once every ship on the starmap has been visited (its map saved), the visited ships
+            // leave it, but for those with an active quest, and generated ships with their quests join them.
             if (State.Starmap.TrueForAll(s => SaveManager.IsMapSaved(s.MapName)))
             {
+                State.Starmap.RemoveAll(s => !Array.Exists(s.Quests, q => QuestLog.GetQuestState(q) == QuestState.Active));
                 StarmapGenerator.PopulateStarmap();
             }
             GoToStation();

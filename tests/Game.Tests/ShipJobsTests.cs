@@ -201,30 +201,40 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ReturningAfterEveryFixedShipIsVisitedAddsGeneratedShipsWithQuests()
+        public void ReturningAfterEveryShipIsVisitedReplacesThemButShipsWithAnActiveQuest()
         {
             NewGame();
             var fixedShips = GameManager.State.Starmap.ToList();
 
-            // Each fixed ship visited, back through the landing room's return button.
-            foreach (var ship in fixedShips)
+            // Each ship visited, back through the landing room's return button.
+            void VisitEach(List<SavedShipInfo> visited)
             {
-                Assert.Equal(fixedShips.Count, GameManager.State.Starmap.Count);
-                Launch(ship);
-                UIManager.Instance.closeButton.onClick.Invoke();
-                WaitForView(ActiveScene.Room);
-                FindButton("ReturnToStationButton(Clone)").onClick.Invoke();
-                WaitForView(ActiveScene.Base);
+                foreach (var ship in visited)
+                {
+                    Assert.Equal(visited.Count, GameManager.State.Starmap.Count(visited.Contains));
+                    Launch(ship);
+                    UIManager.Instance.closeButton.onClick.Invoke();
+                    WaitForView(ActiveScene.Room);
+                    FindButton("ReturnToStationButton(Clone)").onClick.Invoke();
+                    WaitForView(ActiveScene.Base);
+                }
             }
 
-            var ships = GameManager.State.Starmap;
-            Assert.Equal(fixedShips, ships.Take(fixedShips.Count));
-            var generated = ships.Skip(fixedShips.Count).ToList();
+            // The fixed ships hold no quests: they leave, and generated ships with their quests come.
+            VisitEach(fixedShips);
+            var generated = GameManager.State.Starmap.ToList();
             Assert.Equal(3, generated.Count);
+            Assert.Empty(generated.Intersect(fixedShips));
             Assert.All(generated, s => Assert.NotNull(s.ShipParameters));
-            Assert.Equal(ships.Count, ships.Select(s => s.ShipName).Distinct().Count());
             Assert.Contains("Recover the Logs", generated.SelectMany(s => s.Quests));
             Assert.Equal(QuestState.Active, QuestLog.GetQuestState("Recover the Logs"));
+
+            // Visited with Recover the Logs left active, its ship stays and the other two are replaced.
+            VisitEach(generated);
+            var ships = GameManager.State.Starmap;
+            Assert.Equal(generated.Where(s => s.Quests.Contains("Recover the Logs")), ships.Intersect(generated));
+            Assert.Equal(4, ships.Count);
+            Assert.Equal(ships.Count, ships.Select(s => s.ShipName).Distinct().Count());
         }
 
         // ---- 3. ship generation --------------------------------------------------------------------
