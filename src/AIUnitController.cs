@@ -1034,7 +1034,7 @@ namespace Derelicts
 			int target = 0;
 			for (int i = 0; i < foes.Count; i++)
 			{
-				if (foes[i] != _unit && foes[i].Stats[StatType.Stun] > foes[target].Stats[StatType.Stun])
+				if (foes[i] != _unit && foes[i].Stats[StatType.Stun] < foes[target].Stats[StatType.Stun])
 				{
 					target = i;
 				}
