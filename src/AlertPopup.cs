@@ -56,6 +56,7 @@ namespace Derelicts
         {
             gameObject.SetActive(true);
             IsVisible = true;
+            _rt.DOKill();
             _rt.anchoredPosition = _position + new Vector2(500, 0);
             _rt.DOAnchorPosX(_position.x, 0.3f).SetEase(Ease.OutSine);
         }

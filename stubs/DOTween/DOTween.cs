@@ -48,6 +48,19 @@ namespace DG.Tweening
             return killed;
         }
 
+        /// <summary>Kills every running tween whose target is the given object.</summary>
+        public static int Kill(object targetOrId, bool complete = false)
+        {
+            int killed = 0;
+            foreach (var tween in TweenManager.ActiveTopLevel())
+            {
+                if (tween.Target == null || !tween.Target.Equals(targetOrId) || !tween.Active) continue;
+                TweenManager.Kill(tween, complete);
+                killed++;
+            }
+            return killed;
+        }
+
         internal static Tweener Create<T>(DOGetter<T> getter, DOSetter<T> setter, T endValue, float duration, Func<T, T, float, T> interpolate, object target)
         {
             var tweener = new ValueTweener<T>(getter, setter, endValue, duration, interpolate);

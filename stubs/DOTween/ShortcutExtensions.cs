@@ -9,6 +9,12 @@ namespace DG.Tweening
 {
     public static class ShortcutExtensions
     {
+        /// <summary>Kills the running tweens whose target is this component.</summary>
+        public static int DOKill(this Component target, bool complete = false)
+        {
+            return DOTween.Kill(target, complete);
+        }
+
         // Transform
 
         public static Tweener DOMove(this Transform target, Vector3 endValue, float duration)
