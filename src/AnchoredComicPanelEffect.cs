@@ -47,7 +47,7 @@ namespace Derelicts
                         transform.position = _panel.UnitCameraBasePosition;
                         // Ignore z - it's twitchy since SortingOrder was at 200 and 2017.1 beta versions
                         transform.rotation = Quaternion.Euler(_panel.UnitCamera.transform.rotation.eulerAngles.x,
-                                                              transform.rotation.y, transform.rotation.z);
+                                                              transform.rotation.eulerAngles.y, transform.rotation.eulerAngles.z);
                     }
                     break;
                 case AnchorType.Attacker:
@@ -75,7 +75,7 @@ namespace Derelicts
                         transform.position = bounds.center;
                         // Ignore z - it's twitchy since SortingOrder was at 200 and 2017.1 beta versions
                         transform.rotation = Quaternion.Euler(_panel.UnitCamera.transform.rotation.eulerAngles.x,
-                                                              transform.rotation.y, transform.rotation.z);
+                                                              transform.rotation.eulerAngles.y, transform.rotation.eulerAngles.z);
                         SetFlip(target, false);
                     }
                     defaultLayer = "ComicPanelDefenderEffects";
@@ -101,7 +101,7 @@ namespace Derelicts
                         transform.position = position;
                     }
                     transform.rotation = Quaternion.Euler(_panel.UnitCamera.transform.rotation.eulerAngles.x,
-                                                          transform.rotation.y, transform.rotation.z);
+                                                          transform.rotation.eulerAngles.y, transform.rotation.eulerAngles.z);
                     if (_panel.DefenderViews.Count > 0)
                         SetFlip(_panel.DefenderViews[0], false);
                     defaultLayer = "ComicPanelDefenderEffects";
