@@ -52,8 +52,8 @@ namespace Derelicts
         {
             for (int i = _activeEffects.Count - 1; i >= 0; i--)
             {
-                DOTween.KillAll(false, _activeEffects[i].GetComponent<Image>());
-                DOTween.KillAll(false, _activeEffects[i]);
+                DOTween.Kill(_activeEffects[i].GetComponent<Image>(), false);
+                DOTween.Kill(_activeEffects[i], false);
                 FreeEffect(_activeEffects[i]);
             }
         }
