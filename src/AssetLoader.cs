@@ -61,7 +61,10 @@ namespace Derelicts
         {
             if (!_loadedBundles.ContainsKey(bundleName))
             {
-                LoadBundle(bundleName);
+                if (LoadBundle(bundleName) == null)
+                {
+                    return null;
+                }
             }
                 
             return _loadedBundles[bundleName].LoadAsset(assetName);
