@@ -44,7 +44,7 @@ namespace Derelicts
             // matches any asset.
             foreach (var t in tags)
             {
-                if (System.Array.FindIndex (Tags, tag => string.Equals(tag, t, System.StringComparison.OrdinalIgnoreCase)) == -1)
+                if (Tags == null || System.Array.FindIndex (Tags, tag => string.Equals(tag, t, System.StringComparison.OrdinalIgnoreCase)) == -1)
                 {
                     return false;
                 }

@@ -138,7 +138,7 @@ public class ComicPanelEffectManager : MonoBehaviour
 			{
 				continue;
 			}
-			if (Array.FindIndex(effect.Tags, (string effectTag) => string.Equals(effectTag, tag, StringComparison.OrdinalIgnoreCase)) == -1)
+			if (effect.Tags == null || Array.FindIndex(effect.Tags, (string effectTag) => string.Equals(effectTag, tag, StringComparison.OrdinalIgnoreCase)) == -1)
 			{
 				return false;
 			}
