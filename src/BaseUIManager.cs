@@ -297,10 +297,10 @@ namespace Derelicts
             }
             // Sets the fade's starting alpha: 0 when showing and 1 when hiding.
             scannerCanvasGroup.alpha = show ? 0 : 1;
-            // If the overlay is inactive, it is activated and faded from 0 to 1 over 0.25 seconds.
-            // If it is active, the quest log is closed and the overlay fades from 1 to 0, then
-            // deactivates.
-            if (show && !scannerCanvasGroup.gameObject.activeSelf)
+            // When showing, the overlay is activated and faded from 0 to 1 over 0.25 seconds.
+            // When hiding an active overlay, the quest log is closed and the overlay fades from 1
+            // to 0, then deactivates.
+            if (show)
             {
                 scannerCanvasGroup.gameObject.SetActive(true);
                 _scannerCanvasFader = scannerCanvasGroup.DOFade(1f, 0.25f);
@@ -409,6 +409,7 @@ namespace Derelicts
             CanvasGroup titleGroup = starmapTitle.GetComponent<CanvasGroup>();
             // The title is set transparent before activation so it fades in over 0.25 seconds
             // instead of appearing suddenly.
+            titleGroup.DOKill();
             titleGroup.alpha = 0;
             starmapTitle.SetActive(true);
             titleGroup.DOFade(1f, 0.25f);
