@@ -129,7 +129,8 @@ namespace Derelicts {
 						cbt.Cover.Move(pos + offset, animated);
 						
 						var spriteRenderer = cbt.Cover.GetComponent<SpriteRenderer>();
-						spriteRenderer.sortingOrder = behaviour.SortingOrder * 100 + behaviour.ChildData.Sprites.Length;
+						if (behaviour != null)
+							spriteRenderer.sortingOrder = behaviour.SortingOrder * 100 + behaviour.ChildData.Sprites.Length;
 					}
 					
 					pos.z += z;
