@@ -320,7 +320,7 @@ namespace Derelicts
             string result = text;
             foreach (var value in this.Values)
             {
-                float skillBonus = 0;
+                float skillBonus = value.Value;
                 if (skillStats != null)
                 {
                     skillBonus = Skills.ApplyBonus(value.BonusType, this.Type, skillStats, value.Value);
