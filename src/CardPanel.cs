@@ -235,8 +235,9 @@ namespace Derelicts
                 _tweener = null;
             }
 
+            Vector2 pivotShift = new Vector2(0.5f, 0.5f) - _rt.pivot;
             _rt.pivot = new Vector2(0.5f, 0.5f);
-            _rt.anchoredPosition += _rt.sizeDelta * 0.5f;
+            _rt.anchoredPosition += Vector2.Scale(Vector2.Scale(_rt.sizeDelta, _rt.localScale), pivotShift);
             _rt.DOScale(0f, 0.3f).OnComplete(() =>
             {
                 onComplete.SafeInvoke();

@@ -39,6 +39,11 @@ namespace UnityEngine
             }
         }
 
+        public static Vector2 Scale(Vector2 a, Vector2 b)
+        {
+            return new Vector2(a.x * b.x, a.y * b.y);
+        }
+
         public static float Distance(Vector2 a, Vector2 b)
         {
             return (a - b).magnitude;
