@@ -33,13 +33,15 @@ public class CatmullRomSpline {
     public List<Vector2> GetPoints(float subdivisions)
     {
         List<Vector2> result = new List<Vector2>();
-        for (int i = 0; i < _points.Count; i++)
+        for (int i = 0; i < (_isLoop ? _points.Count : _points.Count - 1); i++)
         {
             AddSegment(result, i, subdivisions);
         }
 
         if (_isLoop)
             result.Add(_points[0]);
+        else if (_points.Count > 0)
+            result.Add(_points[_points.Count - 1]);
 
         return result;
     }
@@ -94,7 +96,7 @@ public class CatmullRomSpline {
 
         Debug.Log("index " + numSections);
         float tplus = ((t - numSections * (1f / _points.Count)) / (1f / _points.Count));
-        float localT = (tplus + 1) * 0.333333333f;
+        float localT = tplus;
 
         Debug.Log("tplus " + tplus + " localT " + localT);
         // Follow catmullrom pattern, assumes we use a, b, c, d as the params
