@@ -179,7 +179,7 @@ namespace Derelicts
             bool end = false;
             foreach (var line in lines)
             {
-                var match = System.Text.RegularExpressions.Regex.Match(line, @"\[Rank.*(\d+)\]",
+                var match = System.Text.RegularExpressions.Regex.Match(line, @"\[Rank.*?(\d+)\]",
                     System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                 if (match.Success)
                 {
