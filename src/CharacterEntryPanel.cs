@@ -112,7 +112,7 @@ namespace Derelicts
             character.Health = character.MaxHealth;
 
             var cg = GetComponent<CanvasGroup>();
-            cg.DOFade(1.0f, 0.3f).OnComplete(() =>
+            cg.DOFade(0.0f, 0.3f).OnComplete(() =>
             {
                 _callback.SafeInvoke();
                 gameObject.SetActive(false);
