@@ -47,6 +47,7 @@ namespace Derelicts {
 				xpBar.fillAmount = u.Character.GetFractionToNextLevel();
 			}
 			else {
+				characterClass.text = string.Empty;
 				xpBar.fillAmount = 0;
 			}
 
