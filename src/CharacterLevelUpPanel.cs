@@ -57,7 +57,7 @@ namespace Derelicts {
 			System.Action update = () => {
 
 				// next level threshold reached
-				if(currentXP >= nextLevelXP) {
+				while(currentXP >= nextLevelXP) {
 
 					level++;
 					levelXP = nextLevelXP;
