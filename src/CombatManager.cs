@@ -452,7 +452,8 @@ namespace Derelicts {
         /// </summary>
         private void UpdateTurnOrder() {
             List<CombatUnit> currentOrder = new List<CombatUnit>();
-            for (int i = 1; i < _turnOrder.Count; i++) {
+            bool currentInFront = _turnOrder.Count > 0 && _turnOrder[0] == _currentUnit;
+            for (int i = currentInFront ? 1 : 0; i < _turnOrder.Count; i++) {
                 currentOrder.Add(_turnOrder[i]);
             }
 
@@ -468,7 +469,9 @@ namespace Derelicts {
                 }
                 return 0;
             });
-            currentOrder.Insert(0, _currentUnit);
+            if (currentInFront) {
+                currentOrder.Insert(0, _currentUnit);
+            }
             _turnOrder = currentOrder;
 
             // The next-round list is re-sorted the same way, so units that have already acted also
