@@ -363,7 +363,7 @@ namespace Derelicts
 
                 if (string.IsNullOrEmpty(details[i]))
                 {
-                    return;
+                    continue;
                 }
 
                 // Player units get their panel on the right side, the same side rule as the
