@@ -290,7 +290,7 @@ namespace Derelicts
             }
             else
             {
-                _disabledCards.Add(cardType, new DisabledCard { refcount = 1, reason = LuaCombat.GetCallbackOwnerName() });
+                _disabledCards.Add(cardType, new DisabledCard { refcount = enabled ? 0 : 1, reason = LuaCombat.GetCallbackOwnerName() });
             }
 
             UpdateCardEnabledStatus();
