@@ -287,7 +287,7 @@ public class ComicPanelEffectManager : MonoBehaviour
 		{
 			if (audioAsset.AutoRepeat)
 			{
-				audioAsset.RepeatCount = Mathf.Max(results[0].shotResults.Length, 1);
+				audioAsset.RepeatCount = Mathf.Max((results != null) ? results[0].shotResults.Length : 0, 1);
 			}
 			AudioManager.Instance.PlayAsset(audioAsset, attackers[0].transform.position, 0f, pan);
 		}
