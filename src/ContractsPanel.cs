@@ -169,7 +169,7 @@ namespace Derelicts
                     
 
                 var entryCount = QuestLog.GetQuestEntryCount(quest);
-                for (int i = 1; i < entryCount; i++)
+                for (int i = 1; i <= entryCount; i++)
                 {
                     var entryItemGoal = DialogueLua.GetQuestField(quest, QuestTracker.GetEntryItemGoalFieldName(i)).AsString;
                     if (!string.IsNullOrEmpty(entryItemGoal))
