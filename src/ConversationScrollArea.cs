@@ -103,12 +103,14 @@ public class ConversationScrollArea : MonoBehaviour, IPointerClickHandler
 
 		_lineQueue.Clear();
 		_lines.Clear();
+		_queuedLines.Clear();
 		
 		foreach (Transform c in content)
 		{
 			Destroy(c.gameObject);
 		}
 
+		content.DOKill();
 		content.sizeDelta = new Vector2(content.sizeDelta.x, 0);
 	}
 
