@@ -102,7 +102,7 @@ namespace Derelicts
             character.Name = CultureInfo.CurrentCulture.TextInfo.ToTitleCase(nameField.text.ToLower());
             character.Portrait = _portraits[_portraitIndex];
 
-            var firstAbility = Database.Instance.GetEntries<CharacterAbility>().Where(a => a.Tree.Equals(character.Class.AbilityTree)).First(a => a.Level == 1);
+            var firstAbility = Database.Instance.GetEntries<CharacterAbility>().Where(a => a.Tree.Equals(character.Class.AbilityTree)).FirstOrDefault(a => a.Level == 1);
             if (firstAbility != null)
             {
                 character.SetAbilityRank(firstAbility, 1);

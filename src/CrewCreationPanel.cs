@@ -88,7 +88,7 @@ namespace Derelicts
 				character.Name = CultureInfo.CurrentCulture.TextInfo.ToTitleCase(characterPanel.Name);
 				character.Portrait = characterPanel.GetPortrait();
 				IEnumerable<CharacterAbility> abilities = Database.Instance.GetEntries<CharacterAbility>().Where(a => a.Tree.Equals(character.Class.AbilityTree));
-				CharacterAbility ability = abilities.First(a => a.Level == 1);
+				CharacterAbility ability = abilities.FirstOrDefault(a => a.Level == 1);
 				if (ability != null)
 				{
 					character.SetAbilityRank(ability, 1);
