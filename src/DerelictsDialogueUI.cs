@@ -151,6 +151,8 @@ namespace Derelicts
             autoFocus = InputManager.Instance.IsControllerActive;
 
             conversationArea.SkipAhead = false;
+            DialogueManager.Instance.displaySettings.subtitleSettings.subtitleCharsPerSecond = _originalSubtitleCPS;
+            DialogueManager.Instance.displaySettings.subtitleSettings.minSubtitleSeconds = _originalSubtitleDelay;
             PCPanel.SetActive(true);
             NPCPanel.SetActive(true);
 
