@@ -73,7 +73,8 @@ namespace Derelicts
                 return;
             }
 
-            OverrideActorName actodName = obj.GetComponent<OverrideActorName>() ?? obj.AddComponent<OverrideActorName>();
+            OverrideActorName actodName = obj.GetComponent<OverrideActorName>();
+            if (actodName == null) actodName = obj.AddComponent<OverrideActorName>();
             actodName.overrideName = newName;
         }
 
