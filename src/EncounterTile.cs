@@ -76,7 +76,8 @@ namespace Derelicts
         public void StartConversation()
         {
             // Override the actor's name with the tile's portrait name
-            OverrideActorName actorName = GetComponent<OverrideActorName>() ?? gameObject.AddComponent<OverrideActorName>();
+            OverrideActorName actorName = GetComponent<OverrideActorName>();
+            if (actorName == null) actorName = gameObject.AddComponent<OverrideActorName>();
             actorName.overrideName = Tile.GetPortraitName();
 
             // Start the conversation
