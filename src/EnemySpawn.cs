@@ -31,7 +31,7 @@ namespace Derelicts
                 if (template == null)
                 {
                     Debug.Log("Unit template not found, path: " + path);
-                    return;
+                    continue;
                 }
                 CombatManager.Instance.AddUnit(template.GetUnit(0), template.unitView, template.characterMap);
             }
