@@ -142,9 +142,9 @@ public class EnemySpawnGenerator {
             return null;
         }
         var result = new EnemySpawn();
-        foreach (var spawnRow in table)
+        foreach (var spawnRow in CSVReader.GetTable("EnemySpawns"))
         {
-            if (spawnRow["SpawnTable"].Equals(table))
+            if (spawnRow["SpawnTable"].Equals(tableName))
             {
                 result.conversationTitle = spawnRow["ConversationTitle"];
                 break;
