@@ -96,7 +96,7 @@ namespace Derelicts
 				var prop = mod.GetProperty<ReplaceCardsProperty>();
 				if (prop != null) {
 					foreach (var replacement in prop.ReplaceCards) {
-						replacements.Add(replacement.cardId1, replacement.cardId2);
+						replacements[replacement.cardId1] = replacement.cardId2;
 					}
 				}
 			}
