@@ -304,7 +304,7 @@ namespace Derelicts
             foreach (var stat in Stats)
             {
                 float value = 0;
-                if (float.TryParse(stat.TextValue, out value))
+                if (float.TryParse(stat.TextValue, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out value))
                 {
                     stat.Value = value;
                 }

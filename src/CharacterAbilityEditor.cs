@@ -266,7 +266,7 @@ namespace Derelicts
                     Source = this
                 };
                 float value = 0;
-                if (float.TryParse(bonus.Value, out value))
+                if (float.TryParse(bonus.Value, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out value))
                 {
                     stat.Value = value;
                 }

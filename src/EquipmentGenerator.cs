@@ -405,7 +405,7 @@ namespace Derelicts
 				// specifically here to keep single elemental mods in an item
 				if (modifierTable[selectedIndex]["ModifierGroup"].Contains("Elemental")) {
 					for (int j = validModifiersIndex.Count - 1; j >= 0; --j) {
-						if (modifierTable[validModifiersIndex[j]]["ModifierGroup"] == "Elemental") {
+						if (modifierTable[validModifiersIndex[j]]["ModifierGroup"].Contains("Elemental")) {
 							totalWeight -= modifierTable.GetInt(validModifiersIndex[j], "AppearWeight");
 							validModifiersIndex.RemoveAt(j);
 						}
@@ -526,7 +526,7 @@ namespace Derelicts
 			// first param is multiplier for the modified value
 			// second param is val to modify
 			float modifierMultiplier;
-			if (float.TryParse(multiplierString[0], out modifierMultiplier)) {
+			if (float.TryParse(multiplierString[0], System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out modifierMultiplier)) {
 				float baseValue = ParseValue(multiplierString[1], itemValues);
 				float result;
 				if (modifierTable[modifierIndex]["StatModifierType"] == "Multiply") {
@@ -729,7 +729,7 @@ namespace Derelicts
 			}
 			
 			float argValf;
-			if (!float.TryParse(val, out argValf)) {
+			if (!float.TryParse(val, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out argValf)) {
 				Debug.LogError("Error parsing value: " + val);
 				return 0;
 			}
@@ -760,7 +760,7 @@ namespace Derelicts
 			}
 			
 			float argValf;
-			if (!float.TryParse(val, out argValf)) {
+			if (!float.TryParse(val, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out argValf)) {
 				Debug.LogError("Error parsing value: " + val);
 				return 0;
 			}

@@ -29,7 +29,7 @@ namespace Derelicts
             for (int i = 0; i < bases.Length; ++i)
             {
                 float chance, increase;
-                if (float.TryParse(bases[i], out chance) && float.TryParse(increases[i], out increase))
+                if (float.TryParse(bases[i], System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out chance) && float.TryParse(increases[i], System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out increase))
                 {
                     chance += level * increase;
                     total += chance;
