@@ -60,6 +60,8 @@ namespace Derelicts
 			copy.Icon = Icon;
 			copy.AttackerEffectTags = AttackerEffectTags;
 			copy.DefenderEffectTags = DefenderEffectTags;
+			copy._buyPrice = _buyPrice;
+			copy._sellPrice = _sellPrice;
 			return copy;
 		}
 
