@@ -66,10 +66,10 @@ namespace Derelicts
             if (!all.ContainsKey(StatType.Damage)) return;
 
             float smallsize = text.fontSize - 2;
-            int damage = Stats.RoundToInt(all[StatType.Damage]);
+            int damage = Stats.RoundToInt(all[StatType.Damage] * stats.GetDamageMultiplier());
             if (all.ContainsKey(StatType.DamageRange))
             {
-                int max = Stats.RoundToInt(damage + all[StatType.DamageRange] * stats.GetDamageMultiplier());
+                int max = Stats.RoundToInt((all[StatType.Damage] + all[StatType.DamageRange]) * stats.GetDamageMultiplier());
                 contents.Append(string.Format("WEAPON {0} DMG: {1} - {2}\n", slot + 1, damage, max));
                 contents.Append(string.Format("<size={0}>Base Damage: {1} - {2}\n",
                     smallsize, Stats.RoundToInt(all[StatType.Damage]), Stats.RoundToInt(all[StatType.Damage] + all[StatType.DamageRange])));
