@@ -351,6 +351,8 @@ namespace Derelicts
             SettingName = settingName;
             title.text = titleText;
             SetValue(value, false);
+
+            _sendNotifications = true;
         }
 
         public void SetValue(object value, bool sendNotifications = true)
