@@ -130,6 +130,7 @@ namespace Derelicts
 				if (indexes.Contains(i))
 				{
 					discardedCards.Add(_cards[i]);
+					OnCardDiscarded.SafeInvoke(newCards.Count);
 				}
 				else
 				{
@@ -151,6 +152,7 @@ namespace Derelicts
 				if (cards.Contains(_cards[i]))
 				{
 					discardedCards.Add(_cards[i]);
+					OnCardDiscarded.SafeInvoke(newCards.Count);
 				}
 				else
 				{
