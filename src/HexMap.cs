@@ -65,6 +65,7 @@ namespace Derelicts {
 
         public void ClearMap() {
             _tiles.Clear();
+            _landingTile = null;
 
             ActionExtension.SafeInvoke(OnMapReset);
         }
