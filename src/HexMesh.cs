@@ -90,7 +90,7 @@ namespace Derelicts {
         public void UpdateFogColor(MapTile currentTile, float range) {
 
             foreach (var tile in _map.Tiles) {
-                float distance = Vector2.Distance(tile.Position.ToVector2(), currentTile.Position.ToVector2());
+                float distance = _map.Distance(tile.Position, currentTile.Position);
 
                 if (distance >= range) {
                     if (tile.Color == tileColors.scanned) {
@@ -141,6 +141,12 @@ namespace Derelicts {
                 _map.OnTileRemoved -= OnMapChanged;
                 _map.OnTileChanged -= OnTileChanged;
                 _map.OnMapReset -= OnMapReset;
+            }
+            if (_mesh != null) {
+                if (Application.isPlaying)
+                    Destroy(_mesh);
+                else
+                    DestroyImmediate(_mesh);
             }
         }
 
@@ -241,7 +247,7 @@ namespace Derelicts {
 
             float sideSegmentDegrees = 60f * Mathf.Deg2Rad;
 
-            var uvCenter = GetUVCenter(UnityEngine.Random.Range(0, 24));
+            var uvCenter = GetUVCenter(UnityEngine.Random.Range(0, Mathf.Min(24, textureRows * textureColumns)));
             float uvXSize = 0.5f / textureColumns;
             float uvYSize = 0.5f / textureRows;
 

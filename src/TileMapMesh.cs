@@ -136,6 +136,17 @@ namespace Derelicts
                 _map.OnTileChanged -= OnTileChanged;
                 _map.OnMapReset -= OnMapReset;
             }
+            if (_mesh != null)
+            {
+                if (Application.isPlaying)
+                {
+                    Destroy(_mesh);
+                }
+                else
+                {
+                    DestroyImmediate(_mesh);
+                }
+            }
         }
 
         private void OnMapReset()
