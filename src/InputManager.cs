@@ -238,6 +238,8 @@ namespace Derelicts
                         // the mouse lies outside that area it is centred instead: with a 1920x1080
                         // reference and a mouse at x of -50, the cursor goes to (960, 540).
                         Vector2 refRes = UIManager.ReferenceResolution;
+                        // Rescale x from the aspect-based internal width to the reference width
+                        mousePos.x = (mousePos.x / (refRes.y * Camera.main.aspect)) * refRes.x;
 
                         // Center the cursor if outside the reference resolution
                         if (mousePos.x < 0 || mousePos.x > refRes.x || mousePos.y < 0 || mousePos.y > refRes.y)
