@@ -439,7 +439,7 @@ namespace Derelicts
 		public void UpdateIcon()
 		{         
 			var iconProperty = this.GetProperty<IconProperty>();
-			var iconPath = iconProperty.IconPath;
+			var iconPath = iconProperty != null ? iconProperty.IconPath : null;
 			if (string.IsNullOrEmpty(iconPath))
 			{
 				_icon = null;
