@@ -206,7 +206,7 @@ namespace Derelicts
 
         public void SelectSlot(int slotId)
         {
-            _slots[slotId].Select();
+            _slots[slotId - InventorySlotsStart].Select();
         }
 
 		public void ShowPage(int page)
@@ -312,6 +312,7 @@ namespace Derelicts
 
         private void OnInventoryResized(int newSize)
         {
+            _initialPage = _currentPage;
             LayoutSlots();
             ShowPage(_currentPage);
         }
