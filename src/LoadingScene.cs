@@ -28,6 +28,7 @@ namespace Derelicts
 			{
 				this.gameObject.SetActive(true);
 				loadingCamera.SetActive(true);
+				_loadingScreenGroup.DOKill();
 				_loadingScreenGroup.alpha = 1;
 			}
 			else

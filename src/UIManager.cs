@@ -302,6 +302,7 @@ namespace Derelicts
         {
             if (show)
             {
+                stopMovingHint.DOKill();
                 stopMovingHint.gameObject.SetActive(true);
 
                 // Alpha is reset to zero before the 0.1 second fade so each show starts
