@@ -25,8 +25,11 @@ namespace Derelicts
 			inventoryPanel.SetInventory(_inventory, 0);
 			inventoryPanel.Show();
 
-			_detailsPanel = Instantiate(detailsPanelPrefab).GetComponent<DetailsPanel>();
-			_detailsPanel.transform.SetParent(transform.root, false);
+			if (_detailsPanel == null)
+			{
+				_detailsPanel = Instantiate(detailsPanelPrefab).GetComponent<DetailsPanel>();
+				_detailsPanel.transform.SetParent(transform.root, false);
+			}
 
 			Events.OnSlotSelected += OnSlotSelected;
 			Events.OnSlotDeselected += OnSlotDeselected;
@@ -56,6 +59,14 @@ namespace Derelicts
 			Events.OnSlotSelected -= OnSlotSelected;
 			Events.OnSlotDeselected -= OnSlotDeselected;
 			Events.OnSlotClicked -= OnSlotClicked;
+		}
+
+		private void OnDestroy()
+		{
+			if (_detailsPanel != null)
+			{
+				Destroy(_detailsPanel.gameObject);
+			}
 		}
 
 		private void OnSlotSelected(DragAndDropSlot slot)
