@@ -47,9 +47,9 @@ public class LuaBinding : MonoBehaviour
 		{
 			Debug.Log( "string " + foo.ToString() );
 		}
-		else if ( foo is float )
+		else if ( foo is float || foo is double )
 		{
-			Debug.Log( "number " + ( float )foo );
+			Debug.Log( "number " + Convert.ToDouble( foo ) );
 		}
 		else if ( foo is LuaTable )
 		{
