@@ -323,7 +323,7 @@ namespace Derelicts
 
         private static LuaValue SetAttackStats(LuaValue[] args)
         {
-            LuaTable statsTable = args[0].Value as LuaTable;
+            LuaTable statsTable = args.Length > 0 ? args[0].Value as LuaTable : null;
 
             if (statsTable == null || statsTable.Length == 0)
             {
