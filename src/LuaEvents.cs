@@ -116,8 +116,11 @@ namespace Derelicts {
 		}
 
 		public static void InvokeCallbacks(List<LuaEventCallback> callbacks, LuaValue[] args) {
-			for (int i = callbacks.Count - 1; i >= 0; i--) {
-				LuaEventCallback c = callbacks[i];
+			LuaEventCallback[] invoked = callbacks.ToArray();
+			for (int i = invoked.Length - 1; i >= 0; i--) {
+				LuaEventCallback c = invoked[i];
+				if (!callbacks.Contains(c))
+					continue;
 				LuaCombat.SetCallbackOwner(c.source);
 				callbackOwnerUnit = c.ownerUnit;
 
@@ -133,7 +136,7 @@ namespace Derelicts {
 						Debug.LogError(string.Format("LuaEvents: Invalid return value from event callback (source {0}), expected boolean", LuaCombat.GetCallbackOwnerName()));
 
 					if (!keepListener)
-						callbacks.RemoveAt(i);
+						callbacks.Remove(c);
 				}
 
 				LuaCombat.SetCallbackOwner(null);
