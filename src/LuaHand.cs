@@ -41,6 +41,11 @@ namespace Derelicts {
 
 			Hand hand = (args[0].Value as Hand);
 
+			if (args.Length < 2 || !(args[1] is LuaTable)) {
+				Debug.LogError("LuaHand.AddCards: Invalid argument, expected table of Cards");
+				return LuaNil.Nil;
+			}
+
 			LuaTable cardsTable = args[1] as LuaTable;
 			List<Card> cards = new List<Card>();
 			for (int i = 0; i < cardsTable.Length; i++) {
@@ -57,7 +62,10 @@ namespace Derelicts {
 				}
 
 				cards.Add(card);
-				hand.AddCard(card);
+			}
+
+			foreach (Card added in cards) {
+				hand.AddCard(added);
 			}
 
 			Events.HandChanged(hand.Unit, true, cards);
