@@ -58,6 +58,12 @@ namespace Derelicts
                     LuaNumber luaStatModifierType = statEntry.GetValue(2) as LuaNumber;
                     LuaNumber luaStatValue = statEntry.GetValue(3) as LuaNumber;
 
+                    if (luaStatType == null || luaStatModifierType == null || luaStatValue == null)
+                    {
+                        Debug.LogError("LuaUnit.ParseStatTable: Invalid stat entry");
+                        continue;
+                    }
+
                     Stat stat = new Stat {
                         StatType = (StatType)luaStatType.Number,
                         ModifierType = (StatModifierType)luaStatModifierType.Number,
@@ -195,6 +201,11 @@ namespace Derelicts
         //user.Stats:GetModifiers() returns all currently active stat modifiers
         private static LuaValue GetModifiers(LuaValue[] args)
         {
+            if (!LuaWrappers.CheckArguments("LuaStats", "GetModifiers", true, args, new[] { typeof(Stats) }))
+            {
+                return LuaNil.Nil;
+            }
+
             Stats stats = args[0].Value as Stats;
             LuaTable modifiers = new LuaTable();
 
