@@ -10,7 +10,7 @@ namespace Derelicts
             effTable.SetNameValue("__index", effTable);
             effTable.SetNameValue("__newindex", effTable);
 
-            effTable.SetNameValue("ChancePct", new LuaNumber((int)effect.ChancePct));
+            effTable.SetNameValue("ChancePct", new LuaNumber(effect.ChancePct));
             effTable.SetNameValue("ChanceStat", new LuaNumber((int)effect.ChanceStat));
             effTable.SetNameValue("AddChanceStat", LuaBoolean.From(effect.AddChanceStat));
             effTable.SetNameValue("StatType", new LuaNumber((int)effect.StatType));
