@@ -226,7 +226,7 @@ namespace Derelicts
                         Debug.LogError(string.Format("LuaUnit: Invalid index ({0}) for Discard()", index));
                         return LuaNil.Nil;
                     }
-                    realDiscard.Add(index);
+                    realDiscard.Add(index - 1);
                 }
                 else if (discardIndex is LuaUserdata)
                 {
