@@ -82,6 +82,9 @@ namespace Derelicts {
     
     public static void PushCurrentAbility( CharacterAbility ability, int rank ) {
       _currentAbilityStack.Enqueue( new CurrentAbility() { ability = ability, rank = rank } );
+      for ( int i = 0; i < _currentAbilityStack.Count - 1; i++ ) {
+        _currentAbilityStack.Enqueue( _currentAbilityStack.Dequeue() );
+      }
     }
 
     public static CharacterAbility GetCurrentAbility() {
@@ -106,6 +109,9 @@ namespace Derelicts {
 
     public static void PushCurrentHandler( LuaEventCallback handler ) {
       _currentHandlerStack.Enqueue( handler );
+      for ( int i = 0; i < _currentHandlerStack.Count - 1; i++ ) {
+        _currentHandlerStack.Enqueue( _currentHandlerStack.Dequeue() );
+      }
     }
 
     public static LuaEventCallback GetCurrentHandler() {
