@@ -17,6 +17,7 @@ namespace Derelicts
         private UIManager.UIState _state;
         private Vector2i _tilePosition;
         private bool _isVisible;
+        private GameManager _gameManager;
 
         private Vector2 _safeMargin = new Vector2(15, 15);
 
@@ -35,7 +36,8 @@ namespace Derelicts
 
         private void Start()
         {
-            GameManager.Instance.OnGameStarted += OnGameStarted;
+            _gameManager = GameManager.Instance;
+            _gameManager.OnGameStarted += OnGameStarted;
             UIManager.Instance.OnStateChanged += OnUIStateChanged;
             _state = UIManager.Instance.State;
 
@@ -50,6 +52,11 @@ namespace Derelicts
             if (UIManager.HasInstance)
             {
                 UIManager.Instance.OnStateChanged -= OnUIStateChanged;
+            }
+
+            if (_gameManager != null)
+            {
+                _gameManager.OnGameStarted -= OnGameStarted;
             }
         }
 
