@@ -43,7 +43,8 @@ namespace Derelicts
       // The selection is clamped after the list shrinks: with 3 entries, slot 2 selected and one
       // hired, it moves to slot 1. An empty list gives -1, which SelectMercenary forwards as
       // "nothing selected".
-      if (_selectedButtonIndex >= mercs.Count) _selectedButtonIndex = mercs.Count - 1;
+      int selectableCount = Math.Min(mercs.Count, _slotsPerPage);
+      if (_selectedButtonIndex >= selectableCount) _selectedButtonIndex = selectableCount - 1;
       SelectMercenary(_selectedButtonIndex);
     }
 
