@@ -112,7 +112,7 @@ namespace Derelicts
                 {
                     Bounds bounds = newSelection.View.GetBounds();
 
-                    int direction = (_hits[0].point.y < bounds.center.y) ? -1 : 1;
+                    int direction = (ForcedSelection == null && _hits[0].point.y < bounds.center.y) ? -1 : 1;
                     CombatUnit[] units = CombatManager.Instance.Battlefield.GetAdjacentUnits(newSelection, direction);
 
                     if (units.Length == 0)
