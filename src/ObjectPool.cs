@@ -188,8 +188,10 @@ public class ObjectPool : MonoBehaviour
 		if (Instance.activeObjects.ContainsKey (obj))
 		{
 			IEnumerator enumerator = Instance.DelayedFree (obj, delay);
+			if (Instance.delayedObjects.ContainsKey (obj))
+				Instance.StopCoroutine (Instance.delayedObjects [obj]);
 			Instance.StartCoroutine (enumerator);
-			Instance.delayedObjects.Add (obj, enumerator);
+			Instance.delayedObjects [obj] = enumerator;
 		}
 		else
 		{
