@@ -38,6 +38,7 @@ namespace Derelicts
                     {
                         mapTiles.RemoveAt(i);
                         _pathLength--;
+                        i--;
                     }
                 }
             }
@@ -47,7 +48,8 @@ namespace Derelicts
         {
             _mapView.ClearPath();
             mapTiles.Clear();
-            _testPath.Clear();
+            if (_testPath != null)
+                _testPath.Clear();
         }
 
         public System.Collections.Generic.List<MapTile> MakePath(MapTile tile, System.Collections.Generic.List<MapTile> mapTiles)
