@@ -31,6 +31,7 @@ namespace Derelicts
         portrait.color = Color.clear;
         healButton.gameObject.SetActive(false);
         healthText.color = Color.clear;
+        _character = null;
         return;
       }
       _character = character;
