@@ -126,6 +126,9 @@ namespace Derelicts {
 
         public void VisibilitySwitchWithIcon(SpriteRenderer iconSR) {
             if (!_isKillCalled) {
+                if (_seq != null) {
+                    _seq.Kill();
+                }
                 _seq = DOTween.Sequence();
 
                 _seq.Append(
