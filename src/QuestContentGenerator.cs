@@ -388,7 +388,7 @@ namespace Derelicts
         [Task]
         bool SetLocation(string location, string offset)
         {
-            if (_contentData.Count > 0)
+            if (_contentData.Count > 0 || _enemyTemplatePaths.Count > 0 || _lootIds.Count > 0)
                 FinalizeTile();
 
             _contentTile = null;
