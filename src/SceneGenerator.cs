@@ -234,7 +234,10 @@ public class SceneGenerator : MonoBehaviour
         var container = _layerParents[layer];
         for (var i = container.childCount - 1; i >= 0; i--)
         {
-            Destroy(container.GetChild(i).gameObject);
+            if (Application.isPlaying)
+                Destroy(container.GetChild(i).gameObject);
+            else
+                DestroyImmediate(container.GetChild(i).gameObject);
         }
         _assets[layer] = new SceneAsset[0];
     }
