@@ -238,7 +238,7 @@ namespace Derelicts
 				yield return placementOk;
 			}
 
-			if ((100f * _placedTiles.Count / numFree) > shipParameters.MinimumFillPercentage) {
+			if ((100f * _placedTiles.Count / numFree) >= shipParameters.MinimumFillPercentage) {
 				_mapReady = true;
 			}
 		}
@@ -340,10 +340,10 @@ namespace Derelicts
 
 			// Move piece to connecting point and add tiles
 			Vector2i offset = mapConnector.position;
-			if ((mapConnector.directions & ShipPiece.Direction.Right) != 0) ++offset.x;
-			else if ((mapConnector.directions & ShipPiece.Direction.Down) != 0) --offset.y;
-			else if ((mapConnector.directions & ShipPiece.Direction.Left) != 0) --offset.x;
-			else if ((mapConnector.directions & ShipPiece.Direction.Up) != 0) ++offset.y;
+			if ((direction & ShipPiece.Direction.Right) != 0) ++offset.x;
+			else if ((direction & ShipPiece.Direction.Down) != 0) --offset.y;
+			else if ((direction & ShipPiece.Direction.Left) != 0) --offset.x;
+			else if ((direction & ShipPiece.Direction.Up) != 0) ++offset.y;
 			foreach (var tile in piece.Tiles) {
 				tile.Position += offset;
 

@@ -282,7 +282,7 @@ namespace Game.Tests
             var hull = generator.Outline.HullTiles;
             // Pieces are glued inside the hull outline until it is filled to the minimum.
             Assert.All(map.Tiles, t => Assert.Contains(t.Position, hull));
-            Assert.True(100f * map.Tiles.Count / hull.Count > generator.shipParameters.MinimumFillPercentage);
+            Assert.True(100f * map.Tiles.Count / hull.Count >= generator.shipParameters.MinimumFillPercentage);
             Assert.True(generator.Graph.Nodes.Length > 2);
             Assert.True(map.GetLandingTile().HasTag("landing"));
             Assert.Contains(map.Tiles, t => t.GetContentData<EnemySpawnData>() != null);
