@@ -88,6 +88,7 @@ namespace Derelicts
 		public void AddEdge(ShipPiece piece, ShipPiece neighbor, List<Vector2i> connectors) {
 			var edges = _nodes[piece].edges;
 			edges.Add(new ShipGraphEdge {
+				node = _nodes[neighbor],
 				neighbor = neighbor,
 				connectors = connectors
 			});
