@@ -43,7 +43,7 @@ namespace Derelicts
                 for (int i = 0; i < numRotations; i++)
                 {
                     int val = (int)Connectors;
-                    val = ((val << 1) | (val >> 3));
+                    val = ((val << 1) | (val >> 3)) & 0x0F;
                     Connectors = (Direction)val;
                 }
             }
@@ -60,7 +60,7 @@ namespace Derelicts
                 int val = (int)dir;
                 for (int i = 0; i < numRotations; i++)
                 {
-                    val = ((val << 1) | (val >> 3));
+                    val = ((val << 1) | (val >> 3)) & 0x0F;
                 }
                 return (Direction)val;
             }
