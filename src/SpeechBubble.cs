@@ -92,6 +92,7 @@ namespace Derelicts
 			}
 			else
 			{
+				_tail.gameObject.SetActive(true);
 				// This is half the background width minus half the tail width. A 200-wide
 				// background with a 20-wide tail gives 90, which is mirrored to -90 for left
 				// alignment.
