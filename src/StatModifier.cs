@@ -133,7 +133,7 @@ namespace Derelicts
 
         public StatModifier Clone()
         {
-            return new StatModifier(StatType, Value, TurnsLeft, Source, EffectPrefabName, ModifierType) { Owner = Owner };
+            return new StatModifier(StatType, Value, TurnsLeft, Source, EffectPrefabName, ModifierType, Flags) { Owner = Owner };
         }
 
         public override string ToString()
