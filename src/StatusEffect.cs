@@ -298,8 +298,8 @@ namespace Derelicts
                     if (effect1.ChanceStat == effect2.ChanceStat && effect1.StatType == effect2.StatType &&
                         effect1.ModifierType == effect2.ModifierType)
                     {
-                        copy.Value = Mathf.Max(effect1.Value, effect2.Value);
-                        copy.Turns = Mathf.Max(effect1.Turns, effect2.Turns);
+                        copy.Value = Mathf.Max(copy.Value, effect2.Value);
+                        copy.Turns = Mathf.Max(copy.Turns, effect2.Turns);
                         combined.Add(effect2);
                     }
                 }
