@@ -67,7 +67,7 @@ namespace Derelicts
                 if (_resultCallback != null)
                 {
                     _resultCallback(new TargetSelectorResult() { isValid = false });
-                    return;
+                    _resultCallback = null;
                 }
             }
 
