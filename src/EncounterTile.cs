@@ -39,6 +39,7 @@ namespace Derelicts
         public override void Initialize()
         {
             ContentId = "EncounterTile";
+            base.Initialize();
         }
 
         void OnDestroy()

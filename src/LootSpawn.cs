@@ -55,6 +55,7 @@ namespace Derelicts
                 foreach (var item in saveData.Items)
                     item.UpdateIcon();
             }
+            base.Initialize();
         }
 
         /// <summary>

@@ -27,6 +27,7 @@ namespace Derelicts {
                 saveData = new SearchableLootTileData();
                 saveData.LootButtonPrefabPath = "Assets/Resources/MapPrefabs/LootButton.prefab";
             }         
+            base.Initialize();
         }
 
         public override void OnPrepareRoom () {

@@ -51,6 +51,8 @@ namespace Derelicts
             {
                 saveData = new TileIconData();
             }
+
+            base.Initialize();
         }
 
         public override void OnVisibilityChanged(TileVisibility visibility)
