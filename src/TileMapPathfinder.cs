@@ -148,6 +148,10 @@ namespace Derelicts
             }
 
             // Set up new node
+            if (_numNodes == _nodes.Length)
+            {
+                System.Array.Resize(ref _nodes, _nodes.Length * 2);
+            }
             _nodes[_numNodes].tile = tile;
             _nodes[_numNodes].isOpen = false;
             _nodes[_numNodes].isClosed = false;
