@@ -394,7 +394,10 @@ namespace Derelicts
                 {
 
                     TileIcon icon = tile.GetContents<TileIcon>();
-                    icon.UpdateMapIcon();
+                    if (icon != null)
+                    {
+                        icon.UpdateMapIcon();
+                    }
                 }
 
                 if (tile.HasStatus(MapTile.StatusFlags.Locked))

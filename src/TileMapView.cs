@@ -455,7 +455,10 @@ namespace Derelicts
                 else
                 {
                     var icon = tile.GetContents<TileIcon>();
-                    icon.UpdateMapIcon();
+                    if (icon != null)
+                    {
+                        icon.UpdateMapIcon();
+                    }
                 }
 
                 if (tile.HasStatus(MapTile.StatusFlags.Locked))
