@@ -33,7 +33,7 @@ namespace Derelicts
                         if (combatTemplate == null)
                         {
                             Debug.Log(@"Unit template not found, path: " + path);
-                            return;
+                            continue;
                         }
 
 
