@@ -86,10 +86,10 @@ namespace Derelicts
             float screenHeight = topLeft.y / Screen.height * rr.y - botRight.y / Screen.height * rr.y;
             
             // Calculate number of rows that can fit into grid
-            rows = Mathf.FloorToInt((screenHeight - grid.padding.vertical) / (grid.cellSize.y + grid.spacing.y));
+            rows = Mathf.FloorToInt((screenHeight - grid.padding.vertical + grid.spacing.y) / (grid.cellSize.y + grid.spacing.y));
 
-            // The row count above divides by cell plus spacing for every row, while columns add
-            // one spacing back because n columns need only n-1 gaps. Example: width 500,
+            // Rows above and columns below both add one spacing back because n cells need only
+            // n-1 gaps. Example: width 500,
             // horizontal padding 20, cell 100, spacing 10 gives (480 + 10) / 110 = 4.45, so 4
             // columns.
             float screenWidthCellsOnly = screenWidth - grid.padding.horizontal;
