@@ -85,7 +85,8 @@ namespace Derelicts
             {
                 _result.isValid = true;
                 UpdateHighlight(unit);
-                _result.units.Add(unit);
+                if (!_result.units.Contains(unit))
+                    _result.units.Add(unit);
             }
             else
             {
