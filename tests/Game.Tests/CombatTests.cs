@@ -180,6 +180,52 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ActingUnitKilledDuringItsCardWhileTheOrderIsResortedIsNotSelectedAgain()
+        {
+            var log = new List<string>();
+            StartBattle(log, new[] { "Soldier", "Medic" }, "Drone", "Raider");
+            CombatUnit soldier = Crew().Single(u => u.Character.Class.Name == "Soldier");
+            // No card in the data changes initiative, so as the soldier's first card is played the
+            // turn order is marked for re-sorting and the soldier takes a deadly blow.
+            bool hit = false;
+            Action<CombatUnit, Card> killUser = (unit, card) =>
+            {
+                if (unit == soldier && !hit)
+                {
+                    hit = true;
+                    CombatManager.Instance.TurnOrderNeedsSorting();
+                    CombatManager.Instance.ApplyDamage(soldier, card, 10000f, new Stats());
+                }
+            };
+            Events.OnPlayingCard += killUser;
+            int turns = 0;
+            Action<CombatUnit> countTurn = unit => turns++;
+            Events.OnTurnStarted += countTurn;
+            try
+            {
+                PlayUntil(() => hit, soldier, "Shoot");
+                Assert.True(soldier.IsDead);
+                int died = log.Count;
+                string selected = "CombatManager: SelectUnit " + soldier.Name;
+                turns = 0;
+
+                // The battle goes on with four more turns of the others, without a fault; the dead
+                // soldier is never picked again.
+                PlayUntil(() => turns >= 4 || !CombatManager.Instance.IsCombatActive
+                    || log.Skip(died).Any(l => l == selected || l.StartsWith("Exception")), null);
+                Assert.DoesNotContain(selected, log.Skip(died));
+                Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
+                Assert.True(turns >= 4, "the battle ended instead of going on");
+                Assert.DoesNotContain(soldier, CombatManager.Instance.TurnOrder.Concat(CombatManager.Instance.NextRoundOrder));
+            }
+            finally
+            {
+                Events.OnPlayingCard -= killUser;
+                Events.OnTurnStarted -= countTurn;
+            }
+        }
+
+        [Fact]
         public void RetreatFromAMapBattleReturnsToThePreviousTile()
         {
             var log = new List<string>();
