@@ -148,6 +148,9 @@ namespace Game.Tests
             Lua.Run("SetLevel(\"" + soldier.Name + "\", 4)");
             Click(ui, "ScannerButton");
             GameHarness.RunFrames(30);
+            // Reopened while its closing fade still ran, the scanner is shown in full.
+            Assert.True(ui.scannerCanvasGroup.gameObject.activeSelf);
+            Assert.Equal(1f, ui.scannerCanvasGroup.alpha);
             Assert.Equal(soldier.GetAllCards().Count, crew.handPanel.CardPanels.Count);
             var choose = crew.abilityPanel.abilityLayout.transform.Find("Level4/AbilityButton1").GetComponent<AbilityButton>();
             Assert.Equal(-1, choose.GetRank());
@@ -286,6 +289,44 @@ namespace Game.Tests
             Click(shop.detailsPanel, "TradeButton");
             Assert.Equal(credits - price + 11, GameManager.State.Credits);
             Assert.Equal(stims - 1, GameManager.State.Inventory.GetItemCount("Stim Pack"));
+        }
+
+        [Fact]
+        public void Shop_InventoryFullAlert_ShowsAgainWhenRaisedAsTheLastOneLeaves()
+        {
+            var ui = StartAtStation();
+            var shop = ui.shopScreen;
+            var alert = DerelictsDialogueUI.Instance.alertPopup;
+            var inventory = GameManager.State.Inventory;
+            while (inventory.GetItemCount(null) < inventory.Length)
+            {
+                inventory.AddItem(InventoryItem.CreateItemNamed("Stim Pack"));
+            }
+            Click(ui, "ShopButton");
+            GameHarness.RunFrames(30);
+            var stock = shop.inventoryPanel.Inventory;
+            var item = stock.GetAllItems().OrderBy(i => i.BuyPrice).First();
+            ClickSlot(shop.inventoryPanel.GetSlot(100 + System.Array.IndexOf(stock.Items, item)));
+
+            // With the inventory full, buying raises the alert; it shows, then slides out.
+            Click(shop.detailsPanel, "TradeButton");
+            GameHarness.RunFrames(5);
+            Assert.True(alert.IsVisible);
+            Assert.Equal("Inventory full", alert.content.text);
+            Assert.Equal(500, GameManager.State.Credits);
+            GameHarness.RunUntil(() => !alert.IsVisible);
+
+            // Raised again while it slides out, it comes back and stays for its time.
+            GameHarness.RunFrames(3);
+            Click(shop.detailsPanel, "TradeButton");
+            GameHarness.RunFrames(30);
+            Assert.True(alert.gameObject.activeSelf, "the alert raised again is not on screen");
+
+            // Once that one has left, the next one shows as well.
+            GameHarness.RunUntil(() => !alert.gameObject.activeSelf);
+            Click(shop.detailsPanel, "TradeButton");
+            GameHarness.RunFrames(5);
+            Assert.True(alert.gameObject.activeSelf, "the next alert is not on screen");
         }
 
         private static void AcceptContract(BarScreen bar, string title)

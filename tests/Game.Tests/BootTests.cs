@@ -3,6 +3,8 @@
 using System.Collections.Generic;
 using Derelicts;
 using PixelCrushers.DialogueSystem;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -23,6 +25,31 @@ namespace Game.Tests
             Assert.Equal("function", Lua.Run("return type(GetAbilityValue)").AsString);
             Assert.NotNull(GameManager.State);
             Assert.Equal(GameManager.State.MaxEnergy, GameManager.State.Energy);
+        }
+
+        [Fact]
+        public void NewGame_StartedWhileTheBootScreenFadesOut_KeepsTheLoadingScreenUpThroughTheLoad()
+        {
+            GameHarness.Boot();
+            var loading = Object.FindObjectOfType<LoadingScene>();
+            var group = loading.GetComponent<CanvasGroup>();
+            Assert.True(loading.gameObject.activeSelf, "the boot loading screen has already gone");
+
+            // New Game and Start right away, before the boot loading screen has finished fading out.
+            GameManager.Instance.mainMenu.transform.Find("NewGameButton").GetComponent<Button>().onClick.Invoke();
+            GameManager.Instance.crewCreationPanel.startButton.onClick.Invoke();
+            GameHarness.RunUntil(() => GameSceneManager.Instance.IsInTransition);
+            // Throughout the load the loading screen is shown in full.
+            for (int frame = 0; frame < 600 && GameSceneManager.Instance.IsInTransition; frame++)
+            {
+                Assert.True(loading.gameObject.activeSelf);
+                Assert.Equal(1f, group.alpha);
+                GameHarness.RunFrames(1);
+            }
+            Assert.Equal(ActiveScene.Base, GameSceneManager.Instance.ActiveScene);
+            // Then it fades out over a second: half a second on it is still there.
+            GameHarness.RunFrames(30);
+            Assert.True(loading.gameObject.activeSelf, "the loading screen went before its fade-out ended");
         }
 
         [Fact]
