@@ -192,12 +192,19 @@ namespace Game.Tests
             Assert.Equal(QuestState.Active, QuestLog.GetQuestState("Recover the Logs"));
             Assert.Equal(ships.SelectMany(s => s.Quests).Count(), ships.SelectMany(s => s.Quests).Distinct().Count());
 
+            // The second ship is given the Clear the Hold contract (no control hands it to a ship yet).
+            ships[1].Quests = new[] { "Clear the Hold" };
             // Launching from the starmap refills the missing energy at a credit a point first.
             GameManager.State.Energy = 60;
             int credits = GameManager.State.Credits;
             Launch(ships[1]);
             Assert.Equal(GameManager.State.MaxEnergy, GameManager.State.Energy);
             Assert.Equal(credits - 40, GameManager.State.Credits);
+            // The contract's recipe puts raiders from their spawn table in the ship's hold.
+            var raiders = CurrentMap.Tiles.Single(t => t.ContentTitle == "Hold").GetContentData<EnemySpawnData>();
+            Assert.NotNull(raiders);
+            Assert.NotEmpty(raiders.UnitTemplatePaths);
+            Assert.All(raiders.UnitTemplatePaths, p => Assert.EndsWith("Enemies/Raider.prefab", p));
         }
 
         [Fact]
@@ -336,6 +343,42 @@ namespace Game.Tests
             Assert.Equal(energy - GameManager.Config.moveEnergy, GameManager.State.Energy);
             Assert.Equal(TileVisibility.Explored, goal.Visibility);
             Assert.Equal(goal.Position, GameManager.State.MapPosition);
+        }
+
+        [Fact]
+        public void PathQueuedWithShiftWalksToTheLootRoomAndStopsThere()
+        {
+            NewGame();
+            Launch(GameManager.State.Starmap[0]);
+            var player = GameManager.Player;
+            var lootTile = CurrentMap.Tiles.Where(t => t.GetContents<SearchableLootTile>() != null)
+                .OrderBy(t => CurrentMap.Distance(t.Position, player.Position)).First();
+            // A step toward the loot room and a scan bring it on screen out of the fog.
+            WalkTo(CurrentMap.GetNeighbors(player.CurrentTile).Where(t => t != null && !t.IsEmpty)
+                .OrderBy(t => CurrentMap.Distance(t.Position, lootTile.Position)).First());
+            UIManager.Instance.scanButton.onClick.Invoke();
+            GameHarness.RunUntil(() => UIManager.Instance.scanButton.interactable, 600);
+            System.Func<MapTile, Vector3> onScreen = t => Camera.main.WorldToScreenPoint(GameManager.Instance.MapView.TileToWorldPosition(t.Position));
+
+            // With Shift held the click on the room queues its path without walking; the pointer
+            // then rests on a tile still in the fog (no path there) as Shift is let go, and the
+            // crew sets off.
+            Input.mousePosition = onScreen(lootTile);
+            GameHarness.RunFrames(1);
+            Input.PressKey(KeyCode.LeftShift);
+            Input.PressMouseButton(0);
+            GameHarness.RunFrames(1);
+            Assert.False(player.IsMoving);
+            Input.mousePosition = onScreen(CurrentMap.Tiles.Where(t => t.Visibility == TileVisibility.Invisible)
+                .OrderBy(t => CurrentMap.Distance(t.Position, player.Position)).First());
+            GameHarness.RunFrames(1);
+            Assert.True(player.IsMoving);
+
+            // The unvisited loot room stops the crew on entry and opens; the walk ends.
+            GameHarness.RunFrames(600);
+            Assert.False(player.IsMoving);
+            Assert.Equal(lootTile.Position, player.Position);
+            WaitForView(ActiveScene.Room);
         }
 
         [Fact]
@@ -580,9 +623,24 @@ namespace Game.Tests
             Assert.Empty(ResponseButtons());
             Assert.Equal(cells + 1, GameManager.State.Inventory.GetItemCount("Power Cell"));
             Assert.Equal(cells + 1, DialogueLua.GetQuestField("Power Cells", "Progress").AsInt);
-            // The last line links nowhere: the conversation ends and its bubbles go.
+            // The last line links nowhere; a click on the conversation area skips it while its
+            // bubble is still opening room: the conversation ends, its bubbles go and the area
+            // stays shrunk to nothing.
+            var subtitles = DialogueManager.Instance.displaySettings.subtitleSettings;
+            float charsPerSecond = subtitles.subtitleCharsPerSecond, minSeconds = subtitles.minSubtitleSeconds;
+            var area = DerelictsDialogueUI.Instance.conversationArea;
+            GameHarness.RunFrames(5);
+            area.OnPointerClick(null);
             GameHarness.RunUntil(() => !DialogueManager.IsConversationActive);
+            GameHarness.RunFrames(60);
             Assert.Empty(Bubbles());
+            Assert.Equal(0f, area.content.sizeDelta.y);
+            // The trader's talk button starts the conversation again, at the usual subtitle speed.
+            FindButton("TalkButton(Clone)").onClick.Invoke();
+            GameHarness.RunFrames(2);
+            Assert.True(DialogueManager.IsConversationActive);
+            Assert.Equal(charsPerSecond, subtitles.subtitleCharsPerSecond);
+            Assert.Equal(minSeconds, subtitles.minSubtitleSeconds);
         }
 
         [Fact]
