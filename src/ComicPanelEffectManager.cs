@@ -70,17 +70,17 @@ public class ComicPanelEffectManager : MonoBehaviour
 			{
 				continue;
 			}
-			bool flag = false;
+			bool hasStreakTag = false;
 			string[] tags2 = tags;
 			foreach (string text2 in tags2)
 			{
 				if (text2.IndexOf("streak", 0, StringComparison.OrdinalIgnoreCase) != -1)
 				{
-					flag = true;
+					hasStreakTag = true;
 					break;
 				}
 			}
-			if (flag)
+			if (hasStreakTag)
 			{
 				PlaceStreaks(attack, enumerable, list, attackResults);
 				continue;
@@ -96,18 +96,18 @@ public class ComicPanelEffectManager : MonoBehaviour
 				}
 				continue;
 			}
-			foreach (ComicPanelEffect item2 in enumerable)
+			foreach (ComicPanelEffect effect in enumerable)
 			{
-				GameObject gameObject2 = null;
-				if (item2.Type == ComicPanelEffectType.Anchored)
+				GameObject effectObject = null;
+				if (effect.Type == ComicPanelEffectType.Anchored)
 				{
-					gameObject2 = UnityEngine.Object.Instantiate(anchoredEffectPrefab);
+					effectObject = UnityEngine.Object.Instantiate(anchoredEffectPrefab);
 				}
-				if (gameObject2 != null)
+				if (effectObject != null)
 				{
-					IComicPanelEffect component2 = gameObject2.GetComponent<IComicPanelEffect>();
-					component2.EffectData = item2;
-					list.Add(gameObject2);
+					IComicPanelEffect panelEffect = effectObject.GetComponent<IComicPanelEffect>();
+					panelEffect.EffectData = effect;
+					list.Add(effectObject);
 				}
 			}
 		}
@@ -116,8 +116,8 @@ public class ComicPanelEffectManager : MonoBehaviour
 
 	private void PlaceStreaks(Attack attack, IEnumerable<ComicPanelEffect> effects, List<GameObject> result, AttackResult[] attackResults)
 	{
-		int num = attack.targets.SelectMany((AttackTarget at) => at.shotResults).Count();
-		for (int i = 0; i < num; i++)
+		int shotCount = attack.targets.SelectMany((AttackTarget at) => at.shotResults).Count();
+		for (int i = 0; i < shotCount; i++)
 		{
 			ComicPanelEffect effectData = effects.ElementAt(UnityEngine.Random.Range(0, effects.Count()));
 			GameObject gameObject = UnityEngine.Object.Instantiate(streakEffectPrefab);
@@ -166,17 +166,17 @@ public class ComicPanelEffectManager : MonoBehaviour
 
 	private void PlayHitReactionSound(UnitView defender, AttackResult result, float pan)
 	{
-		bool flag = false;
+		bool anyHit = false;
 		ShotResult[] shotResults = result.shotResults;
 		foreach (ShotResult shotResult in shotResults)
 		{
 			if (shotResult.hit == HitResult.Hit)
 			{
-				flag = true;
+				anyHit = true;
 				break;
 			}
 		}
-		if (!flag)
+		if (!anyHit)
 		{
 			return;
 		}
@@ -186,14 +186,14 @@ public class ComicPanelEffectManager : MonoBehaviour
 			Equipment equipment = defender.Unit.Inventory.GetEquipment("Equipment_Shield");
 			if (equipment != null)
 			{
-				List<string> list = new List<string>();
+				List<string> tags = new List<string>();
 				DefenderEffectTagsProperty property = equipment.Mods[0].GetProperty<DefenderEffectTagsProperty>();
 				if (property != null)
 				{
-					list.AddRange(property.DefenderEffectTags);
+					tags.AddRange(property.DefenderEffectTags);
 				}
-				list.Add("shield");
-				AudioAsset soundEffect = GetSoundEffect(list.ToArray());
+				tags.Add("shield");
+				AudioAsset soundEffect = GetSoundEffect(tags.ToArray());
 				if (soundEffect != null)
 				{
 					AudioManager.Instance.PlayAsset(soundEffect, defender.transform.position, delay, pan);
@@ -205,95 +205,95 @@ public class ComicPanelEffectManager : MonoBehaviour
 			if (defender.deathSounds != null && defender.deathSounds.Length > 0)
 			{
 				AudioClip audioClip = defender.deathSounds[UnityEngine.Random.Range(0, defender.deathSounds.Length)];
-				AudioSource obj = AudioManager.Instance.PlayDelayed(audioClip, AudioMixerType.Effects, delay, defender.transform.position);
-				obj.panStereo = pan;
+				AudioSource source = AudioManager.Instance.PlayDelayed(audioClip, AudioMixerType.Effects, delay, defender.transform.position);
+				source.panStereo = pan;
 			}
 		}
 		else if (defender.damagedSounds != null && defender.damagedSounds.Length > 0)
 		{
-			AudioClip audioClip2 = defender.damagedSounds[UnityEngine.Random.Range(0, defender.damagedSounds.Length)];
-			AudioSource obj2 = AudioManager.Instance.PlayDelayed(audioClip2, AudioMixerType.Effects, delay, defender.transform.position);
-			obj2.panStereo = pan;
+			AudioClip audioClip = defender.damagedSounds[UnityEngine.Random.Range(0, defender.damagedSounds.Length)];
+			AudioSource source = AudioManager.Instance.PlayDelayed(audioClip, AudioMixerType.Effects, delay, defender.transform.position);
+			source.panStereo = pan;
 		}
 	}
 
 	public void PlaySoundEffects(Attack attack, Card card, AttackResult[] results, List<UnitView> attackers, List<UnitView> defenders)
 	{
-		AudioAsset audioAsset = null;
-		AudioAsset audioAsset2 = null;
-		float pan = 0f;
-		float pan2 = 0f;
+		AudioAsset attackerSound = null;
+		AudioAsset defenderSound = null;
+		float attackerPan = 0f;
+		float defenderPan = 0f;
 		if (attackers.Count > 0)
 		{
-			pan = ((attackers[0].Unit.Team != CombatTeam.Player) ? unitSidePan : (0f - unitSidePan));
+			attackerPan = ((attackers[0].Unit.Team != CombatTeam.Player) ? unitSidePan : (0f - unitSidePan));
 		}
 		if (defenders.Count > 0)
 		{
-			pan2 = ((defenders[0].Unit.Team != CombatTeam.Player) ? unitSidePan : (0f - unitSidePan));
+			defenderPan = ((defenders[0].Unit.Team != CombatTeam.Player) ? unitSidePan : (0f - unitSidePan));
 		}
-		string[] array = null;
+		string[] equipmentTags = null;
 		if (card.Mod != null)
 		{
 			AttackerEffectTagsProperty property = card.Mod.GetProperty<AttackerEffectTagsProperty>();
 			if (property != null && property.AttackerEffectTags.Length > 0)
 			{
-				array = property.AttackerEffectTags;
+				equipmentTags = property.AttackerEffectTags;
 			}
 		}
-		if (array == null || array.Length == 0)
+		if (equipmentTags == null || equipmentTags.Length == 0)
 		{
 			if (attack != null && attack.equipment != null)
 			{
-				AttackerEffectTagsProperty property2 = attack.equipment.Mods[0].GetProperty<AttackerEffectTagsProperty>();
-				if (property2 != null)
+				AttackerEffectTagsProperty equipmentProperty = attack.equipment.Mods[0].GetProperty<AttackerEffectTagsProperty>();
+				if (equipmentProperty != null)
 				{
-					array = property2.AttackerEffectTags;
+					equipmentTags = equipmentProperty.AttackerEffectTags;
 				}
 			}
 		}
 		if (attackers.Count > 0 && card.AttackerSoundTags.Length > 0)
 		{
-			List<string> list = new List<string>();
-			int num = Array.IndexOf(card.AttackerSoundTags, "noequip");
-			if (num == -1 && array != null)
+			List<string> attackerTags = new List<string>();
+			int noEquipIndex = Array.IndexOf(card.AttackerSoundTags, "noequip");
+			if (noEquipIndex == -1 && equipmentTags != null)
 			{
-				list.AddRange(array);
+				attackerTags.AddRange(equipmentTags);
 			}
-			list.AddRange(card.AttackerSoundTags);
-			if (num != -1)
+			attackerTags.AddRange(card.AttackerSoundTags);
+			if (noEquipIndex != -1)
 			{
-				list.RemoveAt(num);
+				attackerTags.RemoveAt(noEquipIndex);
 			}
-			AudioAsset soundEffect = GetSoundEffect(list.ToArray());
-			audioAsset = soundEffect;
+			AudioAsset soundEffect = GetSoundEffect(attackerTags.ToArray());
+			attackerSound = soundEffect;
 		}
 		if (defenders.Count > 0 && card.DefenderSoundTags.Length > 0)
 		{
-			List<string> list2 = new List<string>();
-			int num2 = Array.IndexOf(card.DefenderSoundTags, "noequip");
-			if (num2 == -1 && array != null)
+			List<string> defenderTags = new List<string>();
+			int noEquipIndex = Array.IndexOf(card.DefenderSoundTags, "noequip");
+			if (noEquipIndex == -1 && equipmentTags != null)
 			{
-				list2.AddRange(array);
+				defenderTags.AddRange(equipmentTags);
 			}
-			list2.AddRange(card.DefenderSoundTags);
-			if (num2 != -1)
+			defenderTags.AddRange(card.DefenderSoundTags);
+			if (noEquipIndex != -1)
 			{
-				list2.RemoveAt(num2);
+				defenderTags.RemoveAt(noEquipIndex);
 			}
-			AudioAsset soundEffect2 = GetSoundEffect(list2.ToArray());
-			audioAsset2 = soundEffect2;
+			AudioAsset soundEffect2 = GetSoundEffect(defenderTags.ToArray());
+			defenderSound = soundEffect2;
 		}
-		if (audioAsset != null)
+		if (attackerSound != null)
 		{
-			if (audioAsset.AutoRepeat)
+			if (attackerSound.AutoRepeat)
 			{
-				audioAsset.RepeatCount = Mathf.Max((results != null) ? results[0].shotResults.Length : 0, 1);
+				attackerSound.RepeatCount = Mathf.Max((results != null) ? results[0].shotResults.Length : 0, 1);
 			}
-			AudioManager.Instance.PlayAsset(audioAsset, attackers[0].transform.position, 0f, pan);
+			AudioManager.Instance.PlayAsset(attackerSound, attackers[0].transform.position, 0f, attackerPan);
 		}
-		if (audioAsset2 != null)
+		if (defenderSound != null)
 		{
-			AudioManager.Instance.PlayAsset(audioAsset2, defenders[0].transform.position, defenderSoundDelay, pan2);
+			AudioManager.Instance.PlayAsset(defenderSound, defenders[0].transform.position, defenderSoundDelay, defenderPan);
 		}
 		if (results == null)
 		{
@@ -301,7 +301,7 @@ public class ComicPanelEffectManager : MonoBehaviour
 		}
 		for (int i = 0; i < defenders.Count; i++)
 		{
-			PlayHitReactionSound(defenders[i], results[i], pan2);
+			PlayHitReactionSound(defenders[i], results[i], defenderPan);
 		}
 	}
 }
