@@ -71,8 +71,7 @@ public class ComicPanelEffectManager : MonoBehaviour
 				continue;
 			}
 			bool hasStreakTag = false;
-			string[] tags2 = tags;
-			foreach (string text2 in tags2)
+			foreach (string text2 in tags)
 			{
 				if (text2.IndexOf("streak", 0, StringComparison.OrdinalIgnoreCase) != -1)
 				{
@@ -264,8 +263,7 @@ public class ComicPanelEffectManager : MonoBehaviour
 			{
 				attackerTags.RemoveAt(noEquipIndex);
 			}
-			AudioAsset soundEffect = GetSoundEffect(attackerTags.ToArray());
-			attackerSound = soundEffect;
+			attackerSound = GetSoundEffect(attackerTags.ToArray());
 		}
 		if (defenders.Count > 0 && card.DefenderSoundTags.Length > 0)
 		{
@@ -280,8 +278,7 @@ public class ComicPanelEffectManager : MonoBehaviour
 			{
 				defenderTags.RemoveAt(noEquipIndex);
 			}
-			AudioAsset soundEffect2 = GetSoundEffect(defenderTags.ToArray());
-			defenderSound = soundEffect2;
+			defenderSound = GetSoundEffect(defenderTags.ToArray());
 		}
 		if (attackerSound != null)
 		{
