@@ -53,15 +53,15 @@ public class ComicPanelText : MonoBehaviour
 		_textMesh.color = color;
 		_textMesh.fontSize = (Panel.IsAreaPanel ? largeSize : normalSize);
 		Camera camera = Panel.UnitCamera.Camera;
-		float magnitude = (camera.transform.position - Panel.BasePosition).magnitude;
-		float num = magnitude * Mathf.Tan(camera.fieldOfView * 0.5f * Mathf.Deg2Rad);
-		Vector3 vector = Panel.BasePosition + base.transform.up * num * 0.6f;
-		Vector3 vector2 = position + Offset;
-		vector2.y = Mathf.Min(vector2.y, vector.y);
-		base.transform.position = vector2;
+		float cameraDistance = (camera.transform.position - Panel.BasePosition).magnitude;
+		float halfViewHeight = cameraDistance * Mathf.Tan(camera.fieldOfView * 0.5f * Mathf.Deg2Rad);
+		Vector3 topLimit = Panel.BasePosition + base.transform.up * halfViewHeight * 0.6f;
+		Vector3 startPosition = position + Offset;
+		startPosition.y = Mathf.Min(startPosition.y, topLimit.y);
+		base.transform.position = startPosition;
 		if (Offset != Vector3.zero)
 		{
-			_positionTweener = base.transform.DOMove(vector2 + Offset * UnityEngine.Random.Range(offsetMultiplierRange.x, offsetMultiplierRange.y), moveDuration).SetEase(Ease.OutQuad);
+			_positionTweener = base.transform.DOMove(startPosition + Offset * UnityEngine.Random.Range(offsetMultiplierRange.x, offsetMultiplierRange.y), moveDuration).SetEase(Ease.OutQuad);
 			_colorTweener = _textMesh.DOFade(0f, fadeDuration).SetDelay(fadeDelay);
 		}
 	}

@@ -73,9 +73,9 @@ namespace Derelicts
                 return;
             }
 
-            OverrideActorName actodName = obj.GetComponent<OverrideActorName>();
-            if (actodName == null) actodName = obj.AddComponent<OverrideActorName>();
-            actodName.overrideName = newName;
+            OverrideActorName actorName = obj.GetComponent<OverrideActorName>();
+            if (actorName == null) actorName = obj.AddComponent<OverrideActorName>();
+            actorName.overrideName = newName;
         }
 
         private void StartConversation(string conversation)
