@@ -139,13 +139,13 @@ namespace Derelicts
 
         private ShipPiece[] GetPieceSet(string pieceSet)
         {
-            var tmp = Database.Instance.GetEntries<ShipPiece>();
+            var pieces = Database.Instance.GetEntries<ShipPiece>();
             if(!string.IsNullOrEmpty(pieceSet))
             {
                 string prefix = pieceSet + "/";
-                tmp = tmp.Where( p => p.Name.StartsWith(prefix) ).ToArray();
+                pieces = pieces.Where( p => p.Name.StartsWith(prefix) ).ToArray();
             }
-            return tmp;
+            return pieces;
         }
 
         private IEnumerator PlacePieces()
@@ -277,12 +277,12 @@ namespace Derelicts
         private bool FindStartEndNodes()
         {
             // Find the node with fewest doors and pick one of them as end.
-            ShipGraphNode[] tmp = _graph.Nodes.GroupBy(n => n.edges.Count * 1000 + n.edges.Sum(e => e.connectors.Count)).OrderBy(g => g.Key).First().ToArray();
-            _graph.EndNode = tmp[ UnityEngine.Random.Range( 0, tmp.Length ) ];
+            ShipGraphNode[] endCandidates = _graph.Nodes.GroupBy(n => n.edges.Count * 1000 + n.edges.Sum(e => e.connectors.Count)).OrderBy(g => g.Key).First().ToArray();
+            _graph.EndNode = endCandidates[ UnityEngine.Random.Range( 0, endCandidates.Length ) ];
 
             // Calculate hop count from each node to end and get a node furthest away (prefer corners).
-            ShipGraphNode[] tmp2 = _graph.Nodes.GroupBy( n => _graph.ShortestPath(n, _graph.EndNode, null).Count - n.edges.Count ).OrderByDescending( g => g.Key ).First().ToArray();
-            ShipGraphNode start = tmp2[ UnityEngine.Random.Range( 0, tmp2.Length ) ];
+            ShipGraphNode[] startCandidates = _graph.Nodes.GroupBy( n => _graph.ShortestPath(n, _graph.EndNode, null).Count - n.edges.Count ).OrderByDescending( g => g.Key ).First().ToArray();
+            ShipGraphNode start = startCandidates[ UnityEngine.Random.Range( 0, startCandidates.Length ) ];
             _graph.StartNode = start;
             // Pick a random tile of the start node
             var startTiles = start.piece.Tiles;
