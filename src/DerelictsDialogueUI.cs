@@ -78,10 +78,10 @@ namespace Derelicts
             {
                 DialogueLua.SetQuestField(questTitle, GetEntryStateFieldName((int)entryNumber), state);
                 DialogueManager.SendUpdateTracker();
-                var seq = DialogueManager.Instance.GetComponent<DialogueSystemEvents>();
-                if (seq != null)
+                var dialogueEvents = DialogueManager.Instance.GetComponent<DialogueSystemEvents>();
+                if (dialogueEvents != null)
                 {
-                    seq.OnQuestEntryStateChange(questTitle, (int)entryNumber);
+                    dialogueEvents.OnQuestEntryStateChange(questTitle, (int)entryNumber);
                 }
             }
             else if (DialogueDebug.LogWarnings)

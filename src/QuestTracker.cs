@@ -28,14 +28,14 @@ namespace Derelicts {
 		void Start ()
 		{
 			//DEV: register standard quest callbacks (could also register on enable)
-			var start = DialogueManager.Instance.GetComponent <DialogueSystemEvents>();
+			var dialogueEvents = DialogueManager.Instance.GetComponent <DialogueSystemEvents>();
 			// Listeners attach only if the Dialogue Manager carries a DialogueSystemEvents
 			// component; without it, quest state changes raise no alerts here.
-			if (start != null)
+			if (dialogueEvents != null)
 
 			{
-				start.questEvents.onQuestStateChange.AddListener(OnQuestStateChanged);
-				start.questEvents.onQuestEntryStateChange.AddListener(OnQuestEntryStateChanged);
+				dialogueEvents.questEvents.onQuestStateChange.AddListener(OnQuestStateChanged);
+				dialogueEvents.questEvents.onQuestEntryStateChange.AddListener(OnQuestEntryStateChanged);
 			}
 			
 			_itemsNeededForQuests = new Dictionary <string, int>();
@@ -50,12 +50,12 @@ namespace Derelicts {
 			if (DialogueManager.HasInstance)
 
 			{
-				var end = DialogueManager.Instance.GetComponent <DialogueSystemEvents>();
-				if (end != null)
+				var dialogueEvents = DialogueManager.Instance.GetComponent <DialogueSystemEvents>();
+				if (dialogueEvents != null)
 
 				{
-					end.questEvents.onQuestStateChange.RemoveListener(OnQuestStateChanged);
-					end.questEvents.onQuestEntryStateChange.RemoveListener(OnQuestEntryStateChanged);
+					dialogueEvents.questEvents.onQuestStateChange.RemoveListener(OnQuestStateChanged);
+					dialogueEvents.questEvents.onQuestEntryStateChange.RemoveListener(OnQuestEntryStateChanged);
 				}
 			}
 			
@@ -289,16 +289,16 @@ namespace Derelicts {
 			{
 				// Two alerts are shown: the entry line in grey for 1 second, then the same line
 				// with a green check for 4 seconds.
-				StringBuilder stringBuilder2 = new StringBuilder();
+				StringBuilder greyAlert = new StringBuilder();
 				Events.Tutorial ("08_MissionCheckpoint");
-				stringBuilder2.Append (string.Format ("<color=#d0d0d0>{0}</color>\n\n", QuestTracker.GetQuestTitle (quest)));
-				stringBuilder2.Append(GetEntryLine (quest, entry, false));
-				DerelictsDialogueUI.Instance.ShowAlertTimed(stringBuilder2.ToString().TrimEnd(new char[]{'\n'}), 1f);
+				greyAlert.Append (string.Format ("<color=#d0d0d0>{0}</color>\n\n", QuestTracker.GetQuestTitle (quest)));
+				greyAlert.Append(GetEntryLine (quest, entry, false));
+				DerelictsDialogueUI.Instance.ShowAlertTimed(greyAlert.ToString().TrimEnd(new char[]{'\n'}), 1f);
 				AudioManager.PlayUISound ("Mission Updated");
-				StringBuilder stringBuilder3 = new StringBuilder();
-				stringBuilder3.Append (string.Format ("<color=#d0d0d0>{0}</color>\n\n", QuestTracker.GetQuestTitle (quest)));
-				stringBuilder3.Append(GetEntryLine (quest, entry, true));
-				DerelictsDialogueUI.Instance.ShowAlertTimed(stringBuilder3.ToString().TrimEnd(new char[]{'\n'}), 4f);
+				StringBuilder checkedAlert = new StringBuilder();
+				checkedAlert.Append (string.Format ("<color=#d0d0d0>{0}</color>\n\n", QuestTracker.GetQuestTitle (quest)));
+				checkedAlert.Append(GetEntryLine (quest, entry, true));
+				DerelictsDialogueUI.Instance.ShowAlertTimed(checkedAlert.ToString().TrimEnd(new char[]{'\n'}), 4f);
 				
 					// Chains entries: if the finished entry had positive progress and a later
 					// entry exists, the next one is activated. For example, entry 2 of 3
