@@ -199,10 +199,10 @@ namespace Derelicts
 
             // Anchors the popup at the unit view's health HUD offset instead of its pivot.
             Vector3 worldPos = unit.View.transform.position + unit.View.healthHUDOffset;
-            Vector3 screenPoint = _battlefieldCamera.WorldToViewportPoint(worldPos);
+            Vector3 viewportPoint = _battlefieldCamera.WorldToViewportPoint(worldPos);
             // Viewport coordinates (0 to 1) are scaled to canvas units and lifted 20 units, e.g.
             // viewport (0.5, 0.25) with screenScale 1920x1080 gives (960, 290).
-            Vector3 position = new Vector3(screenPoint.x * screenScale.x, screenPoint.y * screenScale.y + 20);
+            Vector3 position = new Vector3(viewportPoint.x * screenScale.x, viewportPoint.y * screenScale.y + 20);
 
             popup.Popup(text, color, position, animated);
 
@@ -240,10 +240,10 @@ namespace Derelicts
             popup.transform.SetParent(_canvas.transform, false);
 
             // Same mapping as ShowUnitPopup, but from an arbitrary world point.
-            Vector3 screenPoint = _battlefieldCamera.WorldToViewportPoint(position);
-            Vector3 viewPos = new Vector3(screenPoint.x * screenScale.x, screenPoint.y * screenScale.y + 20);
+            Vector3 viewportPoint = _battlefieldCamera.WorldToViewportPoint(position);
+            Vector3 canvasPos = new Vector3(viewportPoint.x * screenScale.x, viewportPoint.y * screenScale.y + 20);
 
-            popup.Popup(text, color, viewPos, animated);
+            popup.Popup(text, color, canvasPos, animated);
 
             return popup;
         }
@@ -409,9 +409,9 @@ namespace Derelicts
             int side = unit.Team == CombatTeam.Player ? 1 : -1;
             var bounds = unit.View.GetBounds();
             Vector3 offsetPoint = new Vector3(bounds.extents.x * side, bounds.extents.y * 0.5f);
-            Vector3 worldPoint = _battlefieldCamera.WorldToViewportPoint(bounds.center + offsetPoint);
+            Vector3 viewportPoint = _battlefieldCamera.WorldToViewportPoint(bounds.center + offsetPoint);
             // The viewport z is dropped when converting to Vector2.
-            return worldPoint;
+            return viewportPoint;
         }
 
         public void SetCardPrompt(string text)

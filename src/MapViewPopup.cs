@@ -154,8 +154,8 @@ namespace Derelicts
             if (_popupText.text != string.Empty)
             {
                 _tilePosition = position;
-                var tileScreenPos = _mapView.TileToWorldPosition(_tilePosition);
-                var viewportPos = Camera.main.WorldToViewportPoint(tileScreenPos);
+                var tileWorldPos = _mapView.TileToWorldPosition(_tilePosition);
+                var viewportPos = Camera.main.WorldToViewportPoint(tileWorldPos);
 
                 var reference = UIManager.ReferenceResolution;
                 var width = reference.y * Camera.main.aspect;
