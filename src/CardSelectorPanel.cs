@@ -53,16 +53,16 @@ namespace Derelicts
 
             _rt.sizeDelta = new Vector2(2.0f * borderWidth + cards.Length * _cardSize.x + (cards.Length - 1) * spacing, cardHeight + 2.0f * borderWidth);
 
-            RectTransform turnOrderButton = CombatUIManager.Instance.TurnOrderPanel.HandPanel.TurnButtons;
+            RectTransform turnButtons = CombatUIManager.Instance.TurnOrderPanel.HandPanel.TurnButtons;
 
-            Vector3[] rp = new Vector3[4];
-            turnOrderButton.GetWorldCorners(rp);
+            Vector3[] corners = new Vector3[4];
+            turnButtons.GetWorldCorners(corners);
 
-            Vector2 pos = RectTransformUtility.WorldToScreenPoint(null, rp[0]);
+            Vector2 pos = RectTransformUtility.WorldToScreenPoint(null, corners[0]);
             Vector2 localPos;
             RectTransformUtility.ScreenPointToLocalPointInRectangle(_rt, pos, null, out localPos);
             localPos += new Vector2(_rt.sizeDelta.x * _rt.pivot.x, _rt.sizeDelta.y * _rt.pivot.y);
-            localPos += new Vector2(turnOrderButton.sizeDelta.x * turnOrderButton.pivot.x, turnOrderButton.sizeDelta.y * turnOrderButton.pivot.y);
+            localPos += new Vector2(turnButtons.sizeDelta.x * turnButtons.pivot.x, turnButtons.sizeDelta.y * turnButtons.pivot.y);
 
             handPanel.DeckPosition = localPos;
 

@@ -471,14 +471,14 @@ namespace Derelicts
             }
             if (args.Length > 2 && args[2] != LuaNil.Nil)
             {
-                LuaTable stable = args[2].Value as LuaTable;
-                if (stable == null)
+                LuaTable statsTable = args[2].Value as LuaTable;
+                if (statsTable == null)
                 {
                     Debug.LogError("LuaUnit.AttackUnits: Invalid stats argument, expected array");
                     return LuaNil.Nil;
                 }
                 stats = new List<Stats>();
-                foreach (var value in stable.ListValues)
+                foreach (var value in statsTable.ListValues)
                 {
                     Stats s = new Stats(null);
                     s.AddStats(LuaStats.ParseStatTable((value as LuaTable)));

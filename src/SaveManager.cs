@@ -203,7 +203,7 @@ public class SaveManager {
     /// </summary>
     bool ReadV1Container(SaveData data)
     {
-        var dserializer = new Polenter.Serialization.SharpSerializer();
+        var serializer = new Polenter.Serialization.SharpSerializer();
 
         var success = false;
         using (var cstr = new MemoryStream(data.Container))
@@ -212,7 +212,7 @@ public class SaveManager {
             SaveContainerV1 result = null;
             try
             {
-                result = (SaveContainerV1)dserializer.Deserialize(gz);
+                result = (SaveContainerV1)serializer.Deserialize(gz);
             } catch (Exception ex) {
                 Debug.LogError("Error reading V1 container: " + ex);
                 return false;
