@@ -60,13 +60,13 @@ public class CatmullRomSpline {
         Vector2 p2 = _points[ClampPointIndex(index + 1)];
         Vector2 p3 = _points[ClampPointIndex(index + 2)];
 
-        float plerp = 1f / subdivisions;
+        float step = 1f / subdivisions;
 
         // Result points
         for (int i = 0; i < subdivisions; i++)
         {
             // Floatyness, between 0-1
-            float t = i * plerp;
+            float t = i * step;
 
             // Follow catmullrom pattern, assumes we use a, b, c, d as the params
             Vector2 a = 2f * p1;

@@ -65,20 +65,20 @@ namespace Derelicts
             var all = stats.GetAllStats();
             if (!all.ContainsKey(StatType.Damage)) return;
 
-            float smallsize = text.fontSize - 2;
+            float smallSize = text.fontSize - 2;
             int damage = Stats.RoundToInt(all[StatType.Damage] * stats.GetDamageMultiplier());
             if (all.ContainsKey(StatType.DamageRange))
             {
                 int max = Stats.RoundToInt((all[StatType.Damage] + all[StatType.DamageRange]) * stats.GetDamageMultiplier());
                 contents.Append(string.Format("WEAPON {0} DMG: {1} - {2}\n", slot + 1, damage, max));
                 contents.Append(string.Format("<size={0}>Base Damage: {1} - {2}\n",
-                    smallsize, Stats.RoundToInt(all[StatType.Damage]), Stats.RoundToInt(all[StatType.Damage] + all[StatType.DamageRange])));
+                    smallSize, Stats.RoundToInt(all[StatType.Damage]), Stats.RoundToInt(all[StatType.Damage] + all[StatType.DamageRange])));
             }
             else
             {
                 contents.Append(string.Format("WEAPON {0} DMG: {1}\n", slot + 1, damage));
                 contents.Append(string.Format("<size={0}>Base Damage: {1}\n",
-                    smallsize, Stats.RoundToInt(all[StatType.Damage])));
+                    smallSize, Stats.RoundToInt(all[StatType.Damage])));
             }
 
             foreach (var stat in all)

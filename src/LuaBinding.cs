@@ -41,29 +41,29 @@ public class LuaBinding : MonoBehaviour
 	/// its "c" field, a function is called back with 666 as its argument, and anything else logs
 	/// its type.
 	/// </summary>
-	public void TestLua(object foo)
+	public void TestLua(object value)
 	{
-		if ( foo is string )
+		if ( value is string )
 		{
-			Debug.Log( "string " + foo.ToString() );
+			Debug.Log( "string " + value.ToString() );
 		}
-		else if ( foo is float || foo is double )
+		else if ( value is float || value is double )
 		{
-			Debug.Log( "number " + Convert.ToDouble( foo ) );
+			Debug.Log( "number " + Convert.ToDouble( value ) );
 		}
-		else if ( foo is LuaTable )
+		else if ( value is LuaTable )
 		{
-			var table = foo as LuaTable;
+			var table = value as LuaTable;
 			Debug.Log( table.GetValue( "c" ) );
 		}
-		else if ( foo is LuaFunc )
+		else if ( value is LuaFunc )
 		{
-			( foo as LuaFunc )
+			( value as LuaFunc )
 				.Invoke( new LuaValue[] { new LuaNumber( 666 ) } );
 		}
 		else
 		{
-			Debug.Log( foo.GetType() );
+			Debug.Log( value.GetType() );
 		}
 	}
 
