@@ -87,7 +87,7 @@ namespace Derelicts {
 
 		public Vector3 ColumnBase(int column) {
 			Vector3 v = new Vector3(origin.x, 0f, origin.y);
-			v.x += (float)column * lineSize.x + (column >= 2 ? lineSize.x : 0f);
+			v.x += column * lineSize.x + (column >= 2 ? lineSize.x : 0f);
 			return v;
 		}
 

@@ -118,7 +118,7 @@ namespace Derelicts
         {
             int curr = GameManager.Instance.config.GetLevelXP(this.Level);
             int next = GameManager.Instance.config.GetLevelXP(this.Level + 1);
-            return (float)(this.Experience - curr) / (float)(next - curr);
+            return (float)(this.Experience - curr) / (next - curr);
         }
 
         public int AddXP(int xp)

@@ -324,7 +324,7 @@ namespace Derelicts
                     }
                 }
 
-                averagePosition /= (float)count;
+                averagePosition /= count;
                 _gradientOverlay = Instantiate(gradientOverlayPrefab);
                 _gradientOverlay.transform.position = averagePosition;
             }
@@ -488,7 +488,7 @@ namespace Derelicts
                     }
                 }
 
-                averagePosition /= (float)count;
+                averagePosition /= count;
                 Vector3 topPosition = new Vector3(averagePosition.x, averagePosition.y + 1f, averagePosition.z);
 
                 if (_card.IsMelee)

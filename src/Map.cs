@@ -96,10 +96,10 @@ namespace Derelicts
             var max = new Vector2(float.NegativeInfinity, float.NegativeInfinity);
             foreach (var tile in _tiles.Values)
             {
-                if ((float)tile.Position.x < min.x) min.x = (float)tile.Position.x;
-                if ((float) tile.Position.x > max.x) max.x = (float)tile.Position.x;
-                if ((float)tile.Position.y < min.y) min.y = (float)tile.Position.y;
-                if ((float) tile.Position.y > max.y) max.y = (float) tile.Position.y;
+                if (tile.Position.x < min.x) min.x = tile.Position.x;
+                if (tile.Position.x > max.x) max.x = tile.Position.x;
+                if (tile.Position.y < min.y) min.y = tile.Position.y;
+                if (tile.Position.y > max.y) max.y = tile.Position.y;
             }
 
             _bounds = new Rect { min = min, max = max };

@@ -236,7 +236,7 @@ namespace Derelicts
 
             // Select and scale texture based on room size
             GetComponent<MeshRenderer>().sharedMaterial.mainTexture = mapTexture;
-            _uvExtents = new Vector2(0.5f / (float)textureColumns, 0.5f / (float)textureRows);
+            _uvExtents = new Vector2(0.5f / textureColumns, 0.5f / textureRows);
 
             // Clear mesh data
             _vertices.Clear();
@@ -298,8 +298,8 @@ namespace Derelicts
         // Get the UV center for a tile texture.  textureIndex is at least 0, and less than the number of tile textures
         private Vector2 GetUVCenter(int textureIndex)
         {
-            float rowSize = 1.0f / (float)textureColumns;
-            float colSize = 1.0f / (float)textureRows;
+            float rowSize = 1.0f / textureColumns;
+            float colSize = 1.0f / textureRows;
             int row = textureIndex / textureColumns;
             int col = (textureIndex - row * textureColumns);
 
