@@ -37,7 +37,7 @@ namespace Derelicts {
 
 			string[] names = Enum.GetNames(typeof(LuaEventType));
 			for (int i = 1; i < names.Length; i++) {
-				eventTable.SetNameValue(names[i], (LuaNumber)(double)i);
+				eventTable.SetNameValue(names[i], (LuaNumber)i);
 			}
 			environment.SetNameValue("Events", eventTable);
 

@@ -452,7 +452,7 @@ namespace Derelicts {
       AttackResult result = new AttackResult();
       
       LuaValue target = table.GetValue( "target" );
-      result.target = ( CombatUnit )( object )( ( LuaUserdata )( object )target ).Value;
+      result.target = ( CombatUnit )( ( LuaUserdata )( object )target ).Value;
 
       List<ShotResult> shotResults = new List<ShotResult>();
       LuaTable targets = ( LuaTable )( object )table.GetValue( "shotResults" );
@@ -471,7 +471,7 @@ namespace Derelicts {
 
       LuaValue equipment = table.GetValue( "equipment" );
       if ( equipment != LuaNil.Nil ) {
-        result.equipment = ( Equipment )( object )( ( LuaUserdata )( object )equipment ).Value;
+        result.equipment = ( Equipment )( ( LuaUserdata )( object )equipment ).Value;
       }
       result.isReaction       = table.GetValue( "isReaction" ).GetBooleanValue();
       result.totalRawDamage   = ( float )( ( LuaNumber )( object )table.GetValue( "totalRawDamage" ) ).Number;

@@ -158,7 +158,7 @@ public class SceneGenerator : MonoBehaviour
 
         ClearLayer(layer);
 
-        var obj = (GameObject)Instantiate(spritePrefab);
+        var obj = Instantiate(spritePrefab);
         obj.transform.SetParent(_layerParents[layer], false);
 
         var sprite = Resources.Load<Sprite>(asset.GetResourcePath());

@@ -78,7 +78,7 @@ namespace Derelicts
             var prefab = AssetPath.Load<GameObject>(path);
             if(prefab != null)
             {
-                instance = Instantiate(prefab) as GameObject;
+                instance = Instantiate(prefab);
                 instance.transform.SetParent(this.transform, false);
                 instance.transform.position = (View as IMapView).TileToWorldPosition(Tile.Position);
             }
