@@ -105,9 +105,7 @@ public class CatmullRomSpline {
         Vector2 c = 2f * p0 - 5f * p1 + 4f * p2 - p3;
         Vector2 d = -p0 + 3f * p1 - 3f * p2 + p3;
 
-        Vector2 pos = 0.5f * (a + (b * localT) + (c * localT * localT) + (d * localT * localT * localT));
-
-        return pos;
+        return 0.5f * (a + (b * localT) + (c * localT * localT) + (d * localT * localT * localT));
     }
 
     /// <summary>

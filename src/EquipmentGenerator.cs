@@ -31,9 +31,7 @@ namespace Derelicts
 				_loot.NamePrefixes.Clear();
 			}
 			
-			InventoryItem item = GenerateMod();
-
-			return item;
+			return GenerateMod();
 		}
 		
 		public static int RollItemLevel(int lootLevel) {

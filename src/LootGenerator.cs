@@ -160,16 +160,13 @@ namespace Derelicts
             var items = Database.Instance.GetEntries<InventoryItem>().Where(i => i.GetProperty<EquipmentTypeProperty>(false) == null && !i.IsNotLootDrop);
             var array = items.ToArray();
             var choice = array[UnityEngine.Random.Range(0, array.Length)];
-            var item = choice.Clone();
-
-            return item;
+            return choice.Clone();
         }
 
         public InventoryItem AnyEquipment(LootParameters loot)
         {
             EquipmentGenerator generator = new EquipmentGenerator(loot);
-            var item = generator.Generate();
-            return item;
+            return generator.Generate();
         }
     }
 }

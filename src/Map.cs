@@ -249,8 +249,7 @@ namespace Derelicts
         public Vector2i GetNeighborPosition(Vector2i position, TileDirection direction)
         {
             var neighborOffset = _neighborOffsets[(int)direction];
-            var neighborPos = position + neighborOffset;
-            return neighborPos;
+            return position + neighborOffset;
         }
 
         /// <summary>
