@@ -609,8 +609,7 @@ namespace Derelicts
             int id = 0;
             if (Int32.TryParse(nameOrId, out id))
             {
-                CombatUnit unit = CombatManager.Instance.Units.Find((u) => u.ID == id);
-                return unit;
+                return CombatManager.Instance.Units.Find((u) => u.ID == id);
             }
             else
             {

@@ -215,8 +215,7 @@ namespace Derelicts
 
             if (titleText != null)
             {
-                string juicedString = string.Format("INVENTORY {0}/{1}", page + 1, _numPages);
-                titleText.text = juicedString;
+                titleText.text = string.Format("INVENTORY {0}/{1}", page + 1, _numPages);
             }
 
 			int start = _slotsPerPage * page;

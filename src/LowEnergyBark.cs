@@ -67,9 +67,7 @@ namespace Derelicts
 		/// </summary>
 		private int DistanceToTheLandingTile()
 		{
-			int distance = _playerController.GetTileCountToLandingTile();
-
-			return distance;
+			return _playerController.GetTileCountToLandingTile();
 		}
 
 		private BarkUITrigger _barkUITrigger;

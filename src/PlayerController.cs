@@ -230,8 +230,7 @@ namespace Derelicts
 		{
 			var mousePos = Camera.main.ScreenToWorldPoint(InputManager.Instance.CursorPosition);
 			var tilePos = _mapView.WorldToTilePosition(mousePos);
-			var tile = _mapView.Map.GetTile(tilePos);
-			return tile;
+			return _mapView.Map.GetTile(tilePos);
 		}
 
 		private bool DoubleClickEnterRoom(bool isDoubleClick)

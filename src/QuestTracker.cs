@@ -82,8 +82,7 @@ namespace Derelicts {
 		public static string GetQuestDescription (string quest)
 		{
 			string ship = DialogueLua.GetQuestField (quest, "Ship").AsString;
-			string description = QuestLog.GetQuestDescription (quest).Replace ("[SHIP]", ship);
-			return description;
+			return QuestLog.GetQuestDescription (quest).Replace ("[SHIP]", ship);
 		}
 		
 		public static string GetQuestTitle (string quest)
