@@ -253,7 +253,7 @@ namespace Derelicts {
 
 
             for (int i = 0; i < 6; i++) {
-                Vector3 vert = new Vector3(2f * Mathf.Cos(angle), 2f * Mathf.Sin(angle), 0);
+                Vector3 vert = new Vector3(hexRadius * Mathf.Cos(angle), hexRadius * Mathf.Sin(angle), 0);
                 Vector2 uv = new Vector2(Mathf.Cos(angle) * uvXSize, Mathf.Sin(angle) * uvYSize);
 
                 Vector3 innerVert = 0.925f * vert;
@@ -305,8 +305,8 @@ namespace Derelicts {
             for (int i = 0; i < 6; i++) {
                 float angleA = angle + i * sideSegmentDegrees;
                 float angleB = angle + ((i + 1) % 6) * sideSegmentDegrees;
-                Vector3 vertA = new Vector3(2f * Mathf.Cos(angleA), 2f * Mathf.Sin(angleA), 0);
-                Vector3 vertB = new Vector3(2f * Mathf.Cos(angleB), 2f * Mathf.Sin(angleB), 0); ;
+                Vector3 vertA = new Vector3(hexRadius * Mathf.Cos(angleA), hexRadius * Mathf.Sin(angleA), 0);
+                Vector3 vertB = new Vector3(hexRadius * Mathf.Cos(angleB), hexRadius * Mathf.Sin(angleB), 0); ;
 
                 Vector3 innerEdgeA = 0.925f * vertA;
                 Vector3 innerEdgeB = 0.925f * vertB;

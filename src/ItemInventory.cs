@@ -15,7 +15,7 @@ namespace Derelicts
             _items = new InventoryItem[InitialSize];
         }
 
-        public ItemInventory(int size = 100)
+        public ItemInventory(int size = InitialSize)
         {
             _items = new InventoryItem[size];
         }
