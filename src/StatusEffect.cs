@@ -213,8 +213,7 @@ namespace Derelicts
             }
 
             var valueString = string.Format("{0}{1}%", AddChanceStat ? "+" : string.Empty, (int)ChancePct);
-            var description2 = string.Format("{0} {1} ({2})", valueString, StatType, UIHelpers.Pluralize(Turns, "turn", false));
-            return description2;
+            return string.Format("{0} {1} ({2})", valueString, StatType, UIHelpers.Pluralize(Turns, "turn", false));
         }
 
         /// <summary>

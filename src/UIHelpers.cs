@@ -33,13 +33,13 @@ namespace Derelicts
             // canvas.
             if (canvas.worldCamera != null)
             {
-                Vector3 s = canvas.worldCamera.WorldToScreenPoint(point);
-                RectTransformUtility.ScreenPointToLocalPointInRectangle(rt, s, canvas.worldCamera, out p);
+                Vector3 screenPoint = canvas.worldCamera.WorldToScreenPoint(point);
+                RectTransformUtility.ScreenPointToLocalPointInRectangle(rt, screenPoint, canvas.worldCamera, out p);
             }
             else
             {
-                Vector2 srp = RectTransformUtility.WorldToScreenPoint(null, point);
-                RectTransformUtility.ScreenPointToLocalPointInRectangle(rt, srp, null, out p);
+                Vector2 screenPoint = RectTransformUtility.WorldToScreenPoint(null, point);
+                RectTransformUtility.ScreenPointToLocalPointInRectangle(rt, screenPoint, null, out p);
             }
 
             return p;
@@ -354,10 +354,10 @@ namespace Derelicts
 
         public static string Pluralize(int number, string text, bool caps = false)
         {
-            string sStr = caps ? "S" : "s";
+            string suffix = caps ? "S" : "s";
             // Every number except 1 gets the suffix, so 0 turns, 1 turn, 2 turns, and -1 is plural
             // too; caps makes the suffix an upper-case S.
-            return string.Format("{0} {1}{2}", number, text, number != 1 ? sStr : string.Empty);
+            return string.Format("{0} {1}{2}", number, text, number != 1 ? suffix : string.Empty);
         }
     }
 }
