@@ -9,8 +9,8 @@ namespace Derelicts {
   public static class LuaWrappers {
 
     private static Dictionary<object, LuaValue> _wrappers;
-    private static Queue<CurrentAbility> _currentAbilityStack;
-    private static Queue<LuaEventCallback> _currentHandlerStack;
+    private static Stack<CurrentAbility> _currentAbilityStack;
+    private static Stack<LuaEventCallback> _currentHandlerStack;
     
     private struct CurrentAbility {
       public CharacterAbility ability;
@@ -19,8 +19,8 @@ namespace Derelicts {
 
     public static void Initialize() {
       _wrappers             = new Dictionary<object, LuaValue>();
-      _currentAbilityStack  = new Queue<CurrentAbility >();
-      _currentHandlerStack  = new Queue<LuaEventCallback>();
+      _currentAbilityStack  = new Stack<CurrentAbility >();
+      _currentHandlerStack  = new Stack<LuaEventCallback>();
 
       Lua.Environment.Register( "GetAbilityValue", GetAbilityValue );
       Lua.Environment.Register( "GetAbilityRank", GetAbilityRank );
@@ -81,10 +81,7 @@ namespace Derelicts {
     }
     
     public static void PushCurrentAbility( CharacterAbility ability, int rank ) {
-      _currentAbilityStack.Enqueue( new CurrentAbility() { ability = ability, rank = rank } );
-      for ( int i = 0; i < _currentAbilityStack.Count - 1; i++ ) {
-        _currentAbilityStack.Enqueue( _currentAbilityStack.Dequeue() );
-      }
+      _currentAbilityStack.Push( new CurrentAbility() { ability = ability, rank = rank } );
     }
 
     public static CharacterAbility GetCurrentAbility() {
@@ -103,15 +100,12 @@ namespace Derelicts {
 
     public static void PopCurrentAbility() {
       if ( _currentAbilityStack.Count > 0 ) {
-        _currentAbilityStack.Dequeue();
+        _currentAbilityStack.Pop();
       }
     }
 
     public static void PushCurrentHandler( LuaEventCallback handler ) {
-      _currentHandlerStack.Enqueue( handler );
-      for ( int i = 0; i < _currentHandlerStack.Count - 1; i++ ) {
-        _currentHandlerStack.Enqueue( _currentHandlerStack.Dequeue() );
-      }
+      _currentHandlerStack.Push( handler );
     }
 
     public static LuaEventCallback GetCurrentHandler() {
@@ -123,7 +117,7 @@ namespace Derelicts {
 
     public static void PopCurrentHandler() {
       if ( _currentHandlerStack.Count > 0 ) {
-        _currentHandlerStack.Dequeue();
+        _currentHandlerStack.Pop();
       }
     }
 
