@@ -288,6 +288,7 @@ namespace Derelicts
 
         public void OnConversationResponseMenu(Response[] responses)
         {
+            _cancelMessage = "OnCancelResponseMenu";
             _cancelParameter = null;
         }
 

@@ -4,7 +4,8 @@
 // plays the conversation's dialogue entries (ConversationController): its lines go to the dialogue UI's
 // ShowSubtitle and as OnConversationLine, its player choices as OnConversationResponseMenu and the dialogue
 // UI's response buttons. OnCancelSubtitle (the dialogue UI's cancel) ends the shown line early and sends
-// OnConversationLineCancelled. The conversation ends where its entries end, or on StopConversation, sending
+// OnConversationLineCancelled; OnCancelResponseMenu (its cancel at the response menu) sends
+// OnConversationCancelled and stops the conversation. The conversation ends where its entries end, or on StopConversation, sending
 // OnConversationEnd (which DialogueSystemEvents turns into conversationEvents.onConversationEnd). A
 // conversation started while one runs starts after it.
 using System.Collections.Generic;
@@ -122,6 +123,16 @@ namespace PixelCrushers.DialogueSystem
             if (CurrentConversation != null)
             {
                 CurrentConversation.CancelSubtitle();
+            }
+        }
+
+        /// <summary>The cancel message of the dialogue UI at the response menu: the conversation is cancelled.</summary>
+        private void OnCancelResponseMenu()
+        {
+            if (IsConversationActive)
+            {
+                Send("OnConversationCancelled", CurrentActor);
+                StopConversation();
             }
         }
 

@@ -656,6 +656,23 @@ namespace Game.Tests
             Assert.Equal(new[] { "Take a power cell." }, ResponseButtons().Keys.ToArray());
         }
 
+        [Fact]
+        public void CancelWhileTheRepliesAreShownCancelsTheConversation()
+        {
+            NewGameOnGeneratedShip();
+            EnterTheTradersRoom();
+            GameHarness.RunUntil(() => ResponseButtons().Count > 0);
+
+            // Escape at the replies cancels the conversation; the trader can be talked to again.
+            Input.PressKey(KeyCode.Escape);
+            GameHarness.RunUntil(() => !DialogueManager.IsConversationActive, 120);
+            GameHarness.RunFrames(60);
+            Assert.Empty(ResponseButtons());
+            Assert.Empty(Bubbles());
+            FindButton("TalkButton(Clone)").onClick.Invoke();
+            GameHarness.RunUntil(() => ResponseButtons().Count > 0);
+        }
+
         // ---- 6. loot -------------------------------------------------------------------------------
 
         [Fact]
