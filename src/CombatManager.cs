@@ -228,14 +228,15 @@ namespace Derelicts {
         }
 
         /// <summary>
-        /// Destroys every unit's view and empties the unit list. The turn order lists and defeated
-        /// enemies are left untouched here; StartCombat rebuilds them.
+        /// Destroys every unit's view, drops its event handlers and empties the unit list. The turn
+        /// order lists and defeated enemies are left untouched here; StartCombat rebuilds them.
         /// </summary>
         public void Reset() {
 
             foreach (var cu in _units) {
                 this.Battlefield.RemoveUnit(cu);
                 Destroy(cu.View.gameObject);
+                cu.UnsubscribeEvents();
             }
 
             CombatUIManager.Instance.TurnOrderPanel.Clear();
@@ -293,6 +294,7 @@ namespace Derelicts {
             CombatUIManager.Instance.TurnOrderPanel.RemoveUnit(unit);
             RemoveDefender(unit);
             _units.Remove(unit);
+            unit.UnsubscribeEvents();
         }
 
         public void RemoveEnemyUnits() {

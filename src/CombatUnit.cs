@@ -202,6 +202,15 @@ namespace Derelicts
 
         ~CombatUnit()
         {
+            UnsubscribeEvents();
+        }
+
+        /// <summary>
+        /// Drops the unit's hand and static event handlers. The static events hold the unit, so
+        /// the finalizer alone never runs; CombatManager calls this when the unit leaves combat.
+        /// </summary>
+        public void UnsubscribeEvents()
+        {
             if (_hand != null)
                 _hand.OnCardAdded -= OnCardAdded;
 

@@ -469,11 +469,15 @@ namespace Game.Tests
 
             // The room's scanner button goes back to the map; OnExitRoom removes the button and
             // closes the bark.
+            var crewUnits = CombatManager.Instance.Units.ToList();
             UIManager.Instance.CIMSButton.onClick.Invoke();
             WaitForView(ActiveScene.Map);
             Assert.True(returnButton == null);
             Assert.False(barkUI.IsPlaying);
             Assert.False(barkUI.speechBubble.gameObject.activeSelf);
+            // The crew's units of the room are let go: the static events no longer hold them.
+            var cardPlayed = (System.Delegate)typeof(Events).GetField("OnCardPlayed", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+            Assert.DoesNotContain(cardPlayed.GetInvocationList(), handler => crewUnits.Contains(handler.Target));
         }
 
         [Fact]
